@@ -468,7 +468,7 @@ namespace E2Explorer
         if ( value != null )
         {
           proxy = value;
-          client.Database.InsertConfiguration( "Proxy", value.ToString(), client.User.UserId );
+          client.Database.InsertConfiguration( "Proxy", Convert.ToString( value.Address ), client.User.UserId );
         }
       }
     }

@@ -192,16 +192,16 @@ namespace E2Explorer
 							configurations.NumberOfWriteUpsPerHomeNodeList = DataFormatter.ConvertToInt32(row["NumericValue"]);
 							break;
 						case "NODEGELGRAPHPOINTDEFAULT":
-							configurations.NodeGelGraphPointDefault = row["StringValue"].ToString() ;
+							configurations.NodeGelGraphPointDefault = row["TextValue"].ToString() ;
 							break;
 						case "NODEGELGRAPHPOINTDAYLOG":
-							configurations.NodeGelGraphPointDayLog = row["StringValue"].ToString();
+							configurations.NodeGelGraphPointDayLog = row["TextValue"].ToString();
 							break;
 						case "NODEGELGRAPHPOINTCOOL":
-							configurations.NodeGelGraphPointCool = row["StringValue"].ToString();
+							configurations.NodeGelGraphPointCool = row["TextValue"].ToString();
 							break;
 						case "SCRATCHPADFONTFAMILY":
-							scratchpadFontName = row["StringValue"].ToString();
+							scratchpadFontName = row["TextValue"].ToString();
 							break;
 						case "SCRATCHPADFONTSIZE":
 							scratchpadFontSize = DataFormatter.ConvertToSingle(row["NumericValue"]);
@@ -230,7 +230,7 @@ namespace E2Explorer
 							break;
 
 						case "SKIN":
-							configurations.Skin = row["StringValue"].ToString();
+							configurations.Skin = row["TextValue"].ToString();
 							break;
 						case "MAXMESSAGECOUNT":
 							configurations.MaxMessageCount = DataFormatter.ConvertToInt32(row["NumericValue"]);
@@ -245,7 +245,7 @@ namespace E2Explorer
 							configurations.NotificationDuration = DataFormatter.ConvertToInt32(row["NumericValue"]);
 							break;
 						case "PROXY":
-							configurations.Proxy = new WebProxy(row["StringValue"].ToString());
+							configurations.Proxy = new WebProxy(row["TextValue"].ToString());
 							break;
 						case "CACHEVOTESBYDEFAULT":
 							configurations.CacheVotesByDefault = DataFormatter.ConvertToBoolean(DataFormatter.ConvertToInt32(row["NumericValue"]));
@@ -1019,7 +1019,7 @@ namespace E2Explorer
 				if (!string.IsNullOrEmpty(node.DocText)) sql += ", Checksum='" + DataFormatter.GetChecksum(node.DocText).Replace("'", "''") + "'";
 				sql += ", IsDeleted=" + DataFormatter.ConvertToInt32(node.IsDeleted);
 
-				int rows = this.ExecuteNonQuery(sql + " WHERE NodeCacheId=" + nodeCacheId);
+				int rows = this.ExecuteNonQuery(sql + " WHERE NodeId=" + node.NodeId);
 
 					// When the update touched no row, the node is inserted as a new cache row with
 					// all of its fields, including the unknown ones.
