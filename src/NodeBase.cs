@@ -830,9 +830,7 @@ namespace E2Explorer
 					CachedNode cachedNode = new CachedNode(this.Client, Node.CreateInstance(this.Client, nodeBase));
 					this.Client.Database.InsertCachedNode(cachedNode);
 				}
-				// An empty CachedNode is inserted here rather than one built from this node or its
-				// author.
-				this.Client.Database.InsertTrackedNode(new CachedNode());
+				this.Client.Database.InsertTrackedNode(new CachedNode(this.Client, this));
 			}
 			catch (Exception exception)
 			{

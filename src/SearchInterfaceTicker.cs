@@ -10,7 +10,7 @@ namespace E2Explorer
     /// </summary>
     public class SearchInterfaceTicker : Ticker
     {
-        string ParameterKeywords;
+        public string ParameterKeywords;
         string ParameterTypeRestrict;
 
         string Keywords;
@@ -64,7 +64,7 @@ namespace E2Explorer
             if(parameters.IndexOf("&")>=0)
                 parameters = parameters.Substring(0, parameters.Length - 1);
 
-            return RequestFromServer(Client.User.Server.ToString() + parameters);
+            return RequestFromServer(new Uri(Client.User.Server.ToString() + parameters));
         }
         public override string GenerateContentFromProperties()
         {
