@@ -55,24 +55,76 @@ namespace E2Explorer.Tests
     }
 
     /// <summary>
-    /// A client in a new working directory whose requests before logon reach the site stand-in
-    /// through the Proxy setting, as the README's start command sets it.
+    /// A new working directory whose client sends its requests before logon to the site stand-in
+    /// through the Proxy setting, as run.sh sets it.
     /// </summary>
-    public static E2Client NewClient(SiteStandIn site, IUserInterface ui)
+    public static void NewWorkingDirectory(SiteStandIn site)
     {
       NewWorkingDirectory();
       Execute("INSERT INTO Configuration (UserId, Name, TextValue) VALUES (0, 'Proxy', ?)", site.Server.ToString());
-      E2Client client = new E2Client(ui);
+    }
+
+    public static E2Client NewClient(SiteStandIn site)
+    {
+      NewWorkingDirectory(site);
+      E2Client client = new E2Client(new TestUserInterface());
       WaitFor(() => client.Tickers[Ticker.TickerType.Search] != null);
       return client;
     }
 
-    public static E2Client LogOn(SiteStandIn site, IUserInterface ui, string userName, string password)
+    /// <summary>
+    /// Logs on as FormLogOn does, and waits for the tickers that logon starts.
+    /// </summary>
+    public static E2Client.AuthenticationStatus LogOn(E2Client client, SiteStandIn site, string userName, string password)
     {
-      E2Client client = NewClient(site, ui);
-      Assert.Equal(E2Client.AuthenticationStatus.LoggedOn, client.LogOn(userName, password, true, site.Server));
-      WaitFor(() => client.Tickers[Ticker.TickerType.NodeHeaven] != null);
+      client.IsFirstLogOn = client.Database.IsNewUser(userName);
+      E2Client.AuthenticationStatus status = client.LogOn(userName, password, true, site.Server);
+      if (status == E2Client.AuthenticationStatus.LoggedOn) WaitFor(() => client.Tickers[Ticker.TickerType.NodeHeaven] != null);
+      return status;
+    }
+
+    public static E2Client LoggedOnClient(SiteStandIn site, string userName, string password)
+    {
+      E2Client client = NewClient(site);
+      Assert.Equal(E2Client.AuthenticationStatus.LoggedOn, LogOn(client, site, userName, password));
       return client;
+    }
+
+    /// <summary>
+    /// Answers the next modal window that opens, while the caller's own call shows it.
+    /// </summary>
+    public static void Answer(Action<Form> answer)
+    {
+      ArrayList before = new ArrayList(Application.OpenForms);
+      System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+      timer.Interval = 100;
+      timer.Tick += delegate
+      {
+        foreach (Form form in Application.OpenForms)
+        {
+          if (form.Modal && !before.Contains(form))
+          {
+            timer.Dispose();
+            answer(form);
+            return;
+          }
+        }
+      };
+      timer.Start();
+    }
+
+    /// <summary>
+    /// The first control of that name, or with that text, anywhere on the form.
+    /// </summary>
+    public static Control Find(Control parent, string nameOrText)
+    {
+      foreach (Control control in parent.Controls)
+      {
+        if (control.Name == nameOrText || control.Text == nameOrText) return control;
+        Control found = Find(control, nameOrText);
+        if (found != null) return found;
+      }
+      return null;
     }
 
     public static void WaitFor(Func<bool> condition)
