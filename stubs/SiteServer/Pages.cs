@@ -154,7 +154,9 @@ namespace SiteServer
 			SiteNode f = Get(FindingsId) ?? new SiteNode { Type = "superdoc", Title = "Findings:", Created = DateTime.Now };
 			List<SiteNode> found = Search(title, null);
 			StringBuilder b = new StringBuilder();
-			if (found.Count == 0)
+			if (title.Trim() == "")
+				b.Append("<p>Nothing found.</p>");
+			else if (found.Count == 0)
 				b.Append("<p>Nothing found for &quot;" + HttpUtility.HtmlEncode(title) + "&quot;.</p>");
 			else
 			{
