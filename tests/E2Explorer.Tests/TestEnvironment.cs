@@ -91,10 +91,12 @@ namespace E2Explorer.Tests
     }
 
     /// <summary>
-    /// Answers the next modal window that opens, while the caller's own call shows it.
+    /// Answers the modal windows that open next, one answer each in turn, while the caller's own
+    /// call shows them.
     /// </summary>
-    public static void Answer(Action<Form> answer)
+    public static void Answer(params Action<Form>[] answers)
     {
+      if (answers.Length == 0) return;
       ArrayList before = new ArrayList(Application.OpenForms);
       System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
       timer.Interval = 100;
@@ -105,12 +107,20 @@ namespace E2Explorer.Tests
           if (form.Modal && !before.Contains(form))
           {
             timer.Dispose();
-            answer(form);
+            Action<Form>[] rest = new Action<Form>[answers.Length - 1];
+            Array.Copy(answers, 1, rest, 0, rest.Length);
+            Answer(rest);
+            answers[0](form);
             return;
           }
         }
       };
       timer.Start();
+    }
+
+    public static Action<Form> Click(string nameOrText)
+    {
+      return form => ((Button)Find(form, nameOrText)).PerformClick();
     }
 
     /// <summary>
@@ -168,6 +178,17 @@ namespace E2Explorer.Tests
     public string Get(string query)
     {
       return new WebClient().DownloadString(Server + query);
+    }
+
+    /// <summary>
+    /// A page as the site shows it to that user, with the cookie of a logon of its own.
+    /// </summary>
+    public string GetAs(string userName, string password, string query)
+    {
+      WebClient web = new WebClient();
+      web.DownloadString(Server + "?op=login&user=" + userName + "&passwd=" + password);
+      web.Headers.Add("Cookie", web.ResponseHeaders["Set-Cookie"].Split(';')[0]);
+      return web.DownloadString(Server + query);
     }
 
     public void Dispose()

@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace E2Explorer.Tests
+{
+  /// <summary>
+  /// The main window as the program starts it, with the database and site stand-ins: logon, the
+  /// pages it writes, the title box and search.
+  /// </summary>
+  public class MainWindowTests : IDisposable
+  {
+    private SiteStandIn site = new SiteStandIn();
+
+    public void Dispose()
+    {
+      site.Dispose();
+    }
+
+    public static string Page(FormMain form)
+    {
+      return File.ReadAllText(form.Client.CacheDirectory + "page.htm");
+    }
+
+    /// <summary>
+    /// Shows a new main window in the current directory, answering the windows of its logon.
+    /// </summary>
+    public static FormMain Start(params Action<Form>[] answers)
+    {
+      FormMain form = new FormMain();
+      TestEnvironment.WaitFor(() => form.Client.Tickers[Ticker.TickerType.Search] != null);
+      TestEnvironment.Answer(answers);
+      form.Show();
+      return form;
+    }
+
+    public static Action<Form> LogOnAs(SiteStandIn site, string userName, string password)
+    {
+      return logOn =>
+      {
+        TestEnvironment.Find(logOn, "lstUserName").Text = userName;
+        TestEnvironment.Find(logOn, "txtPassword").Text = password;
+        TestEnvironment.Find(logOn, "lstServer").Text = site.Server.ToString();
+        ((Button)TestEnvironment.Find(logOn, "cmdLogin")).PerformClick();
+      };
+    }
+
+    /// <summary>
+    /// A main window logged on with a new profile: create it (Yes), don't /msg the author (No).
+    /// </summary>
+    public static FormMain LoggedOnWindow(SiteStandIn site, string userName, string password)
+    {
+      TestEnvironment.NewWorkingDirectory(site);
+      FormMain form = Start(LogOnAs(site, userName, password), TestEnvironment.Click("Yes"), TestEnvironment.Click("No"));
+      Assert.Equal(E2Client.AuthenticationStatus.LoggedOn, form.Client.LogOnStatus);
+      TestEnvironment.WaitFor(() => form.Client.Tickers[Ticker.TickerType.NodeHeaven] != null);
+      return form;
+    }
+
+    [Fact]
+    public void NewProfileLogsOnToTheHomePageAndTheTitleBoxAndSearchLoadNodes()
+    {
+      FormMain form = LoggedOnWindow(site, "alice", "secret");
+      Assert.False(form.Client.Database.IsNewUser("alice"));
+      string home = Page(form);
+      Assert.Contains("Welcome, alice", home);
+      Assert.Contains("NodeletRefresher.js", home);
+      Assert.Contains("onload=\"Initialize()\"", home);
+      Assert.Contains("id=\"LogCalendar\"", home);
+
+      TestEnvironment.Find(form, "txtTitle").Text = "Lighthouse";
+      ((Button)TestEnvironment.Find(form, "cmdGo")).PerformClick();
+      Assert.Contains("A tower that keeps ships off the rocks", Page(form));
+
+      TestEnvironment.Find(form, "txtTitle").Text = "fog";
+      ((Button)TestEnvironment.Find(form, "cmdSearch")).PerformClick();
+      Assert.Contains("op=load&amp;node_id=3020", Page(form));
+      form.Close();
+    }
+
+    [Fact]
+    public void AWrongPasswordOpensTheLogOnAgainAndCancelEndsTheProgram()
+    {
+      TestEnvironment.NewWorkingDirectory(site);
+      FormMain form = Start(LogOnAs(site, "alice", "wrong"), TestEnvironment.Click("Yes"), TestEnvironment.Click("OK"),
+        TestEnvironment.Click("cmdCancel"));
+      Assert.Equal(E2Client.AuthenticationStatus.NotLoggedOn, form.Client.LogOnStatus);
+      Assert.True(form.IsDisposed || !form.Visible);
+    }
+
+    [Fact]
+    public void AStoredUserLogsOnLocallyWhenTheSiteIsDownButNotWithAWrongPassword()
+    {
+      E2Client first = TestEnvironment.LoggedOnClient(site, "alice", "secret");
+      site.Dispose();
+      Assert.True(first.Database.LogOn("alice", "secret", site.Server));
+      Assert.False(first.Database.LogOn("alice", "wrong", site.Server));
+
+      FormMain form = Start(LogOnAs(site, "alice", "wrong"), TestEnvironment.Click("OK"),
+        LogOnAs(site, "alice", "secret"), TestEnvironment.Click("Yes"));
+      Assert.Equal(E2Client.AuthenticationStatus.LoggedOnLocally, form.Client.LogOnStatus);
+      Assert.Contains("Welcome, alice", Page(form));
+      form.Close();
+    }
+  }
+}
