@@ -344,9 +344,11 @@ namespace E2Explorer
             foreach (FavoriteFolder folder in new Favorites(client).Folders)
             {
                 ToolStripMenuItem folderItem = new ToolStripMenuItem(folder.Name);
+                folderItem.Name = folder.Name;
                 foreach (FavoriteNode node in folder.Nodes)
                 {
                     ToolStripMenuItem nodeItem = new ToolStripMenuItem(node.Title);
+                    nodeItem.Name = node.Title;
                     int nodeId = node.NodeId;
                     string folderName = folder.Name;
                     string nodeName = node.Title + " (" + node.NodeId + ")";
