@@ -107,6 +107,9 @@ namespace E2Explorer
       if (xmlDocument == null)
         return false;
 
+      // A page that is not a user's (a User object reused for another request) leaves them at 0.
+      level = experience = writeUpCount = 0;
+      lastSeen = DateTime.MinValue;
       XmlNode nodeNode = xmlDocument.DocumentElement;
       NodeId = DataFormatter.ConvertToInt32(nodeNode.Attributes["node_id"].Value);
       CreateTime = DataFormatter.ConvertToDateTime(nodeNode.Attributes["createtime"].Value);
