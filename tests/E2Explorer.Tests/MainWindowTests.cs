@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Windows.Forms;
 using Xunit;
@@ -77,6 +78,43 @@ namespace E2Explorer.Tests
       ((Button)TestEnvironment.Find(form, "cmdSearch")).PerformClick();
       Assert.Contains("op=load&amp;node_id=3020", Page(form));
       form.Close();
+    }
+
+    [Fact]
+    public void MenusOpenTheirWindows()
+    {
+      FormMain form = LoggedOnWindow(site, "alice", "secret");
+      MenuStrip menu = (MenuStrip)TestEnvironment.Find(form, "menuMain");
+      ToolStripMenuItem tools = (ToolStripMenuItem)menu.Items["menuTools"];
+      tools.DropDownItems["menuChatterbox"].PerformClick();
+      tools.DropDownItems["menuTrackedNodes"].PerformClick();
+      TestEnvironment.Answer(box =>
+      {
+        TestEnvironment.Find(box, "txtText").Text = "bob";
+        TestEnvironment.Click("OK")(box);
+      });
+      tools.DropDownItems["menuUserSearch"].PerformClick();
+      tools.DropDownItems["menuSubmitCools"].PerformClick();
+      foreach (Type type in new Type[] { typeof(FormChatterbox), typeof(FormTrackedNodes), typeof(FormUserSearch), typeof(FormCoolCacheSubmitter) })
+        Assert.True(OpenFormTypes().Contains(type), type.Name);
+
+      NodeHeavenTicker heaven = (NodeHeavenTicker)form.Client.Tickers[Ticker.TickerType.NodeHeaven];
+      TestEnvironment.WaitFor(() => heaven.NodeAngels.Count > 0);
+      tools.DropDownItems["menuNodeHeaven"].PerformClick();
+      Assert.Contains("Old Thoughts", Page(form));
+
+      ToolStripMenuItem folders = (ToolStripMenuItem)menu.Items["menuFavorites"];
+      ToolStripMenuItem folder = (ToolStripMenuItem)folders.DropDownItems["Uncategorized"];
+      folder.DropDownItems[folder.DropDownItems.Count - 1].PerformClick();
+      Assert.Null(folders.DropDownItems["Uncategorized"]);
+      form.Close();
+    }
+
+    private static ArrayList OpenFormTypes()
+    {
+      ArrayList types = new ArrayList();
+      foreach (Form open in Application.OpenForms) types.Add(open.GetType());
+      return types;
     }
 
     [Fact]

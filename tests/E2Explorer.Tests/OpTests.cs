@@ -152,6 +152,11 @@ namespace E2Explorer.Tests
       Op("clearmsg&id=" + chatterbox.Messages[0].MessageId);
       Assert.Equal(count - 1, chatterbox.Messages.Count);
 
+      CoolNodesTicker coolNodes = (CoolNodesTicker)client.Tickers[Ticker.TickerType.CoolNodes];
+      DateTime lastUpdate = coolNodes.LastUpdate;
+      Op("refresh&ticker=coolnodes");
+      TestEnvironment.WaitFor(() => coolNodes.LastUpdate > lastUpdate);
+
       TestEnvironment.Answer(TestEnvironment.Click("Yes"));
       Op("nodestatistics");
       Assert.Equal(E2Client.NodeStatisticsParticipation.FullParticipation, client.Configurations.NodeStatisticsParticipation);
@@ -160,7 +165,9 @@ namespace E2Explorer.Tests
       Op("usevotes");
       Op("usecools");
       Op("nodetracker");
-      Assert.True(IsOpen(typeof(FormCoolCacheSubmitter)) && IsOpen(typeof(FormUserSearch)));
+      Op("load&title=Lighthouse");
+      Op("softlink&node_id=3010");
+      Assert.True(IsOpen(typeof(FormCoolCacheSubmitter)) && IsOpen(typeof(FormUserSearch)) && IsOpen(typeof(FormSoftLinker)));
     }
   }
 }
