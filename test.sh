@@ -4,4 +4,4 @@
 cd "$(dirname "$0")" || exit 1
 sh stubs/odbc/build.sh || exit 1
 export ODBCSYSINI="$PWD/stubs/odbc" MONO_IOMAP=all
-exec timeout 1800 xvfb-run -a dotnet test tests/E2Explorer.Tests
+exec timeout 900 xvfb-run -a dotnet test tests/E2Explorer.Tests --logger "console;verbosity=normal"

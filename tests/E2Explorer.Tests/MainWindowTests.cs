@@ -16,6 +16,7 @@ namespace E2Explorer.Tests
 
     public void Dispose()
     {
+      TestEnvironment.CloseWindows();
       site.Dispose();
     }
 
@@ -103,6 +104,8 @@ namespace E2Explorer.Tests
       tools.DropDownItems["menuNodeHeaven"].PerformClick();
       Assert.Contains("Old Thoughts", Page(form));
 
+      form.Client.UserInterface.Navigate(new Uri(E2Client.BlankDocumentHtmlPath + "?op=load&title=Lighthouse"));
+      form.Client.UserInterface.Navigate(new Uri(E2Client.BlankDocumentHtmlPath + "?op=favorite&node_id=3010"));
       ToolStripMenuItem folders = (ToolStripMenuItem)menu.Items["menuFavorites"];
       ToolStripMenuItem folder = (ToolStripMenuItem)folders.DropDownItems["Uncategorized"];
       folder.DropDownItems[folder.DropDownItems.Count - 1].PerformClick();

@@ -23,7 +23,7 @@ namespace E2Explorer.Tests
 
     public void Dispose()
     {
-      form.Close();
+      TestEnvironment.CloseWindows();
       site.Dispose();
     }
 

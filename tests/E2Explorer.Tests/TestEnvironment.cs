@@ -23,7 +23,7 @@ namespace E2Explorer.Tests
 
     static string FindRepositoryRoot()
     {
-      string dir = AppDomain.CurrentDomain.BaseDirectory;
+      string dir = Path.GetDirectoryName(typeof(TestEnvironment).Assembly.Location);
       while (!Directory.Exists(Path.Combine(dir, "stubs"))) dir = Path.GetDirectoryName(dir);
       return dir;
     }
@@ -135,6 +135,14 @@ namespace E2Explorer.Tests
         if (found != null) return found;
       }
       return null;
+    }
+
+    /// <summary>
+    /// Closes the windows a test left open, the main window's own with it.
+    /// </summary>
+    public static void CloseWindows()
+    {
+      foreach (Form form in new ArrayList(Application.OpenForms)) form.Close();
     }
 
     public static void WaitFor(Func<bool> condition)

@@ -32,7 +32,8 @@ namespace E2Explorer.Tests
         E2Client client = TestEnvironment.NewClient(site);
         Fetch(client.Tickers[type]);
 
-        Assert.Contains(expectedHtml, File.ReadAllText(client.CacheDirectory + nodeletId + ".dat"));
+        // The ticker's own refresher may be rewriting the file at the same moment.
+        TestEnvironment.WaitFor(() => File.ReadAllText(client.CacheDirectory + nodeletId + ".dat").Contains(expectedHtml));
         Assert.Contains("id=\"" + nodeletId + "\"", client.Tickers[type].GetHtml());
         Assert.Contains(expectedHtml, client.Tickers[type].GetHtml());
       }

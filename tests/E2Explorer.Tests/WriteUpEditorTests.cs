@@ -19,6 +19,7 @@ namespace E2Explorer.Tests
 
     public void Dispose()
     {
+      TestEnvironment.CloseWindows();
       site.Dispose();
     }
 
