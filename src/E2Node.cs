@@ -446,7 +446,7 @@ namespace E2Explorer
             output.Append("        <li><a class=\"Friend\" href=\"#author_" + authorTitle +
                           "\" title=\"Jump to the writeup by " + authorTitle + "\">" + authorTitle +
                           "</a></li>\r\n");
-          else if (Client.Configurations.Foes.Contains(temp.Author))
+          else if (Client.Configurations.Foes.Contains(temp.Author.Title))
             output.Append("        <li><a class=\"Foe\" href=\"#author_" + authorTitle +
                           "\" title=\"Jump to the writeup by " + authorTitle + "\">" + authorTitle +
                           "</a></li>\r\n");

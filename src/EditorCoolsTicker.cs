@@ -353,12 +353,12 @@ namespace E2Explorer
 
 				foreach ( E2Link node in e2links )
 				{
-					// The friends list decides the CSS class. Titles are HTML-encoded; node ids
-					// are integers.
+					// The friends and foes lists decide the CSS class. Titles are HTML-encoded;
+					// node ids are integers.
 					if (client.Configurations.Friends.Contains( node.Title ) )
 						builder.Append(
 							"    <li><a class=\"Friend\" href=\"" +E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + node.NodeId + "\">" + HttpUtility.HtmlEncode( node.Title ) + "</a></li>\r\n" );
-					else if (client.Configurations.Friends.Contains( node.Title ) )
+					else if (client.Configurations.Foes.Contains( node.Title ) )
 						builder.Append(
 							"    <li><a class=\"Foe\" href=\"" +E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + node.NodeId + "\">" + HttpUtility.HtmlEncode( node.Title ) + "</a></li>\r\n" );
 					else

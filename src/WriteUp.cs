@@ -810,9 +810,9 @@ namespace E2Explorer
 				"        <h2 class=\"SubNodeTitle\">\r\n" +
 				"          <a name=\"author_" + HttpUtility.HtmlAttributeEncode(this.Author.Title) + "\" id=\"author_" + HttpUtility.HtmlAttributeEncode(this.Author.Title) + "\" class=\"NodeIdLink\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.NodeId + "\" title=\"" + HttpUtility.UrlEncode(this.Title) + "\">" + HttpUtility.HtmlEncode(this.WriteUpType) + "</a>\r\n");
 
-			if (client.Configurations.Friends.Contains(this.author))
+			if (client.Configurations.Friends.Contains(this.author.Title))
 				writeUpHtml.Append("          by <a class=\"Friend\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.Author.NodeId + "\" title=\"" + HttpUtility.UrlEncode(this.Author.Title) + "\">" + HttpUtility.HtmlEncode(this.Author.Title) + "</a>\r\n");
-			else if (client.Configurations.Foes.Contains(this.author))
+			else if (client.Configurations.Foes.Contains(this.author.Title))
 				writeUpHtml.Append("          by <a class=\"Foe\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.Author.NodeId + "\" title=\"" + HttpUtility.UrlEncode(this.Author.Title) + "\">" + HttpUtility.HtmlEncode(this.Author.Title) + "</a>\r\n");
 			else
 				writeUpHtml.Append("          by <a class=\"NodeIdLink\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.Author.NodeId + "\" title=\"" + HttpUtility.UrlEncode(this.Author.Title) + "\">" + HttpUtility.HtmlEncode(this.Author.Title) + "</a>\r\n");

@@ -111,12 +111,17 @@ namespace E2Explorer.Tests
       Op("friend&value=True&author_id=2002&author=bob");
       Assert.Contains("bob", client.Database.GetFriends().ToArray());
       Assert.Contains("bob", client.Configurations.Friends.ToArray());
+      Op("load&title=Lighthouse");
+      Assert.Contains("by <a class=\"Friend\" href=\"myapp:///blank.htm?op=load&amp;node_id=2002\"", MainWindowTests.Page(form));
 
       TestEnvironment.Answer(TestEnvironment.Click("cmdOk"));
       Op("friend&value=False&author_id=2002&author=bob");
       Assert.Contains("bob", client.Database.GetFoes().ToArray());
       Assert.DoesNotContain("bob", client.Database.GetFriends().ToArray());
       Assert.DoesNotContain("bob", client.Configurations.Friends.ToArray());
+      Op("load&title=Lighthouse");
+      Assert.Contains("<a class=\"Foe\" href=\"#author_bob\"", MainWindowTests.Page(form));
+      Assert.Contains("by <a class=\"Foe\" href=\"myapp:///blank.htm?op=load&amp;node_id=2002\"", MainWindowTests.Page(form));
     }
 
     [Fact]
