@@ -16,7 +16,7 @@ namespace E2Explorer.Tests
 
     public void Dispose()
     {
-      TestEnvironment.CloseWindows();
+      TestEnvironment.HideWindows();
       site.Dispose();
     }
 
@@ -78,7 +78,6 @@ namespace E2Explorer.Tests
       TestEnvironment.Find(form, "txtTitle").Text = "fog";
       ((Button)TestEnvironment.Find(form, "cmdSearch")).PerformClick();
       Assert.Contains("op=load&amp;node_id=3020", Page(form));
-      form.Close();
     }
 
     [Fact]
@@ -110,7 +109,6 @@ namespace E2Explorer.Tests
       ToolStripMenuItem folder = (ToolStripMenuItem)folders.DropDownItems["Uncategorized"];
       folder.DropDownItems[folder.DropDownItems.Count - 1].PerformClick();
       Assert.Null(folders.DropDownItems["Uncategorized"]);
-      form.Close();
     }
 
     private static ArrayList OpenFormTypes()
@@ -142,7 +140,6 @@ namespace E2Explorer.Tests
         LogOnAs(site, "alice", "secret"), TestEnvironment.Click("Yes"));
       Assert.Equal(E2Client.AuthenticationStatus.LoggedOnLocally, form.Client.LogOnStatus);
       Assert.Contains("Welcome, alice", Page(form));
-      form.Close();
     }
   }
 }

@@ -23,7 +23,7 @@ namespace E2Explorer.Tests
 
     public void Dispose()
     {
-      TestEnvironment.CloseWindows();
+      TestEnvironment.HideWindows();
       site.Dispose();
     }
 

@@ -138,11 +138,12 @@ namespace E2Explorer.Tests
     }
 
     /// <summary>
-    /// Closes the windows a test left open, the main window's own with it.
+    /// Hides the windows a test left open. They are not closed: their loader threads still call
+    /// into them, and under Mono a call into a closed window calls itself until the stack overflows.
     /// </summary>
-    public static void CloseWindows()
+    public static void HideWindows()
     {
-      foreach (Form form in new ArrayList(Application.OpenForms)) form.Close();
+      foreach (Form form in new ArrayList(Application.OpenForms)) form.Hide();
     }
 
     public static void WaitFor(Func<bool> condition)

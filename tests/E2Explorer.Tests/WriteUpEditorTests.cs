@@ -19,7 +19,7 @@ namespace E2Explorer.Tests
 
     public void Dispose()
     {
-      TestEnvironment.CloseWindows();
+      TestEnvironment.HideWindows();
       site.Dispose();
     }
 
@@ -39,6 +39,8 @@ namespace E2Explorer.Tests
       TestEnvironment.Find(editor, "txtDocText").Text = "Boats sleep here.";
       ((ComboBox)TestEnvironment.Find(editor, "lstWriteUpType")).SelectedItem = WriteUp.WriteUpTypes.Place;
       TestEnvironment.Click("cmdSubmit")(editor);
+      TestEnvironment.Click("cmdSave")(editor);
+      Assert.Equal("Boats sleep here.", System.IO.File.ReadAllText(client.SavedDocumentsDirectory + "Harbor.txt"));
       string harbor = site.Get("?node=Harbor");
       Assert.Contains("Boats sleep here.", harbor);
       Assert.Contains("<writeuptype>place</writeuptype>", harbor);
