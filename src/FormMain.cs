@@ -173,6 +173,8 @@ namespace E2Explorer
             if (!sd.ContainsKey("op")) return;
             int nodeId = DataFormatter.ConvertToInt32(sd["node_id"]);
             WriteUp writeUp = currentNode is E2Node ? ((E2Node)currentNode).GetWriteUpById(nodeId) : null;
+            // A writeup's own button acts on that writeup alone, a node's on the node shown.
+            Node target = writeUp != null && writeUp.NodeId != currentNode.NodeId ? writeUp.ConvertToNode() : currentNode;
 
             switch (sd["op"].ToLower(E2Client.CultureInfo))
             {
@@ -198,12 +200,11 @@ namespace E2Explorer
                         friend.ShowDialog(this);
                     break;
                 case "save":
-                    if (currentNode != null)
-                        currentNode.SaveToDisk(client.SavedDocumentsDirectory + DataFormatter.GetValidFileName(currentNode.Title) + ".xml", true);
+                    if (target != null)
+                        target.SaveToDisk(client.SavedDocumentsDirectory + DataFormatter.GetValidFileName(target.Title) + ".xml", true);
                     break;
                 case "track":
-                    if (writeUp != null && writeUp.NodeId != currentNode.NodeId) writeUp.ConvertToNode().Track();
-                    else if (currentNode != null) currentNode.Track();
+                    if (target != null) target.Track();
                     break;
                 case "softlink":
                     if (currentNode != null) new FormSoftLinker(client, currentNode, nodeId).Show(this);
@@ -213,8 +214,7 @@ namespace E2Explorer
                     else if (currentNode != null) currentNode.Bookmark(nodeId);
                     break;
                 case "favorite":
-                    if (writeUp != null && writeUp.NodeId != currentNode.NodeId) writeUp.ConvertToNode().AddToFavorites(string.Empty);
-                    else if (currentNode != null) currentNode.AddToFavorites(string.Empty);
+                    if (target != null) target.AddToFavorites(string.Empty);
                     BuildFavoritesMenu();
                     break;
                 case "vote":
