@@ -207,7 +207,7 @@ namespace E2Explorer
                     if (target != null) target.Track();
                     break;
                 case "softlink":
-                    if (currentNode != null) new FormSoftLinker(client, currentNode, nodeId).Show(this);
+                    if (currentNode != null) ShowOwned(new FormSoftLinker(client, currentNode, nodeId));
                     break;
                 case "bookmark":
                     if (writeUp != null) writeUp.Bookmark();
@@ -229,10 +229,10 @@ namespace E2Explorer
                     LoadNode(currentNode.NodeId, null);
                     break;
                 case "usevotes":
-                    new FormVoteCacheSubmitter(client).Show(this);
+                    ShowOwned(new FormVoteCacheSubmitter(client));
                     break;
                 case "usecools":
-                    new FormCoolCacheSubmitter(client).Show(this);
+                    ShowOwned(new FormCoolCacheSubmitter(client));
                     break;
                 case "clearmsg":
                     ((UniversalMessageTicker)client.Tickers[Ticker.TickerType.Chatterbox]).ClearMessage(DataFormatter.ConvertToInt32(sd["id"]));
@@ -254,7 +254,7 @@ namespace E2Explorer
                         client.Configurations.NodeStatisticsParticipation = E2Client.NodeStatisticsParticipation.DoNotParticipate;
                     break;
                 case "nodetracker":
-                    new FormUserSearch(client, client.User.UserName).Show(this);
+                    ShowOwned(new FormUserSearch(client, client.User.UserName));
                     break;
                 case "open":
                     Open();
@@ -299,7 +299,7 @@ namespace E2Explorer
                 ((UniversalMessageTicker)client.Tickers[Ticker.TickerType.Chatterbox]).ParameterForNode = "0";
             }
             else if (currentNode is E2Node)
-                new FormWriteUpEditor(client, (E2Node)currentNode).Show(this);
+                ShowOwned(new FormWriteUpEditor(client, (E2Node)currentNode));
         }
 
         /// <summary>
@@ -381,20 +381,31 @@ namespace E2Explorer
             Close();
         }
 
+        /// <summary>
+        /// Shows a window owned by this one. Its handle is made before it is shown: under Mono a
+        /// window shown without one runs its Load before it knows its own thread, and a loader
+        /// thread started there then takes each of its Invoke calls for its own, for ever.
+        /// </summary>
+        private void ShowOwned(Form form)
+        {
+            IntPtr handle = form.Handle;
+            form.Show(this);
+        }
+
         private void menuChatterbox_Click(object sender, EventArgs e)
         {
-            new FormChatterbox(client).Show(this);
+            ShowOwned(new FormChatterbox(client));
         }
 
         private void menuUserSearch_Click(object sender, EventArgs e)
         {
             string userName = AskForText("User Search", "Search the writeups of user:");
-            if (!string.IsNullOrEmpty(userName)) new FormUserSearch(client, userName).Show(this);
+            if (!string.IsNullOrEmpty(userName)) ShowOwned(new FormUserSearch(client, userName));
         }
 
         private void menuTrackedNodes_Click(object sender, EventArgs e)
         {
-            new FormTrackedNodes(client).Show(this);
+            ShowOwned(new FormTrackedNodes(client));
         }
 
         private void menuNodeHeaven_Click(object sender, EventArgs e)
@@ -406,12 +417,12 @@ namespace E2Explorer
 
         private void menuSubmitVotes_Click(object sender, EventArgs e)
         {
-            new FormVoteCacheSubmitter(client).Show(this);
+            ShowOwned(new FormVoteCacheSubmitter(client));
         }
 
         private void menuSubmitCools_Click(object sender, EventArgs e)
         {
-            new FormCoolCacheSubmitter(client).Show(this);
+            ShowOwned(new FormCoolCacheSubmitter(client));
         }
 
         private void formMain_FormClosing(object sender, FormClosingEventArgs e)

@@ -66,8 +66,8 @@ SQLRETURN SQL_API SQLDriverConnect(SQLHDBC hdbc, SQLHWND hwnd, SQLCHAR *in, SQLS
 		SQLSMALLINT *, SQLUSMALLINT) = real_function("SQLDriverConnect");
 	char *source = copy_text(in, in_length);
 	char *result = calloc(strlen(source) + 16, 1);
-	char *pair;
-	for (pair = strtok(source, ";"); pair; pair = strtok(NULL, ";")) {
+	char *pair, *next;
+	for (pair = strtok_r(source, ";", &next); pair; pair = strtok_r(NULL, ";", &next)) {
 		if (strncasecmp(pair, "Dbq=", 4) == 0) {
 			char *c;
 			strcat(result, "Database=");

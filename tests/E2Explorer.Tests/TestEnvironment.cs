@@ -139,7 +139,7 @@ namespace E2Explorer.Tests
 
     /// <summary>
     /// Hides the windows a test left open. They are not closed: their loader threads still call
-    /// into them, and under Mono a call into a closed window calls itself until the stack overflows.
+    /// into them, and a call into a closed window throws on that thread and ends the test host.
     /// </summary>
     public static void HideWindows()
     {
