@@ -92,7 +92,7 @@ namespace SiteServer
 			{
 				case "e2node": return E2Node(n, me);
 				case "writeup": return Head(n, "writeup", TitleOf(n)) + Writeup(n, me) + "</node>";
-				case "user": return User(n);
+				case "user": return User(n, q);
 				case "superdoc": return n.Id == FindingsId ? Findings("") : Superdoc(n, n.Text);
 				case "usergroup":
 					return Head(n, "usergroup", n.Title) + El("description", n.Text) + "<weblog>" + Links(n.Weblog) + "</weblog>"
@@ -136,11 +136,15 @@ namespace SiteServer
 				+ "<author user_id=\"" + w.Author + "\">" + X(a == null ? "" : a.Title) + "</author>" + El("doctext", w.Text) + "</writeup>";
 		}
 
-		string User(SiteNode u)
+		/// <summary>
+		/// A user's node. Its bookmarks are listed only outside the client's display, which has no
+		/// field for them; tests read them there.
+		/// </summary>
+		string User(SiteNode u, Dictionary<string, string> q)
 		{
 			return Head(u, "user", u.Title) + El("experience", u.Experience.ToString()) + El("level", Level(u).ToString())
 				+ El("lasttime", D(u.LastSeen)) + El("numwriteups", WriteupsOf(u.Id).Count.ToString()) + El("doctext", u.Text)
-				+ "<bookmarks>" + Links(u.Bookmarks) + "</bookmarks></node>";
+				+ (q.ContainsKey("displaytype") ? "" : "<bookmarks>" + Links(u.Bookmarks) + "</bookmarks>") + "</node>";
 		}
 
 		string Superdoc(SiteNode n, string text)
