@@ -17,7 +17,7 @@
 #include <sql.h>
 #include <sqlext.h>
 
-#define SQLITE_DRIVER "/usr/lib/x86_64-linux-gnu/odbc/libsqlite3odbc.so"
+/* SQLITE_DRIVER, the path of Debian's libsqlite3odbc.so on this machine, comes from build.sh (-D). */
 
 static void *real_function(const char *name)
 {
