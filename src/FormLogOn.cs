@@ -151,7 +151,7 @@ namespace E2Explorer
                 // again.
                 DialogResult = DialogResult.Retry;
             }
-            else if (status == E2Client.AuthenticationStatus.LoggedOnLocally)
+            else if (status == E2Client.AuthenticationStatus.LoggedOnLocally || status == E2Client.AuthenticationStatus.GuestLoggedOnLocally)
             {
                 DialogResult tmp = MessageBox.Show("You have been logged in locally, but the client was not able to confirm your login information with " + lstServer.Text + ".  The client will be running with limited functionality.\n\nThis problem typically occurs because you are not connected to the internet, or you have recently changed your password on E2.  If you have recently changed your password, please log into the client with your new password for remote functionality.\n\nWould you like to continue with limited functionality?", "Unable to login", MessageBoxButtons.YesNo, MessageBoxIcon.Error);
                 if (tmp == DialogResult.No)
@@ -164,7 +164,7 @@ namespace E2Explorer
                     this.Close();
                 }
             }
-            else if (status == E2Client.AuthenticationStatus.LoggedOn)
+            else if (status == E2Client.AuthenticationStatus.LoggedOn || status == E2Client.AuthenticationStatus.GuestLoggedOn)
             {
                 // The welcome message and the friend entry happen only once, on the first
                 // confirmed remote log on of a new profile.

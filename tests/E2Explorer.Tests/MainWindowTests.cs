@@ -81,6 +81,15 @@ namespace E2Explorer.Tests
     }
 
     [Fact]
+    public void TheGuestLogsOnToTheHomePage()
+    {
+      TestEnvironment.NewWorkingDirectory(site);
+      FormMain form = Start(LogOnAs(site, "Guest User", ""));
+      Assert.Equal(E2Client.AuthenticationStatus.GuestLoggedOn, form.Client.LogOnStatus);
+      Assert.Contains("Welcome, Guest User", Page(form));
+    }
+
+    [Fact]
     public void MenusOpenTheirWindows()
     {
       FormMain form = LoggedOnWindow(site, "alice", "secret");
