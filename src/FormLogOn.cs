@@ -171,19 +171,19 @@ namespace E2Explorer
                 if (firstLogOn)
                 {
                     string extraInfo = "[" + lstUserName.Text + "] has logged into the [E2 Explorer] (v" + E2Client.Version + ") for the first time.";
-                    DialogResult tmp = MessageBox.Show("Congratulations!  Your new client account has been created and your credentials have been confirmed with " + lstServer.Text + ".\n\nWould you like to notify the creator of this application (exampleauthor) that you have decided to try it out?  Notifying the author simply sends the following private message\n\n\t/msg exampleauthor " + extraInfo + "\"\n\nNo private information is collected - it is simply a way to let the author know that the client is being used by the E2 community.\n\nClick \"Yes\" to /msg the author.", "Welcome!", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                    DialogResult tmp = MessageBox.Show("Congratulations!  Your new client account has been created and your credentials have been confirmed with " + lstServer.Text + ".\n\nWould you like to notify the creator of this application (" + E2Client.CreatorUserName + ") that you have decided to try it out?  Notifying the author simply sends the following private message\n\n\t/msg " + E2Client.CreatorUserName + " " + extraInfo + "\"\n\nNo private information is collected - it is simply a way to let the author know that the client is being used by the E2 community.\n\nClick \"Yes\" to /msg the author.", "Welcome!", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     if (tmp == DialogResult.Yes)
                     {
-                        UniversalMessageTicker.SendPrivateMsg(client, "exampleauthor", extraInfo);
+                        UniversalMessageTicker.SendPrivateMsg(client, E2Client.CreatorUserName, extraInfo);
                     }
                     
                     // add to friends
                     Node friend = NodeBase.CreateInstance(client);
-                    friend.Author.Title = "exampleauthor";
-                    friend.Author.NodeId = 1323377;
+                    friend.Author.Title = E2Client.CreatorUserName;
+                    friend.Author.NodeId = E2Client.CreatorNodeId;
                     friend.NodeId = friend.Author.NodeId;
                     friend.NodeType = "user";
-                    friend.Title = "exampleauthor";
+                    friend.Title = E2Client.CreatorUserName;
                     client.Database.InsertFriendOrFoe(friend, true);
                 }
 

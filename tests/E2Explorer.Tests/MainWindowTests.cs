@@ -81,6 +81,14 @@ namespace E2Explorer.Tests
     }
 
     [Fact]
+    public void AFirstLogOnThatAnswersYesAtWelcomeMessagesTheCreator()
+    {
+      TestEnvironment.NewWorkingDirectory(site);
+      Start(LogOnAs(site, "alice", "secret"), TestEnvironment.Click("Yes"), TestEnvironment.Click("Yes"));
+      Assert.Contains("[alice] has logged into the [E2 Explorer]", site.GetAs(E2Client.CreatorUserName, "sample", "?node_id=4002&for_node=me"));
+    }
+
+    [Fact]
     public void TheGuestLogsOnToTheHomePage()
     {
       TestEnvironment.NewWorkingDirectory(site);
