@@ -1250,6 +1250,8 @@ namespace E2Explorer
 				//make sure this node exists!
 				CachedNode node = this.GetNodeFromCache(nodeId, true);
 				int nodeCacheId = node.NodeCacheId;
+				// GetNodeFromCache returns -1 when it has only now inserted the row, so it is read again.
+				if (nodeCacheId == -1) nodeCacheId = this.GetNodeFromCache(nodeId, false).NodeCacheId;
 
 				if (nodeCacheId == -1) return -1;
 
@@ -1297,6 +1299,8 @@ namespace E2Explorer
 				//make sure this node exists!
 				CachedNode node = this.GetNodeFromCache(nodeId, true);
 				int nodeCacheId = node.NodeCacheId;
+				// GetNodeFromCache returns -1 when it has only now inserted the row, so it is read again.
+				if (nodeCacheId == -1) nodeCacheId = this.GetNodeFromCache(nodeId, false).NodeCacheId;
 
 				if (nodeCacheId == -1) return -1;
 

@@ -57,6 +57,13 @@ namespace E2Explorer.Tests
     }
 
     [Fact]
+    public void ACoolAndAVoteOnANodeNotYetCachedAreRecorded()
+    {
+      Assert.NotEqual(-1, client.Database.InsertCool(9201, false));
+      Assert.NotEqual(-1, client.Database.InsertVote(9202, 1, false, ""));
+    }
+
+    [Fact]
     public void QueriesWithTopGiveTheFirstRows()
     {
       client.Database.InsertSession(3, 1200, 2, 0);
