@@ -1143,23 +1143,23 @@ namespace E2Explorer
 			else if (value is float)
 			{
 				if (string.IsNullOrEmpty(configurationValueString))
-					sql = "INSERT INTO Configuration (UserId, Name, NumericValue) VALUES (" + userId + ", '" + name.Trim().Replace("'", "''") + "', " + DataFormatter.ConvertToSingle(value) + ")";
+					sql = "INSERT INTO Configuration (UserId, Name, NumericValue) VALUES (" + userId + ", '" + name.Trim().Replace("'", "''") + "', " + DataFormatter.ConvertToSingle(value).ToString(E2Client.CultureInfo) + ")";
 				else
-					sql = "UPDATE Configuration SET NumericValue=" + DataFormatter.ConvertToSingle(value) + " WHERE Name='" + name.Trim().Replace("'", "''") + "' AND UserId=" + userId;
+					sql = "UPDATE Configuration SET NumericValue=" + DataFormatter.ConvertToSingle(value).ToString(E2Client.CultureInfo) + " WHERE Name='" + name.Trim().Replace("'", "''") + "' AND UserId=" + userId;
 			}
 			else if (value is double)
 			{
 				if (string.IsNullOrEmpty(configurationValueString))
-					sql = "INSERT INTO Configuration (UserId, Name, NumericValue) VALUES (" + userId + ", '" + name.Trim().Replace("'", "''") + "', " + DataFormatter.ConvertToDouble(value) + ")";
+					sql = "INSERT INTO Configuration (UserId, Name, NumericValue) VALUES (" + userId + ", '" + name.Trim().Replace("'", "''") + "', " + DataFormatter.ConvertToDouble(value).ToString(E2Client.CultureInfo) + ")";
 				else
-					sql = "UPDATE Configuration SET NumericValue=" + DataFormatter.ConvertToDouble(value) + " WHERE Name='" + name.Trim().Replace("'", "''") + "' AND UserId=" + userId;
+					sql = "UPDATE Configuration SET NumericValue=" + DataFormatter.ConvertToDouble(value).ToString(E2Client.CultureInfo) + " WHERE Name='" + name.Trim().Replace("'", "''") + "' AND UserId=" + userId;
 			}
 			else if (value is decimal)
 			{
 				if (string.IsNullOrEmpty(configurationValueString))
-					sql = "INSERT INTO Configuration (UserId, Name, NumericValue) VALUES (" + userId + ", '" + name.Trim().Replace("'", "''") + "', " + DataFormatter.ConvertToDecimal(value) + ")";
+					sql = "INSERT INTO Configuration (UserId, Name, NumericValue) VALUES (" + userId + ", '" + name.Trim().Replace("'", "''") + "', " + DataFormatter.ConvertToDecimal(value).ToString(E2Client.CultureInfo) + ")";
 				else
-					sql = "UPDATE Configuration SET NumericValue=" + DataFormatter.ConvertToDecimal(value) + " WHERE Name='" + name.Trim().Replace("'", "''") + "' AND UserId=" + userId;
+					sql = "UPDATE Configuration SET NumericValue=" + DataFormatter.ConvertToDecimal(value).ToString(E2Client.CultureInfo) + " WHERE Name='" + name.Trim().Replace("'", "''") + "' AND UserId=" + userId;
 			}
 			else if (value is string)
 			{
@@ -1600,13 +1600,14 @@ namespace E2Explorer
 			{
 				if (this.client.Configurations.NodeStatisticsParticipation == E2Client.NodeStatisticsParticipation.FullParticipation || this.client.Configurations.NodeStatisticsParticipation == E2Client.NodeStatisticsParticipation.FullParticipationPlusCrawl)
 				{
-					// Access date literals are delimited by '#'.
-					sql = "UPDATE NodeCache SET DateSubmitted=#" + cutoffDate.ToString().Replace("'", "''") + "# WHERE (DateModified>DateSubmitted OR DateSubmitted IS NULL)";
+					// Access date literals are delimited by '#' and read in US order, so they are
+					// written in the invariant culture.
+					sql = "UPDATE NodeCache SET DateSubmitted=#" + cutoffDate.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace("'", "''") + "# WHERE (DateModified>DateSubmitted OR DateSubmitted IS NULL)";
 				}
 				else if (this.client.Configurations.NodeStatisticsParticipation == E2Client.NodeStatisticsParticipation.MinimalParticipation)
 				{
 					//only submit nodes that have at least 1 upvote or 1 downvote
-					sql = "UPDATE NodeCache SET DateSubmitted=#" + cutoffDate.ToString().Replace("'", "''") + "# WHERE (DateModified>DateSubmitted OR DateSubmitted IS NULL) AND (Upvotes>0 OR Downvotes>0)";
+					sql = "UPDATE NodeCache SET DateSubmitted=#" + cutoffDate.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace("'", "''") + "# WHERE (DateModified>DateSubmitted OR DateSubmitted IS NULL) AND (Upvotes>0 OR Downvotes>0)";
 				}
 
 				this.ExecuteNonQuery(sql);
@@ -1953,7 +1954,7 @@ namespace E2Explorer
 			if (count < 1) count = 1;
 
 			//we want to query for 25 or 100 nodes at a time, starting from the bottom! All nodes that have empty Title or NodeType or ParentNodeId/AuthorId fields
-			DataSet ds = this.ExecuteQuery("SELECT TOP " + count + " NodeCache.NodeCacheId,NodeCache.NodeId,NodeCache.AuthorId,NodeCache.Cools,NodeCache.CreateTime,NodeCache.DownVotes,NodeCache.Experience,NodeCache.LastSeen,NodeCache.NodeType,NodeCache.ParentNodeId,NodeCache.Reputation,NodeCache.Title,NodeCache.Upvotes,NodeCache.UserLevel,NodeCache.WriteUpCount,NodeCache.DateModified,NodeCache.IsDeleted FROM NodeCache WHERE (Title='' OR NodeType='' OR ParentNodeId<0 OR (DateModified<#" + DateTime.Now.AddMonths(-1) + "# AND (Upvotes>0 OR Downvotes>0) AND NodeType='e2node') OR AuthorId<=0 OR (NodeType='writeup' AND ParentNodeId=0)) AND NodeId>=" + startAt + " ORDER BY NodeId");
+			DataSet ds = this.ExecuteQuery("SELECT TOP " + count + " NodeCache.NodeCacheId,NodeCache.NodeId,NodeCache.AuthorId,NodeCache.Cools,NodeCache.CreateTime,NodeCache.DownVotes,NodeCache.Experience,NodeCache.LastSeen,NodeCache.NodeType,NodeCache.ParentNodeId,NodeCache.Reputation,NodeCache.Title,NodeCache.Upvotes,NodeCache.UserLevel,NodeCache.WriteUpCount,NodeCache.DateModified,NodeCache.IsDeleted FROM NodeCache WHERE (Title='' OR NodeType='' OR ParentNodeId<0 OR (DateModified<#" + DateTime.Now.AddMonths(-1).ToString(System.Globalization.CultureInfo.InvariantCulture) + "# AND (Upvotes>0 OR Downvotes>0) AND NodeType='e2node') OR AuthorId<=0 OR (NodeType='writeup' AND ParentNodeId=0)) AND NodeId>=" + startAt + " ORDER BY NodeId");
 			return this.GetCachedNodesFromDataSet(ds);
 		}
 

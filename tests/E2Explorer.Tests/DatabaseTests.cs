@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Globalization;
 using System.Net;
+using System.Threading;
 using Xunit;
 
 namespace E2Explorer.Tests
@@ -40,6 +42,22 @@ namespace E2Explorer.Tests
       Assert.Equal(30, loaded.NotificationDuration);
       Assert.Equal(12, loaded.ScratchpadFont.Size);
       Assert.Equal("plain", loaded.Skin);
+    }
+
+    [Fact]
+    public void AFractionalSettingIsSavedWhereTheCultureWritesADecimalComma()
+    {
+      CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+      try
+      {
+        client.Configurations.ScratchpadFont = new Font("Courier New", 10.5f);
+      }
+      finally
+      {
+        Thread.CurrentThread.CurrentCulture = culture;
+      }
+      Assert.Equal(10.5f, new Configurations(client.User.UserId, client).ScratchpadFont.Size);
     }
 
     [Fact]
