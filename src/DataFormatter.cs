@@ -46,6 +46,9 @@ namespace E2Explorer
 			{
 				result = Convert.ToBoolean(value, E2Client.CultureInfo);
 			}
+			catch (System.FormatException)
+			{
+			}
 			catch (System.InvalidCastException)
 			{
 			}
@@ -586,6 +589,9 @@ namespace E2Explorer
 			value = value.Replace("?", @"\?");
 			value = value.Replace("$", @"\$");
 			value = value.Replace("^", @"\^");
+			value = value.Replace("|", @"\|");
+			value = value.Replace("{", @"\{");
+			value = value.Replace("}", @"\}");
 
 			return value;
 		} // End MakeRegexSafe
@@ -737,7 +743,8 @@ namespace E2Explorer
 			PasswordDeriveBytes derive = new PasswordDeriveBytes(decryptionKey, DataFormatter.ConvertStringToByteArray(decryptionKey, 0));
 
 			byte[] decrypted = Decrypt(cipherBytes, derive.GetBytes(32), derive.GetBytes(16));
-			return Encoding.Unicode.GetString(decrypted);
+			// The zero padding of the last block comes back as trailing null characters.
+			return Encoding.Unicode.GetString(decrypted).TrimEnd('\0');
 		} // End Decrypt
 
 		/// <summary>

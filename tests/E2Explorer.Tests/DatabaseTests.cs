@@ -61,6 +61,12 @@ namespace E2Explorer.Tests
     }
 
     [Fact]
+    public void ARememberedPasswordReadsBackAsTyped()
+    {
+      Assert.Equal("secret", client.Database.GetPassword("alice"));
+    }
+
+    [Fact]
     public void ACachedNodeIsUpdatedInPlace()
     {
       CachedNode node = new CachedNode();

@@ -62,6 +62,15 @@ namespace E2Explorer.Tests
       Assert.Contains(expectedHtml, node.GetHtml());
     }
 
+    /// <summary>
+    /// A fetched link is turned back into its [link] form, also when its text holds a pipe.
+    /// </summary>
+    [Fact]
+    public void AFetchedLinkWithAPipeInItsTextTurnsBackIntoOneLink()
+    {
+      Assert.Equal("[Black|White]", DataFormatter.UnparseLinks(client, "<a href=\"/index.pl?node=Black%7CWhite\">Black|White</a>"));
+    }
+
     [Fact]
     public void UserPageGivesTheFiguresTheCacheKeepsAndItsToolbar()
     {
