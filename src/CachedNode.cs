@@ -164,15 +164,16 @@ namespace E2Explorer {
         public DateTime DateModified { get { return this.dateModified; } set { this.dateModified = value; } }
         public DateTime LastSeen { get { return this.lastSeen; } set { this.lastSeen = value; } }
         /// <summary>
-        /// Equality depends only on NodeId. An object that is not a CachedNode throws
-        /// InvalidCastException instead of returning false.
+        /// Equality and the hash code depend only on NodeId. An object that is not a CachedNode
+        /// is not equal.
         /// </summary>
         public override bool Equals(object obj) {
             if (obj == null) return false;
+            if (!(obj is CachedNode)) return false;
             if (this.NodeId == ((CachedNode) obj).NodeId) return true;
             return false;
         }
-        public override int GetHashCode() { return base.GetHashCode(); ; }
+        public override int GetHashCode() { return this.NodeId.GetHashCode(); }
     }
     public class CachedNodeCoolReceived : CachedNode {
         private E2Client client;

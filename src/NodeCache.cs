@@ -120,9 +120,11 @@ namespace E2Explorer
 			if (client.Configurations != null)
 				cacheSize = client.Configurations.NodeCacheSize;
 
-	          // Runs outside the lock.
-	          while (inMemory.Count > cacheSize)
-				inMemory.RemoveAt(0);
+			lock (inMemory)
+			{
+				while (inMemory.Count > cacheSize)
+					inMemory.RemoveAt(0);
+			}
 
 			if (!onlySaveNodesWithRep || node.UpVotes != 0 || node.DownVotes != 0 ||
 				node.Reputation != 0 || node.Experience != 0)
