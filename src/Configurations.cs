@@ -218,7 +218,7 @@ namespace E2Explorer
         else
           nodeStatisticsDownloadInterval = value;
 
-        client.Database.InsertConfiguration( "NodeStatisticsDownloadInterval", value,
+        client.Database.InsertConfiguration( "NodeStatisticsDownloadInterval", nodeStatisticsDownloadInterval,
                                              client.User.UserId );
       }
     }

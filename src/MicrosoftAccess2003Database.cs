@@ -612,6 +612,7 @@ namespace E2Explorer
 		public int InsertFavoriteFolder(string folderName)
 		{
 			if (folderName == null) folderName = string.Empty;
+			folderName = folderName.Trim();
 			int favoriteFolderId = -1;
 
 			// "favorites" (any case, trimmed) is stored as the empty name. The empty name is
@@ -628,8 +629,7 @@ namespace E2Explorer
 				}
 				else
 				{
-					// The insert stores the trimmed name, but the read-back uses the untrimmed
-					// one, so a name with outer spaces finds no id and returns -1.
+					// The name was trimmed above, so the read-back finds the row just inserted.
 					this.ExecuteNonQuery("INSERT INTO FavoriteFolder (UserId, Name) VALUES (" + this.client.User.UserId + ", '" + folderName.Replace("'", "''").Trim() + "')");
 					ds = this.ExecuteQuery("SELECT FavoriteFolderId FROM FavoriteFolder WHERE UserId=" + this.client.User.UserId + " AND Name='" + folderName.Replace("'", "''") + "'");
 					if (ds.Tables[0].Rows.Count > 0) favoriteFolderId = Convert.ToInt32(ds.Tables[0].Rows[0]["FavoriteFolderId"]);
