@@ -373,7 +373,7 @@ namespace E2Explorer
       {
         if ( value != null )
         {
-          if ( System.IO.Directory.Exists( client.SkinsDirectory + skin ) )
+          if ( System.IO.Directory.Exists( client.SkinsDirectory + value ) )
           {
             skin = value;
             client.Database.InsertConfiguration( "Skin", value, client.User.UserId );

@@ -35,6 +35,7 @@ namespace E2Explorer.Tests
       client.Configurations.NotificationDuration = 30;
       client.Configurations.ScratchpadFont = new Font("Courier New", 12);
       Assert.Equal("default", client.Configurations.Skin);
+      System.IO.Directory.CreateDirectory(client.SkinsDirectory + "plain");
       client.Configurations.Skin = "plain";
 
       Configurations loaded = new Configurations(client.User.UserId, client);
