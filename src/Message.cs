@@ -244,7 +244,7 @@ namespace E2Explorer {
                 DataFormatter.PadString(this.MessageTime.Hour.ToString( E2Client.CultureInfo ), "0", 2) +
                 ":" +
                 DataFormatter.PadString(this.MessageTime.Minute.ToString( E2Client.CultureInfo ), "0", 2) +
-                "-" +
+                ":" +
                 DataFormatter.PadString(this.MessageTime.Second.ToString( E2Client.CultureInfo ), "0", 2) +
                 "\""
             );

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Net;
+using System.Xml;
 using Xunit;
 
 namespace E2Explorer.Tests
@@ -36,6 +37,27 @@ namespace E2Explorer.Tests
         TestEnvironment.WaitFor(() => File.ReadAllText(client.CacheDirectory + nodeletId + ".dat").Contains(expectedHtml));
         Assert.Contains("id=\"" + nodeletId + "\"", client.Tickers[type].GetHtml());
         Assert.Contains(expectedHtml, client.Tickers[type].GetHtml());
+      }
+    }
+
+    /// <summary>
+    /// A chatterbox message written back as XML (Message.GenerateContentFromProperties) reads back
+    /// with its time.
+    /// </summary>
+    [Fact]
+    public void ChatterboxMessageWrittenBackAsXmlKeepsItsTime()
+    {
+      using (SiteStandIn site = new SiteStandIn())
+      {
+        E2Client client = TestEnvironment.NewClient(site);
+        Message sent = new Message(client);
+        sent.MessageTime = new DateTime(2007, 11, 28, 13, 50, 30);
+        XmlDocument xml = new XmlDocument();
+        xml.LoadXml(sent.GenerateContentFromProperties());
+
+        Message read = new Message(client);
+        read.LoadFromXml(xml.DocumentElement);
+        Assert.Equal(sent.MessageTime, read.MessageTime);
       }
     }
 
