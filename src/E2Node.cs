@@ -367,8 +367,8 @@ namespace E2Explorer
 
       content.Append("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\" ?>\r\n" +
                      "<node node_id=\"" + NodeId +
-                     "\" createtime=\"" + CreateTime.Year + "-" + CreateTime.Month + "-" + CreateTime.Day + " " + CreateTime.Hour + ":" + CreateTime.Minute + ":" + CreateTime.Second +
-                     "\" type_nodetype=\"116\" xmlns=\"http://www.everything2.com\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"http://www.everything2.com/?node_id=1259759\">\r\n" +
+                     "\" createtime=\"" + CreateTime.ToString("s", E2Client.CultureInfo) +
+                     "\" type_nodetype=\"" + NodeTypeId + "\" xmlns=\"http://www.everything2.com\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"http://www.everything2.com/?node_id=1259759\">\r\n" +
                      "\t<type>" + HttpUtility.HtmlEncode(NodeType) +
                      "</type>\r\n" +
                      "\t<title>" + HttpUtility.HtmlEncode(Title) +

@@ -414,6 +414,7 @@ namespace E2Explorer
 			node.CreateTime = this.createTime;
 			node.NodeId = this.NodeId;
 			node.NodeType = "writeup";
+			node.NodeTypeId = this.nodeTypeId;
 			node.Title = this.parent.Title + " (" + this.writeUpType + ")";
     
 			node.WriteUps.Add(this);

@@ -63,6 +63,21 @@ namespace E2Explorer.Tests
       Assert.Empty(FindFavorite("Lighthouse"));
     }
 
+    /// <summary>
+    /// A writeup saved from its node's page (op=save with the writeup's id) reads back as the
+    /// writeup, with the type id and creation time the site gave it.
+    /// </summary>
+    [Fact]
+    public void ASavedWriteupReadsBackWithItsTypeAndTime()
+    {
+      Op("load&title=Lighthouse");
+      Op("save&node_id=3011");
+      E2Node saved = new E2Node(client);
+      Assert.True(saved.LoadFromXml(File.ReadAllText(client.SavedDocumentsDirectory + "Lighthouse (idea).xml")));
+      Assert.Equal(117, saved.NodeTypeId);
+      Assert.Equal(new DateTime(2006, 3, 18, 17, 46, 58), saved.CreateTime);
+    }
+
     private object[] FindFavorite(string title)
     {
       foreach (FavoriteFolder folder in new Favorites(client).Folders)
