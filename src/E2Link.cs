@@ -131,9 +131,9 @@ namespace E2Explorer
         /// <returns> An integer that represents this object's HashCode </returns>
         public override int GetHashCode()
         {
-            // The base hash is per instance, so links that are Equal can still hash differently in
-            // hash-based collections.
-            return base.GetHashCode();
+            // The node id alone: both Equals overloads require equal ids, while they compare the
+            // titles differently, so links that are Equal always hash the same.
+            return nodeId;
         }
 
         /// <summary>
