@@ -127,9 +127,8 @@ namespace E2Explorer
 
     public override HttpStatusCode RequestFromServer(string title, string nodeType, int lastNodeId)
     {
-      // The title goes into the query string unencoded, so characters such as & or # in it change
-      // the request.
-      string request = Client.User.Server + "?node=" + title + "&displaytype=" + ParameterDisplayType;
+      // The title is URL-encoded, so characters such as & or # in it stay part of the title.
+      string request = Client.User.Server + "?node=" + HttpUtility.UrlEncode(title) + "&displaytype=" + ParameterDisplayType;
 
       // A positive lastNodeId is sent as given; zero or negative falls back to the client's own
       // last node id, so the parameter is always present.
