@@ -179,6 +179,7 @@ namespace E2Explorer
             "\t\tobjXml = new XMLHttpRequest();\r\n" +
             "\t}\r\n" +
             "\tif (objXml != null)\r\n" +
+            "\tvar objXml = null;\r\n" +
             "\t{\r\n" +
             "\t\tvar datafile = nodelet + '.dat';\r\n" +
             "\t\tobjXml.open('GET', datafile, true);\r\n" +
@@ -286,7 +287,7 @@ namespace E2Explorer
             "\t\tif(dow==0&&curDate>1){\r\n" +
             "\t\t\thtml+='</tr><tr>';\r\n" +
             "\t\t}\r\n" +
-            "\t\tif(todayD==curDate){\r\n" +
+            "\t\tif(todayD==curDate&&m==now.getMonth()&&y==now.getFullYear()){\r\n" +
             "\t\t\thtml+='<td class=\"Today\">';\r\n" +
             "\t\t}else{\r\n" +
             "\t\t\thtml+='<td>';\r\n" +
