@@ -79,6 +79,7 @@ namespace E2Explorer
                 content = String.Empty;
 
             bool result = false;
+            StreamWriter sw = null;
 
             // The user is asked only when the file already exists and confirmOverwrite is set;
             // answering No leaves the file untouched and returns false.
@@ -91,9 +92,9 @@ namespace E2Explorer
 
             try
             {
-                // CreateText truncates an existing file. If Write throws, the writer is never
-                // closed.
-                StreamWriter sw = File.CreateText(path);
+                // CreateText truncates an existing file. If Write or Flush throws, the writer is
+                // closed in finally.
+                sw = File.CreateText(path);
                 sw.Write(content);
                 sw.Flush();
                 sw.Close();
@@ -134,6 +135,12 @@ namespace E2Explorer
             {
                 client.LogError("I/O error", 0, "", ioex);
             }
+            finally
+            {
+                // Closing flushes again, which fails the same way; that failure is already logged.
+                if (sw != null)
+                    try { sw.Close(); } catch (IOException) { }
+            }
             return result;
         }
 
@@ -172,6 +179,7 @@ namespace E2Explorer
             "\tRefreshEdCoolsNodelet();\r\n" +
             "}\r\n" +
             "function RefreshNodelet(nodelet) {\r\n" +
+            "\tvar objXml = null;\r\n" +
             "\tif (window.ActiveXObject) {\r\n" +
             "\t\tobjXml = new ActiveXObject('Microsoft.XMLHTTP');\r\n" +
             "\t}\r\n" +
@@ -179,7 +187,6 @@ namespace E2Explorer
             "\t\tobjXml = new XMLHttpRequest();\r\n" +
             "\t}\r\n" +
             "\tif (objXml != null)\r\n" +
-            "\tvar objXml = null;\r\n" +
             "\t{\r\n" +
             "\t\tvar datafile = nodelet + '.dat';\r\n" +
             "\t\tobjXml.open('GET', datafile, true);\r\n" +
