@@ -250,7 +250,7 @@ namespace E2Explorer
                       Client.Configurations.Skin +
                       "/track.gif\" alt=\"Track this Node\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Track</span></a></li>\r\n");
       else
-        output.Append("    <li class=\"NodeActiveToolbarButton\"><span title=\"You cannot Track this Node\"><img src=\"file://" +
+        output.Append("    <li class=\"NodeInactiveToolbarButton\"><span title=\"You cannot Track this Node\"><img src=\"file://" +
                       Client.SkinsDirectory.Replace("\\", "/") +
                       Client.Configurations.Skin +
                       "/track.gif\" alt=\"You cannot Track this Node\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Track</span></span></li>\r\n");
@@ -304,7 +304,7 @@ namespace E2Explorer
 
       if (Client.LogOnStatus == E2Client.AuthenticationStatus.LoggedOn)
         output.Append("    <li class=\"NodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath +
-                      "?op=msg&amp;author=" + HttpUtility.HtmlEncode(Author.Title) + "&amp;re=" + HttpUtility.HtmlEncode(Title) +
+                      "?op=msg&amp;author=" + HttpUtility.UrlEncode(Author.Title) + "&amp;re=" + HttpUtility.UrlEncode(Title) +
                       "\" title=\"Send " + HttpUtility.HtmlEncode(Author.Title) + " a /msg\"><img src=\"file://" +
                       Client.SkinsDirectory.Replace("\\", "/") +
                       Client.Configurations.Skin +
@@ -319,7 +319,7 @@ namespace E2Explorer
       if (Author.NodeId > 0)
         output.Append("    <li class=\"NodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath +
                       "?op=friend&amp;value=True&amp;author_id=" + Author.NodeId +
-                      "&amp;author=" + HttpUtility.HtmlEncode(Author.Title) +
+                      "&amp;author=" + HttpUtility.UrlEncode(Author.Title) +
                       "\" title=\"Add " + HttpUtility.HtmlEncode(Author.Title) +
                       " to your Friends List\"><img src=\"file://" +
                       Client.SkinsDirectory.Replace("\\", "/") +
@@ -338,7 +338,7 @@ namespace E2Explorer
       if (Author.NodeId > 0)
         output.Append("    <li class=\"NodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath +
                       "?op=friend&amp;value=False&amp;author_id=" + Author.NodeId +
-                      "&amp;author=" + HttpUtility.HtmlEncode(Author.Title) +
+                      "&amp;author=" + HttpUtility.UrlEncode(Author.Title) +
                       "\" title=\"Add " + HttpUtility.HtmlEncode(Author.Title) + " to your Foes List\"><img src=\"file://" +
                       Client.SkinsDirectory.Replace("\\", "/") +
                       Client.Configurations.Skin +

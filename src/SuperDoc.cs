@@ -54,7 +54,7 @@ namespace E2Explorer
       StringBuilder docXml = new StringBuilder();
       docXml.Append("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\" ?>\r\n" +
         "<node node_id=\"" + this.NodeId + "\" createtime=\"" + HttpUtility.HtmlAttributeEncode(this.CreateTime.ToString("s", E2Client.CultureInfo)) + "\" type_nodetype=\"" + this.NodeTypeId +
-          "\" xmlns=\"http://www.everything2.com\" xmlns:xsi=\"http://www.w3.org/2001/XmlSchema-instance\" xsi:schemaLocation=\"http://www.everything2.com/?node_id=1259759\">\r\n" +
+          "\" xmlns=\"http://www.everything2.com\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:schemaLocation=\"http://www.everything2.com/?node_id=1259759\">\r\n" +
         "\t<type>" + HttpUtility.HtmlEncode(this.NodeType) + "</type>\r\n" +
         "\t<title>" + HttpUtility.HtmlEncode(this.Title) + "</title>\r\n" +
         "\t<author user_id=\"" + this.Author.NodeId + "\">" + HttpUtility.HtmlEncode(this.Author.Title) + "</author>\r\n" +
@@ -153,7 +153,7 @@ namespace E2Explorer
       if (this.Client.LogOnStatus == E2Client.AuthenticationStatus.LoggedOn)
       {
         htmlText.Append("    <li class=\"NodeActiveToolbarButton\"><a href=\"" +
-          E2Client.BlankDocumentHtmlPath + "?op=msg&amp;author=" + HttpUtility.HtmlEncode(this.Author.Title) + "&amp;re=" + this.Title +
+          E2Client.BlankDocumentHtmlPath + "?op=msg&amp;author=" + HttpUtility.UrlEncode(this.Author.Title) + "&amp;re=" + HttpUtility.UrlEncode(this.Title) +
           "\" title=\"Send " + HttpUtility.HtmlEncode(this.Author.Title) + " a /msg\"><img src=\"file://" +
           this.Client.SkinsDirectory.Replace("\\", "/") + this.Client.Configurations.Skin +
           "/msg.gif\" alt=\"Send " + HttpUtility.HtmlEncode(this.Author.Title) + " a /msg\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">/msg</span></a></li>");
@@ -167,7 +167,7 @@ namespace E2Explorer
       {
         htmlText.Append("    <li class=\"NodeActiveToolbarButton\"><a href=\"" +
           E2Client.BlankDocumentHtmlPath + "?op=friend&amp;value=True&amp;author_id=" + this.Author.NodeId + "&amp;author=" +
-          HttpUtility.HtmlEncode(this.Author.Title) + "\" title=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) +
+          HttpUtility.UrlEncode(this.Author.Title) + "\" title=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) +
           " to your Friends List\"><img src=\"file://" + this.Client.SkinsDirectory.Replace("\\", "/") +
           this.Client.Configurations.Skin +
           "/friendify.gif\" alt=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) +
@@ -183,7 +183,7 @@ namespace E2Explorer
       {
         htmlText.Append("    <li class=\"NodeActiveToolbarButton\"><a href=\"" +
           E2Client.BlankDocumentHtmlPath + "?op=friend&amp;value=False&amp;author_id=" + this.Author.NodeId + "&amp;author=" +
-          HttpUtility.HtmlEncode(this.Author.Title) + "\" title=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) +
+          HttpUtility.UrlEncode(this.Author.Title) + "\" title=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) +
           " to your Foes List\"><img src=\"file://" + this.Client.SkinsDirectory.Replace("\\", "/") + this.Client.Configurations.Skin +
           "/foeify.gif\" alt=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) +
           " to your Foes List\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Foe</span></a></li>\r\n");

@@ -746,7 +746,7 @@ namespace E2Explorer
 			else if ((this.reputation != 0) || (this.upVotes != 0) || (this.downVotes != 0))
 				htmlToolbar.Append("            <li class=\"SubNodeInactiveToolbarButton\"><span title=\"You have already voted on this writeup\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/upvote.gif\" alt=\"You have already voted on this writeup\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Upvote</span></span></li>\r\n");
 			else
-				htmlToolbar.Append("            <li class=\"SubNodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath + "?op=vote&amp;vote=1&amp;node_id=" + this.NodeId + "&amp;author=" + HttpUtility.HtmlEncode(this.Author.Title) + "\" title=\"Upvote this Writeup\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/upvote.gif\" alt=\"Upvote this Writeup\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Upvote</span></a></li>\r\n");
+				htmlToolbar.Append("            <li class=\"SubNodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath + "?op=vote&amp;vote=1&amp;node_id=" + this.NodeId + "&amp;author=" + HttpUtility.UrlEncode(this.Author.Title) + "\" title=\"Upvote this Writeup\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/upvote.gif\" alt=\"Upvote this Writeup\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Upvote</span></a></li>\r\n");
 
 			if (this.NodeId <= 0)
 				htmlToolbar.Append("            <li class=\"SubNodeInactiveToolbarButton\"><span title=\"You cannot vote on this writeup\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/downvote.gif\" alt=\"You cannot vote on this writeup\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Downvote</span></span></li>\r\n");
@@ -755,7 +755,7 @@ namespace E2Explorer
 			else if ((this.myVote == 1) || (this.myVote == -1))
 				htmlToolbar.Append("            <li class=\"SubNodeInactiveToolbarButton\"><span title=\"You have already voted on this writeup\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/downvote.gif\" alt=\"You have already voted on this writeup\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Downvote</span></span></li>\r\n");
 			else
-				htmlToolbar.Append("            <li class=\"SubNodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath + "?op=vote&amp;vote=-1&amp;node_id=" + this.NodeId + "&amp;author=" + HttpUtility.HtmlEncode(this.Author.Title) + "\" title=\"Downvote this Writeup\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/downvote.gif\" alt=\"Downvote this Writeup\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Downvote</span></a></li>\r\n");
+				htmlToolbar.Append("            <li class=\"SubNodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath + "?op=vote&amp;vote=-1&amp;node_id=" + this.NodeId + "&amp;author=" + HttpUtility.UrlEncode(this.Author.Title) + "\" title=\"Downvote this Writeup\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/downvote.gif\" alt=\"Downvote this Writeup\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Downvote</span></a></li>\r\n");
 
 			if (this.NodeId <= 0)
 				htmlToolbar.Append("            <li class=\"SubNodeInactiveToolbarButton\"><span title=\"You cannot cool this writeup\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/cool.gif\" alt=\"You cannot Cool this Writeup\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">C!</span></span></li>\r\n");
@@ -779,19 +779,19 @@ namespace E2Explorer
 			htmlToolbar.Append("            <li><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/toolbarspacer.gif\" alt=\"|\" height=\"16\"></li>\r\n");
 
 			if (client.LogOnStatus == E2Client.AuthenticationStatus.LoggedOn)
-				htmlToolbar.Append("            <li class=\"SubNodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath  + "?op=msg&amp;author=" + HttpUtility.HtmlEncode(this.Author.Title) + "&amp;re=" + HttpUtility.HtmlEncode(parent.Title) + "\" title=\"Send " + HttpUtility.HtmlEncode(this.Author.Title) + " a /msg\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/msg.gif\" alt=\"Send " + HttpUtility.HtmlEncode(this.Author.Title) + " a /msg\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">/msg</span></a></li>");
+				htmlToolbar.Append("            <li class=\"SubNodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath  + "?op=msg&amp;author=" + HttpUtility.UrlEncode(this.Author.Title) + "&amp;re=" + HttpUtility.UrlEncode(parent.Title) + "\" title=\"Send " + HttpUtility.HtmlEncode(this.Author.Title) + " a /msg\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/msg.gif\" alt=\"Send " + HttpUtility.HtmlEncode(this.Author.Title) + " a /msg\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">/msg</span></a></li>");
 			else
 				htmlToolbar.Append("            <li class=\"SubNodeInactiveToolbarButton\"><span title=\"You must be remotely logged in to send a /msg\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/msg.gif\" alt=\"You must be remotely logged in to send a /msg\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">/msg</span></span></li>");
 
 			if (this.Author.NodeId > 0)
 				htmlToolbar.Append(
-				   "            <li class=\"SubNodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath + "?op=friend&amp;value=True&amp;author_id=" + this.Author.NodeId + "&amp;author=" + HttpUtility.HtmlEncode(this.Author.Title) + "\" title=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Friends List\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/friendify.gif\" alt=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Friends List\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Friend</span></a></li>\r\n");
+				   "            <li class=\"SubNodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath + "?op=friend&amp;value=True&amp;author_id=" + this.Author.NodeId + "&amp;author=" + HttpUtility.UrlEncode(this.Author.Title) + "\" title=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Friends List\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/friendify.gif\" alt=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Friends List\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Friend</span></a></li>\r\n");
 			else
 				htmlToolbar.Append("            <li class=\"SubNodeInactiveToolbarButton\"><span title=\"You cannot add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Friends List\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/friendify.gif\" alt=\"You cannot add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Friends List\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Friend</span></span></li>\r\n");
 
 			if (this.Author.NodeId > 0)
 				htmlToolbar.Append(
-				   "            <li class=\"SubNodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath + "?op=friend&amp;value=False&amp;author_id=" + this.Author.NodeId + "&amp;author=" + HttpUtility.HtmlEncode(this.Author.Title) + "\" title=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Foes List\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/foeify.gif\" alt=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Foes List\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Foe</span></a></li>\r\n");
+				   "            <li class=\"SubNodeActiveToolbarButton\"><a href=\"" + E2Client.BlankDocumentHtmlPath + "?op=friend&amp;value=False&amp;author_id=" + this.Author.NodeId + "&amp;author=" + HttpUtility.UrlEncode(this.Author.Title) + "\" title=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Foes List\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/foeify.gif\" alt=\"Add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Foes List\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Foe</span></a></li>\r\n");
 			else
 				htmlToolbar.Append("            <li class=\"SubNodeInactiveToolbarButton\"><span title=\"You cannot add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Foes List\"><img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/foeify.gif\" alt=\"You cannot add " + HttpUtility.HtmlEncode(this.Author.Title) + " to your Foes List\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">Foe</span></span></li>\r\n");
 		   
@@ -809,14 +809,14 @@ namespace E2Explorer
 			writeUpHtml.Append(
 				"      <div class=\"SubNode\">\r\n" +
 				"        <h2 class=\"SubNodeTitle\">\r\n" +
-				"          <a name=\"author_" + HttpUtility.HtmlAttributeEncode(this.Author.Title) + "\" id=\"author_" + HttpUtility.HtmlAttributeEncode(this.Author.Title) + "\" class=\"NodeIdLink\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.NodeId + "\" title=\"" + HttpUtility.UrlEncode(this.Title) + "\">" + HttpUtility.HtmlEncode(this.WriteUpType) + "</a>\r\n");
+				"          <a name=\"author_" + HttpUtility.HtmlAttributeEncode(this.Author.Title) + "\" id=\"author_" + HttpUtility.HtmlAttributeEncode(this.Author.Title) + "\" class=\"NodeIdLink\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.NodeId + "\" title=\"" + HttpUtility.HtmlEncode(this.Title) + "\">" + HttpUtility.HtmlEncode(this.WriteUpType) + "</a>\r\n");
 
 			if (client.Configurations.Friends.Contains(this.author.Title))
-				writeUpHtml.Append("          by <a class=\"Friend\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.Author.NodeId + "\" title=\"" + HttpUtility.UrlEncode(this.Author.Title) + "\">" + HttpUtility.HtmlEncode(this.Author.Title) + "</a>\r\n");
+				writeUpHtml.Append("          by <a class=\"Friend\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.Author.NodeId + "\" title=\"" + HttpUtility.HtmlEncode(this.Author.Title) + "\">" + HttpUtility.HtmlEncode(this.Author.Title) + "</a>\r\n");
 			else if (client.Configurations.Foes.Contains(this.author.Title))
-				writeUpHtml.Append("          by <a class=\"Foe\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.Author.NodeId + "\" title=\"" + HttpUtility.UrlEncode(this.Author.Title) + "\">" + HttpUtility.HtmlEncode(this.Author.Title) + "</a>\r\n");
+				writeUpHtml.Append("          by <a class=\"Foe\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.Author.NodeId + "\" title=\"" + HttpUtility.HtmlEncode(this.Author.Title) + "\">" + HttpUtility.HtmlEncode(this.Author.Title) + "</a>\r\n");
 			else
-				writeUpHtml.Append("          by <a class=\"NodeIdLink\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.Author.NodeId + "\" title=\"" + HttpUtility.UrlEncode(this.Author.Title) + "\">" + HttpUtility.HtmlEncode(this.Author.Title) + "</a>\r\n");
+				writeUpHtml.Append("          by <a class=\"NodeIdLink\" href=\"" + E2Client.BlankDocumentHtmlPath + "?op=load&amp;node_id=" + this.Author.NodeId + "\" title=\"" + HttpUtility.HtmlEncode(this.Author.Title) + "\">" + HttpUtility.HtmlEncode(this.Author.Title) + "</a>\r\n");
 
 			writeUpHtml.Append(
 				"        </h2>\r\n" +
@@ -838,9 +838,9 @@ namespace E2Explorer
 					writeUpHtml.Append("Rep: " + this.reputation + " (+" + this.upVotes + " / -" + this.downVotes + ") ");
 				
 					if (this.myVote > 0)
-						writeUpHtml.Append("<img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/upvote.gif\" + alt=\"You upvoted this\" height=\"16\" width=\"16\">");
+						writeUpHtml.Append("<img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/upvote.gif\" alt=\"You upvoted this\" height=\"16\" width=\"16\">");
 					else if (this.myVote < 0)
-						writeUpHtml.Append("<img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/downvote.gif\" + alt=\"You downvoted this\">");
+						writeUpHtml.Append("<img src=\"file://" + client.SkinsDirectory.Replace("\\", "/") + client.Configurations.Skin + "/downvote.gif\" alt=\"You downvoted this\">");
 				}
 
 				writeUpHtml.Append("</li>\r\n");
