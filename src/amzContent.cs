@@ -39,9 +39,9 @@ namespace E2Explorer
 				// is kept whole.
 				if (keywords.LastIndexOf("(" + wut + ")", StringComparison.OrdinalIgnoreCase) > 0)
 				{
-					// Cuts at the type name itself, so the "(" stays before Trim; the result is
-					// also lowercased, which changes the file name and search text.
-					keywords = keywords.ToLower(E2Client.CultureInfo).Substring(0, keywords.LastIndexOf(wut, StringComparison.OrdinalIgnoreCase)).Trim();
+					// Cuts at the "(" of the suffix, so "Lighthouse (idea)" gives "lighthouse"; the
+					// result is also lowercased, which changes the file name and search text.
+					keywords = keywords.ToLower(E2Client.CultureInfo).Substring(0, keywords.LastIndexOf("(" + wut + ")", StringComparison.OrdinalIgnoreCase)).Trim();
 					break;
 				}
 			}
