@@ -79,6 +79,7 @@ namespace E2Explorer
                 content = String.Empty;
 
             bool result = false;
+            StreamWriter sw = null;
 
             // The user is asked only when the file already exists and confirmOverwrite is set;
             // answering No leaves the file untouched and returns false.
@@ -91,9 +92,9 @@ namespace E2Explorer
 
             try
             {
-                // CreateText truncates an existing file. If Write throws, the writer is never
-                // closed.
-                StreamWriter sw = File.CreateText(path);
+                // CreateText truncates an existing file. If Write or Flush throws, the writer is
+                // closed in finally.
+                sw = File.CreateText(path);
                 sw.Write(content);
                 sw.Flush();
                 sw.Close();
@@ -134,6 +135,12 @@ namespace E2Explorer
             {
                 client.LogError("I/O error", 0, "", ioex);
             }
+            finally
+            {
+                // Closing flushes again, which fails the same way; that failure is already logged.
+                if (sw != null)
+                    try { sw.Close(); } catch (IOException) { }
+            }
             return result;
         }
 
@@ -172,6 +179,7 @@ namespace E2Explorer
             "\tRefreshEdCoolsNodelet();\r\n" +
             "}\r\n" +
             "function RefreshNodelet(nodelet) {\r\n" +
+            "\tvar objXml = null;\r\n" +
             "\tif (window.ActiveXObject) {\r\n" +
             "\t\tobjXml = new ActiveXObject('Microsoft.XMLHTTP');\r\n" +
             "\t}\r\n" +
@@ -286,7 +294,7 @@ namespace E2Explorer
             "\t\tif(dow==0&&curDate>1){\r\n" +
             "\t\t\thtml+='</tr><tr>';\r\n" +
             "\t\t}\r\n" +
-            "\t\tif(todayD==curDate){\r\n" +
+            "\t\tif(todayD==curDate&&m==now.getMonth()&&y==now.getFullYear()){\r\n" +
             "\t\t\thtml+='<td class=\"Today\">';\r\n" +
             "\t\t}else{\r\n" +
             "\t\t\thtml+='<td>';\r\n" +
