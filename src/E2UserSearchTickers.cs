@@ -328,23 +328,27 @@ namespace E2Explorer
     {
       get
       {
-        // This takes the middle of WriteUps in list order. It is a true median only if the list is
-        // sorted by reputation.
-        if (WriteUps.Count == 0)
+        // This takes the middle of the reputations sorted by value, whatever the order of
+        // WriteUps.
+        ArrayList reputations = new ArrayList();
+        foreach (UserSearchWriteUp w in WriteUps)
+          reputations.Add(w.Reputation);
+        reputations.Sort();
+        if (reputations.Count == 0)
           return (decimal)0;
-        else if (WriteUps.Count == 1)
-          return (decimal)((UserSearchWriteUp)WriteUps[0]).Reputation;
-        else if ((WriteUps.Count % 2) == 0)
+        else if (reputations.Count == 1)
+          return (decimal)(int)reputations[0];
+        else if ((reputations.Count % 2) == 0)
         {
-          int v1 = ((UserSearchWriteUp)WriteUps[(WriteUps.Count / 2) - 1]).Reputation;
-          int v2 = ((UserSearchWriteUp)WriteUps[WriteUps.Count / 2]).Reputation;
-          // The two middle values are averaged in integer arithmetic before the conversion to
-          // decimal. For example, 3 and 4 give 3, not 3.5.
-          return (decimal)((v1 + v2) / 2);
+          int v1 = (int)reputations[(reputations.Count / 2) - 1];
+          int v2 = (int)reputations[reputations.Count / 2];
+          // The two middle values are averaged in decimal arithmetic. For example, 3 and 4 give
+          // 3.5.
+          return ((decimal)v1 + v2) / 2;
         }
         else
         {
-          return (decimal)((UserSearchWriteUp)WriteUps[WriteUps.Count / 2]).Reputation;
+          return (decimal)(int)reputations[reputations.Count / 2];
         }
       }
     }
@@ -686,8 +690,8 @@ namespace E2Explorer
       CachedNode cachedNode;
       try
       {
-        // If either root attribute is missing, the error is logged and loading goes on.
-        // writeUpCount then stays at -1 and userName stays empty.
+        // If either root attribute is missing, the error is logged and loading goes on, but the
+        // load counts as failed. writeUpCount then stays at -1 and userName stays empty.
         try
         {
           writeUpCount = DataFormatter.ConvertToInt32(xmlDocument.DocumentElement.Attributes["writeupCount"].Value);
@@ -696,6 +700,7 @@ namespace E2Explorer
         catch (Exception ex)
         {
           Client.LogError("", NodeId, Title, ex);
+          returnValue = false;
         }
 
         lock (WriteUps.SyncRoot)

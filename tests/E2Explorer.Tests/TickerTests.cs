@@ -96,5 +96,64 @@ namespace E2Explorer.Tests
         Assert.Empty(before.TrackedNodes);
       }
     }
+
+    private static string UserSearchWriteUp(int nodeId, int up, int down)
+    {
+      return "<wu createtime=\"2006-05-05 06:10:00\" marked=\"0\" hidden=\"0\" cools=\"0\" wrtype=\"thing\"><rep up=\"" + up
+        + "\" down=\"" + down + "\">" + (up - down) + "</rep><e2link node_id=\"" + nodeId + "\">Writeup " + nodeId
+        + "</e2link><parent><e2link node_id=\"3010\">Lighthouse</e2link></parent></wu>";
+    }
+
+    /// <summary>
+    /// A user's writeups come newest first, as the site sends them and the ticker caches them;
+    /// the median is that of their reputations, not the middle writeup's.
+    /// </summary>
+    [Fact]
+    public void UserSearchMedianReputationIsTakenOverTheSortedReputations()
+    {
+      using (SiteStandIn site = new SiteStandIn())
+      {
+        E2Client client = TestEnvironment.NewClient(site);
+        File.WriteAllText(client.WorkingDirectory + "User Search XML Ticker II.xml", "<usersearch user=\"bob\" writeupCount=\"3\">"
+          + UserSearchWriteUp(3031, 4, 0) + UserSearchWriteUp(3012, 1, 0) + UserSearchWriteUp(3002, 7, 0) + "</usersearch>");
+
+        UserSearchTicker ticker = new UserSearchTicker(client, (XmlInterfacesTicker)client.Tickers[Ticker.TickerType.Interfaces], true);
+        Assert.Equal(3, ticker.WriteUps.Count);
+        Assert.Equal(4m, ticker.MedianReputation);
+      }
+    }
+
+    /// <summary>
+    /// A user search whose site answers each page without the writeupCount of the list.
+    /// </summary>
+    private class UserSearchWithoutCount : UserSearchTicker
+    {
+      public int Requests;
+
+      public UserSearchWithoutCount(E2Client client) : base(client, null, false) { }
+
+      public override HttpStatusCode RequestFromServer(Uri uri)
+      {
+        Assert.True(++Requests <= 4, "page requested " + Requests + " times");
+        // A document that does not load is reported as NodeBase.RequestFromServer(Uri) does.
+        return GeneratePropertiesFromContent("<usersearch user=\"alice\"></usersearch>") ? HttpStatusCode.OK : HttpStatusCode.UnsupportedMediaType;
+      }
+    }
+
+    /// <summary>
+    /// Pages that never tell the total count as failures, so paging stops after four of them.
+    /// </summary>
+    [Fact]
+    public void UserSearchStopsPagingWhenTheSiteGivesNoCount()
+    {
+      using (SiteStandIn site = new SiteStandIn())
+      {
+        UserSearchWithoutCount ticker = new UserSearchWithoutCount(TestEnvironment.LoggedOnClient(site, "alice", "secret"));
+        ticker.ParameterSearchUser = "alice";
+
+        Assert.NotEqual(HttpStatusCode.OK, ticker.RequestFromServer());
+        Assert.Equal(4, ticker.Requests);
+      }
+    }
   }
 }
