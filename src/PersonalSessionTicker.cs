@@ -314,8 +314,8 @@ namespace E2Explorer
 			else
 				currentUser.Title = "Guest User";
 
-			// Personal nodes and the room are reset only here. LoadFromXml appends to
-			// personalNodes, so entries add up across loads until Clear runs.
+			// Personal nodes and the room are reset here; LoadFromXml also replaces personalNodes
+			// with each list the server sends.
 			this.ServerTime = DateTime.Now;
 			personalNodes = new ArrayList();
 			currentRoom = new E2Link(Client);
@@ -397,6 +397,8 @@ namespace E2Explorer
 				}
 				else if (DataFormatter.IsEqual(documentNode.Name, "personalnodes"))
 				{
+					// Each list sent replaces the one loaded before, so a refresh does not repeat it.
+					personalNodes = new ArrayList();
 					foreach(XmlNode personalNodeXml in documentNode.ChildNodes)
 					{
 						if (DataFormatter.IsEqual(personalNodeXml.Name, "pn"))

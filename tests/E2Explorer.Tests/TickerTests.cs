@@ -155,5 +155,23 @@ namespace E2Explorer.Tests
         Assert.Equal(4, ticker.Requests);
       }
     }
+
+    /// <summary>
+    /// The session's personal nodes are the list of the last load, not every list loaded.
+    /// </summary>
+    [Fact]
+    public void SessionRefreshKeepsOneCopyOfThePersonalNodes()
+    {
+      using (SiteStandIn site = new SiteStandIn())
+      {
+        E2Client client = TestEnvironment.NewClient(site);
+        PersonalSessionTicker ticker = new PersonalSessionTicker(client, (XmlInterfacesTicker)client.Tickers[Ticker.TickerType.Interfaces], false);
+        string session = "<e2session><personalnodes><pn>Lighthouse</pn><pn>Fog</pn></personalnodes></e2session>";
+        Assert.True(ticker.LoadFromXml(session));
+        Assert.True(ticker.LoadFromXml(session));
+
+        Assert.Equal(new object[] { "Lighthouse", "Fog" }, ticker.PersonalNodes.ToArray());
+      }
+    }
   }
 }
