@@ -141,7 +141,7 @@ namespace E2Explorer
 			if (ParameterLinksNoParse) requestString += "&links_noparse=1";
 			
 			if (parameterMessageLimit > 0) requestString += "&msglimit=" + this.parameterMessageLimit;
-			else requestString += "&msglimit=" + this.RequestIdentifier; 
+			else requestString += "&msglimit=0";
 			
 			if (ParameterNoSort) requestString += "&nosort=1";
 			
@@ -286,8 +286,8 @@ namespace E2Explorer
 					Client.SessionNotifications.Add(new Notification("You have a new private message.", Notification.NotificationType.Good));
 				}
 				
-				// The last message id becomes the msglimit for the next request, which skips the
-				// RequestIdentifier fallback.
+				// The last message id becomes the msglimit for the next request, in place of the 0
+				// sent while no message is known.
 				ParameterMessageLimit = Messages[Messages.Count - 1].MessageId;
 				
 			}

@@ -173,5 +173,37 @@ namespace E2Explorer.Tests
         Assert.Equal(new object[] { "Lighthouse", "Fog" }, ticker.PersonalNodes.ToArray());
       }
     }
+
+    /// <summary>
+    /// A chatterbox that keeps the address of its request instead of sending it.
+    /// </summary>
+    private class ChatterboxRequest : UniversalMessageTicker
+    {
+      public Uri Requested;
+
+      public ChatterboxRequest(E2Client client) : base(client, null, false) { }
+
+      public override HttpStatusCode RequestFromServer(Uri uri)
+      {
+        Requested = uri;
+        return HttpStatusCode.OK;
+      }
+    }
+
+    /// <summary>
+    /// Refreshing a chatterbox that has no message yet asks for the messages after id 0.
+    /// </summary>
+    [Fact]
+    public void ChatterboxRefreshWithNoMessageAsksFromMessageZero()
+    {
+      using (SiteStandIn site = new SiteStandIn())
+      {
+        ChatterboxRequest ticker = new ChatterboxRequest(TestEnvironment.LoggedOnClient(site, "alice", "secret"));
+        ticker.ResetRequestIdentifier();
+        ticker.RequestFromServer(4004, 0);
+
+        Assert.Matches("[?&]msglimit=0(&|$)", ticker.Requested.Query);
+      }
+    }
   }
 }
