@@ -109,7 +109,7 @@ namespace E2Explorer {
 				foreach ( XmlNode node in xml.ChildNodes ) {
 					if ( DataFormatter.IsEqual( node.Name, "cool" ) ) {
 						cn = new CoolNode( client );
-						cn.LoadFromXml( node );
+						if ( !cn.LoadFromXml( node ) ) return false;
 						coolNodes.Add( cn );
 					} else client.LogError( "Invalid xml tag found in CoolNodesTicker.cool <" + node.Name + ">", 0, "", new XmlException() );
 				}

@@ -132,12 +132,12 @@ namespace E2Explorer
             else
                 uriQuery += "node=" + Title + "&";
 
-            // Values are appended without URL encoding.
+            // The user names are URL-encoded, so each stays one value of the query.
             if (!String.IsNullOrEmpty(parameterWrittenBy))
-                uriQuery += "writtenby=" + parameterWrittenBy + "&";
+                uriQuery += "writtenby=" + System.Web.HttpUtility.UrlEncode(parameterWrittenBy) + "&";
 
             if (!String.IsNullOrEmpty(parameterCooledBy))
-                uriQuery += "cooledby=" + parameterCooledBy + "&";
+                uriQuery += "cooledby=" + System.Web.HttpUtility.UrlEncode(parameterCooledBy) + "&";
 
             if (parameterStartAt != 0)
                 uriQuery += "startat=" + parameterStartAt + "&";
@@ -217,7 +217,7 @@ namespace E2Explorer
             try { result = CoolNodes.LoadFromXml(xmlDocument.DocumentElement); }
             catch (Exception ex)
             {
-                Client.LogError("Could not load from XML\r\n" + xmlDocument.ToString(), NodeId, Title, ex);
+                Client.LogError("Could not load from XML\r\n" + xmlDocument.OuterXml, NodeId, Title, ex);
                 result = false;
             }
 

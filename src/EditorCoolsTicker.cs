@@ -518,7 +518,7 @@ namespace E2Explorer
 				return
 					"<a href=\"myapp://blank.htm?op=url&amp;url="
 					+ HttpUtility.UrlEncode( this.Url.ToString() ) +
-					"&noload=true'\" target=\"_parent\"><img src=\"" + this.ImageUrl.ToString() + "\" height=\"" + this.ImageHeight + "\" width=\"" + this.ImageWidth + "\" alt=\"" +
+					"&noload=true\" target=\"_parent\"><img src=\"" + this.ImageUrl.ToString() + "\" height=\"" + this.ImageHeight + "\" width=\"" + this.ImageWidth + "\" alt=\"" +
 					HttpUtility.HtmlAttributeEncode( this.Title ) +
 					"\" /><br />" + HttpUtility.HtmlEncode( this.Title ) + "</a>";
 			}

@@ -45,9 +45,8 @@ namespace E2Explorer
             else
                 uriQuery += "node=" + Title + "&";
 
-            // Here nosort=1 is sent when ParameterNoSort is false, while the overloads below send
-            // it when it is true.
-            if (!parameterNoSort)
+            // As in the overloads below, nosort=1 is sent when ParameterNoSort is true.
+            if (parameterNoSort)
                 uriQuery += "nosort=1&";
 
             if (parameterInRoom != 0)

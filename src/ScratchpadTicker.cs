@@ -64,6 +64,7 @@ namespace E2Explorer
         {
             base.Clear();
             userName = string.Empty;
+            text = string.Empty;
             ParameterScratch = string.Empty;
             isPublic = false;
             Title = "Scratch Pad XML Ticker";
