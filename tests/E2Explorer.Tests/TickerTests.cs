@@ -118,5 +118,114 @@ namespace E2Explorer.Tests
         Assert.Empty(before.TrackedNodes);
       }
     }
+
+    private static string UserSearchWriteUp(int nodeId, int up, int down)
+    {
+      return "<wu createtime=\"2006-05-05 06:10:00\" marked=\"0\" hidden=\"0\" cools=\"0\" wrtype=\"thing\"><rep up=\"" + up
+        + "\" down=\"" + down + "\">" + (up - down) + "</rep><e2link node_id=\"" + nodeId + "\">Writeup " + nodeId
+        + "</e2link><parent><e2link node_id=\"3010\">Lighthouse</e2link></parent></wu>";
+    }
+
+    /// <summary>
+    /// A user's writeups come newest first, as the site sends them and the ticker caches them;
+    /// the median is that of their reputations, not the middle writeup's.
+    /// </summary>
+    [Fact]
+    public void UserSearchMedianReputationIsTakenOverTheSortedReputations()
+    {
+      using (SiteStandIn site = new SiteStandIn())
+      {
+        E2Client client = TestEnvironment.NewClient(site);
+        File.WriteAllText(client.WorkingDirectory + "User Search XML Ticker II.xml", "<usersearch user=\"bob\" writeupCount=\"3\">"
+          + UserSearchWriteUp(3031, 4, 0) + UserSearchWriteUp(3012, 1, 0) + UserSearchWriteUp(3002, 7, 0) + "</usersearch>");
+
+        UserSearchTicker ticker = new UserSearchTicker(client, (XmlInterfacesTicker)client.Tickers[Ticker.TickerType.Interfaces], true);
+        Assert.Equal(3, ticker.WriteUps.Count);
+        Assert.Equal(4m, ticker.MedianReputation);
+      }
+    }
+
+    /// <summary>
+    /// A user search whose site answers each page without the writeupCount of the list.
+    /// </summary>
+    private class UserSearchWithoutCount : UserSearchTicker
+    {
+      public int Requests;
+
+      public UserSearchWithoutCount(E2Client client) : base(client, null, false) { }
+
+      public override HttpStatusCode RequestFromServer(Uri uri)
+      {
+        Assert.True(++Requests <= 4, "page requested " + Requests + " times");
+        // A document that does not load is reported as NodeBase.RequestFromServer(Uri) does.
+        return GeneratePropertiesFromContent("<usersearch user=\"alice\"></usersearch>") ? HttpStatusCode.OK : HttpStatusCode.UnsupportedMediaType;
+      }
+    }
+
+    /// <summary>
+    /// Pages that never tell the total count as failures, so paging stops after four of them.
+    /// </summary>
+    [Fact]
+    public void UserSearchStopsPagingWhenTheSiteGivesNoCount()
+    {
+      using (SiteStandIn site = new SiteStandIn())
+      {
+        UserSearchWithoutCount ticker = new UserSearchWithoutCount(TestEnvironment.LoggedOnClient(site, "alice", "secret"));
+        ticker.ParameterSearchUser = "alice";
+
+        Assert.NotEqual(HttpStatusCode.OK, ticker.RequestFromServer());
+        Assert.Equal(4, ticker.Requests);
+      }
+    }
+
+    /// <summary>
+    /// The session's personal nodes are the list of the last load, not every list loaded.
+    /// </summary>
+    [Fact]
+    public void SessionRefreshKeepsOneCopyOfThePersonalNodes()
+    {
+      using (SiteStandIn site = new SiteStandIn())
+      {
+        E2Client client = TestEnvironment.NewClient(site);
+        PersonalSessionTicker ticker = new PersonalSessionTicker(client, (XmlInterfacesTicker)client.Tickers[Ticker.TickerType.Interfaces], false);
+        string session = "<e2session><personalnodes><pn>Lighthouse</pn><pn>Fog</pn></personalnodes></e2session>";
+        Assert.True(ticker.LoadFromXml(session));
+        Assert.True(ticker.LoadFromXml(session));
+
+        Assert.Equal(new object[] { "Lighthouse", "Fog" }, ticker.PersonalNodes.ToArray());
+      }
+    }
+
+    /// <summary>
+    /// A chatterbox that keeps the address of its request instead of sending it.
+    /// </summary>
+    private class ChatterboxRequest : UniversalMessageTicker
+    {
+      public Uri Requested;
+
+      public ChatterboxRequest(E2Client client) : base(client, null, false) { }
+
+      public override HttpStatusCode RequestFromServer(Uri uri)
+      {
+        Requested = uri;
+        return HttpStatusCode.OK;
+      }
+    }
+
+    /// <summary>
+    /// Refreshing a chatterbox that has no message yet asks for the messages after id 0.
+    /// </summary>
+    [Fact]
+    public void ChatterboxRefreshWithNoMessageAsksFromMessageZero()
+    {
+      using (SiteStandIn site = new SiteStandIn())
+      {
+        ChatterboxRequest ticker = new ChatterboxRequest(TestEnvironment.LoggedOnClient(site, "alice", "secret"));
+        ticker.ResetRequestIdentifier();
+        ticker.RequestFromServer(4004, 0);
+
+        Assert.Matches("[?&]msglimit=0(&|$)", ticker.Requested.Query);
+      }
+    }
   }
 }
