@@ -177,7 +177,7 @@ namespace E2Explorer {
 					+ "Inner Exception: Level " + exceptionLevel
 					+ "\r\n" + "------------------------------------------"
 					+ "\r\n" + "Exception Message:\t" + tempException.Message
-					+ "\r\n" + "Stack Trace:\r\n" + tempException.StackTrace.Replace("\r\n","\t\r\n"));
+					+ "\r\n" + "Stack Trace:\r\n" + (tempException.StackTrace ?? string.Empty).Replace("\r\n","\t\r\n"));
 			}
 			errorEntry.Append("--------------------------------------------------------------------------------\r\n\r\n");
 

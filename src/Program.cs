@@ -37,7 +37,7 @@ namespace E2Explorer {
                         "Inner Exception: Level " + nestedExceptionCounter + "\r\n" +
                         "------------------------------------------\r\n" +
                         "Exception Message:\t" + activeException.Message + "\r\n" +
-                        "Stack Trace:\r\n" + activeException.StackTrace.Replace("\r\n", "\t\r\n"));
+                        "Stack Trace:\r\n" + (activeException.StackTrace ?? string.Empty).Replace("\r\n", "\t\r\n"));
         }
 
         output.Append("--------------------------------------------------------------------------------\r\n\r\n");

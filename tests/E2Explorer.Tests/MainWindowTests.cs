@@ -145,6 +145,18 @@ namespace E2Explorer.Tests
       Assert.True(form.IsDisposed || !form.Visible);
     }
 
+    /// <summary>
+    /// The error log takes an exception whose inner exception was made but never thrown, and so
+    /// has no stack trace.
+    /// </summary>
+    [Fact]
+    public void TheErrorLogTakesAnInnerExceptionThatWasNeverThrown()
+    {
+      E2Client client = TestEnvironment.NewClient(site);
+      client.LogError("", 0, "", new ApplicationException("outer", new ApplicationException("never thrown")));
+      Assert.Contains("never thrown", File.ReadAllText(client.CurrentDirectory + @"\error.log"));
+    }
+
     [Fact]
     public void AStoredUserLogsOnLocallyWhenTheSiteIsDownButNotWithAWrongPassword()
     {
