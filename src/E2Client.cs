@@ -568,17 +568,15 @@ namespace E2Explorer {
 			string encrypted = DataFormatter.Encrypt(content, DataFormatter.GetChecksum(this.User.UserName));
 			StringBuilder xml = new StringBuilder();
 			xml.Append("<?xml version=\"1.0\"?><stats><user id=\""
-				+ this.User.NodeId + "\">" + this.User.UserName + "</user><url>"
+				+ this.User.NodeId + "\">" + HttpUtility.HtmlEncode(this.User.UserName) + "</user><url>"
 				+ HttpUtility.HtmlEncode(this.User.Server.ToString()) + "</url><submission>"
 				+ HttpUtility.HtmlEncode(encrypted) + "</submission></stats>");
 			FileCreator.CreateFile(this, this.WorkingDirectory + "NodeStatisticsSubmission.xml",
 				xml.ToString(), false);
 
 			WebClient wc = new WebClient();
-			try {
-				byte[] response = wc.UploadFile(E2Client.NodeStatisticsSubmitPage,
-					this.WorkingDirectory + "NodeStatisticsSubmission.xml");
-			} catch { }
+			byte[] response = wc.UploadFile(E2Client.NodeStatisticsSubmitPage,
+				this.WorkingDirectory + "NodeStatisticsSubmission.xml");
 			Thread.Sleep(10000);
 		}
 		private void DownloadBlankNodes() {

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -141,6 +143,33 @@ namespace E2Explorer.Tests
       Op("load&title=Lighthouse");
       Op("open&node_id=3010");
       Assert.True(IsOpen(typeof(FormWriteUpEditor)));
+    }
+
+    /// <summary>
+    /// With the Node Statistics Project taken up (op=nodestatistics), statistics that could not
+    /// reach the project's site stay to be sent.
+    /// </summary>
+    [Fact]
+    public void NodeStatisticsThatCouldNotBeSentStayToBeSent()
+    {
+      TestEnvironment.Answer(TestEnvironment.Click("Yes"));
+      Op("nodestatistics");
+      for (int i = 0; i < 30; i++)
+      {
+        CachedNode node = new CachedNode();
+        node.NodeId = 9100 + i;
+        node.Title = "Statistics " + i;
+        node.NodeType = "e2node";
+        client.Database.InsertCachedNode(node);
+      }
+      // The dates of change and of submission are kept to the second.
+      Thread.Sleep(1100);
+
+      IWebProxy proxy = WebRequest.DefaultWebProxy;
+      WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9/");
+      try { client.SubmitStatistics(); }
+      finally { WebRequest.DefaultWebProxy = proxy; }
+      Assert.Contains(client.Database.GetNodeStatisticsToSubmit().ToArray(), n => ((CachedNode)n).NodeId == 9100);
     }
 
     [Fact]
