@@ -274,9 +274,7 @@ namespace E2Explorer
 										}
 										else if (diff < -1)
 										{
-											// diff is negative here, so the count is written with
-											// its minus sign.
-											sb.Append("<li>Lost " + diff + " C!s</li>");
+											sb.Append("<li>Lost " + Math.Abs(diff) + " C!s</li>");
 											notifType = GetNotificationType(notifType, Notification.NotificationType.Bad);
 										}
 									}
@@ -300,7 +298,7 @@ namespace E2Explorer
 										}
 										else if (diff < 0)
 										{
-											sb.Append("<li>Reputation decreased by " + diff + " upvotes</li>");
+											sb.Append("<li>Reputation decreased by " + Math.Abs(diff) + "</li>");
 											notifType = GetNotificationType(notifType, Notification.NotificationType.Bad);
 										}
 									}
@@ -325,7 +323,7 @@ namespace E2Explorer
 										}
 										else if (diff < -1)
 										{
-											sb.Append("<li>Lost " + diff + " upvotes</li>");
+											sb.Append("<li>Lost " + Math.Abs(diff) + " upvotes</li>");
 											notifType = GetNotificationType(notifType, Notification.NotificationType.Bad);
 										}
 									}
@@ -350,7 +348,7 @@ namespace E2Explorer
 										}
 										else if (diff < -1)
 										{
-											sb.Append("<li>Lost " + diff + " downvotes</li>");
+											sb.Append("<li>Lost " + Math.Abs(diff) + " downvotes</li>");
 											notifType = GetNotificationType(notifType, Notification.NotificationType.Good);
 										}
 									}
@@ -365,7 +363,7 @@ namespace E2Explorer
 										}
 										else if (diff < 0)
 										{
-											sb.Append("<li>Lost " + diff + " XP.</li>");
+											sb.Append("<li>Lost " + Math.Abs(diff) + " XP.</li>");
 											notifType = GetNotificationType(notifType, Notification.NotificationType.Bad);
 										}
 									}
@@ -416,7 +414,7 @@ namespace E2Explorer
 										}
 										else if (diff < -1)
 										{
-											sb.Append("<li>Had " + diff + " writeups deleted.</li>");
+											sb.Append("<li>Had " + Math.Abs(diff) + " writeups deleted.</li>");
 											notifType = GetNotificationType(notifType, Notification.NotificationType.Bad);
 										}
 									}
@@ -528,9 +526,9 @@ namespace E2Explorer
 							}
 							else
 							{
-								sb.Append("<li>Doh! You lost " + diff + " XP!</li>");
+								sb.Append("<li>Doh! You lost " + Math.Abs(diff) + " XP!</li>");
 								notifType = GetNotificationType(notifType, Notification.NotificationType.Bad);
-								client.UserInterface.DisplayNotificationWindow("You lost " + diff + " XP!");
+								client.UserInterface.DisplayNotificationWindow("You lost " + Math.Abs(diff) + " XP!");
 							}
 						}
 
@@ -561,7 +559,7 @@ namespace E2Explorer
 							}
 							else if (diff < -1)
 							{
-								sb.Append("<li>You have lost " + diff + " [Golden Trinket]s.</li>");
+								sb.Append("<li>You have lost " + Math.Abs(diff) + " [Golden Trinket]s.</li>");
 								notifType = GetNotificationType(notifType, Notification.NotificationType.Bad);
 							}
 						}
@@ -608,7 +606,7 @@ namespace E2Explorer
 							}
 							else if (diff < -1)
 							{
-								sb.Append("<li>" + diff + " writeups have been deleted.</li>");
+								sb.Append("<li>" + Math.Abs(diff) + " writeups have been deleted.</li>");
 								notifType = GetNotificationType(notifType, Notification.NotificationType.Bad);
 							}
 						}
@@ -909,9 +907,7 @@ namespace E2Explorer
 								notifType = GetNotificationType(notifType, Notification.NotificationType.Bad);
 							if (decDiff != 0)
 							{
-								// The shown average is divided again by the current writeup count;
-								// an empty list throws DivideByZeroException.
-								sb.Append("<li>Average Cools per Writeup: " + Math.Round((value.AverageCoolsPerWriteUp / value.WriteUps.Count), 2) + " (");
+								sb.Append("<li>Average Cools per Writeup: " + Math.Round(value.AverageCoolsPerWriteUp, 2) + " (");
 								if (decDiff > 0)
 									sb.Append("+");
 								sb.Append(Math.Round(value.AverageCoolsPerWriteUp - cachedUserSearchTicker.AverageCoolsPerWriteUp, 2) + ")</li>");
@@ -1010,7 +1006,7 @@ namespace E2Explorer
 											}
 											else if (diff < 0)
 											{
-												sb.Append("<li>You lost " + diff + " in reputation (" + usw.Reputation + ").</li>");
+												sb.Append("<li>You lost " + Math.Abs(diff) + " in reputation (" + usw.Reputation + ").</li>");
 												notifType = GetNotificationType(notifType, Notification.NotificationType.Bad);
 											}
 											shouldSave = true;
@@ -1110,7 +1106,7 @@ namespace E2Explorer
 						}
 
 						// Check for deleted writeups by our user - no need to track them anymore in the tracked nodes list
-						if (cachedUserSearchTicker.WriteUps.Count > value.WriteUps.Count)
+						if (cachedUserSearchTicker.WriteUps.Count > 0)
 						{
 							foreach (UserSearchWriteUp usw2 in cachedUserSearchTicker.WriteUps)
 							{

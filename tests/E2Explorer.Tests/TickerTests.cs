@@ -76,6 +76,25 @@ namespace E2Explorer.Tests
     }
 
     /// <summary>
+    /// A C! on one of alice's writeups reaches her Node Tracker, which shows her new average of
+    /// cools per writeup.
+    /// </summary>
+    [Fact]
+    public void ANewCoolShowsTheNewAverageCoolsPerWriteup()
+    {
+      using (SiteStandIn site = new SiteStandIn())
+      {
+        E2Client client = TestEnvironment.LoggedOnClient(site, "alice", "secret");
+        UserSearchTicker ticker = (UserSearchTicker)client.Tickers[Ticker.TickerType.UserSearch];
+        Fetch(ticker);
+        site.GetAs("bob", "hunter2", "?op=cool&cool_id=3021");
+        Fetch(ticker);
+
+        Assert.Contains("Average Cools per Writeup: 1 (+0.5)", client.UserSearchNotifications.GetHtml("Your Writeups"));
+      }
+    }
+
+    /// <summary>
     /// Tracking a node (op=track) stores it; the tracked nodes ticker reads it back from the store
     /// and lists it, and a date before it was tracked does not give it.
     /// </summary>
