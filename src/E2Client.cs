@@ -773,7 +773,7 @@ namespace E2Explorer {
 			}
 			if (lastNodeIds.Count == 0) return 0;
 			Random random = new Random();
-			return (int)lastNodeIds[random.Next(lastNodeIds.Count - 1)];
+			return (int)lastNodeIds[random.Next(lastNodeIds.Count)];
 		}
 		private void LoadLastNodeIds() {
 			if (lastNodeIdUpdateTime < DateTime.Now.AddMinutes(-60)) {
@@ -828,13 +828,13 @@ namespace E2Explorer {
 							+ "\" title=\"" + HttpUtility.HtmlAttributeEncode(E2Client.ClientName) + "\">"
 							+ HttpUtility.HtmlEncode(E2Client.ClientName)
 							+ "</a>.<br />" + versionMessage;
-					} else if (minor > E2Client.MinorVersion) {
+					} else if (major == E2Client.MajorVersion && minor > E2Client.MinorVersion) {
 						result = "There is a featured release update available for the <a class=\"HardLink\" href=\""
 							+ E2Client.BlankDocumentHtmlPath + "?op=load&amp;title=" + HttpUtility.HtmlAttributeEncode(E2Client.ClientName)
 							+ "\" title=\"" + HttpUtility.HtmlAttributeEncode(E2Client.ClientName) + "\">"
 							+ HttpUtility.HtmlEncode(E2Client.ClientName)
 							+ "</a>.<br />" + versionMessage;
-					} else if (rev > E2Client.Revision) {
+					} else if (major == E2Client.MajorVersion && minor == E2Client.MinorVersion && rev > E2Client.Revision) {
 						result = "There is a minor update available for the <a class=\"HardLink\" href=\""
 							+ E2Client.BlankDocumentHtmlPath + "?op=load&amp;title=" + HttpUtility.HtmlAttributeEncode(E2Client.ClientName)
 							+ "\" title=\"" + HttpUtility.HtmlAttributeEncode(E2Client.ClientName) + "\">"
