@@ -84,9 +84,11 @@ namespace E2Explorer.Tests
     {
       using (SiteStandIn site = new SiteStandIn())
       {
+        DateTime start = DateTime.Now;
         E2Client client = TestEnvironment.LoggedOnClient(site, "alice", "secret");
         UserSearchTicker ticker = (UserSearchTicker)client.Tickers[Ticker.TickerType.UserSearch];
-        Fetch(ticker);
+        // The ticker's refresher makes its first request at once, then waits two minutes.
+        TestEnvironment.WaitFor(() => ticker.LastUpdate > start);
         site.GetAs("bob", "hunter2", "?op=cool&cool_id=3021");
         Fetch(ticker);
 
