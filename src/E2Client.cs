@@ -177,7 +177,7 @@ namespace E2Explorer {
 					+ "Inner Exception: Level " + exceptionLevel
 					+ "\r\n" + "------------------------------------------"
 					+ "\r\n" + "Exception Message:\t" + tempException.Message
-					+ "\r\n" + "Stack Trace:\r\n" + tempException.StackTrace.Replace("\r\n","\t\r\n"));
+					+ "\r\n" + "Stack Trace:\r\n" + (tempException.StackTrace ?? string.Empty).Replace("\r\n","\t\r\n"));
 			}
 			errorEntry.Append("--------------------------------------------------------------------------------\r\n\r\n");
 
@@ -568,17 +568,15 @@ namespace E2Explorer {
 			string encrypted = DataFormatter.Encrypt(content, DataFormatter.GetChecksum(this.User.UserName));
 			StringBuilder xml = new StringBuilder();
 			xml.Append("<?xml version=\"1.0\"?><stats><user id=\""
-				+ this.User.NodeId + "\">" + this.User.UserName + "</user><url>"
+				+ this.User.NodeId + "\">" + HttpUtility.HtmlEncode(this.User.UserName) + "</user><url>"
 				+ HttpUtility.HtmlEncode(this.User.Server.ToString()) + "</url><submission>"
 				+ HttpUtility.HtmlEncode(encrypted) + "</submission></stats>");
 			FileCreator.CreateFile(this, this.WorkingDirectory + "NodeStatisticsSubmission.xml",
 				xml.ToString(), false);
 
 			WebClient wc = new WebClient();
-			try {
-				byte[] response = wc.UploadFile(E2Client.NodeStatisticsSubmitPage,
-					this.WorkingDirectory + "NodeStatisticsSubmission.xml");
-			} catch { }
+			byte[] response = wc.UploadFile(E2Client.NodeStatisticsSubmitPage,
+				this.WorkingDirectory + "NodeStatisticsSubmission.xml");
 			Thread.Sleep(10000);
 		}
 		private void DownloadBlankNodes() {
@@ -775,7 +773,7 @@ namespace E2Explorer {
 			}
 			if (lastNodeIds.Count == 0) return 0;
 			Random random = new Random();
-			return (int)lastNodeIds[random.Next(lastNodeIds.Count - 1)];
+			return (int)lastNodeIds[random.Next(lastNodeIds.Count)];
 		}
 		private void LoadLastNodeIds() {
 			if (lastNodeIdUpdateTime < DateTime.Now.AddMinutes(-60)) {
@@ -830,13 +828,13 @@ namespace E2Explorer {
 							+ "\" title=\"" + HttpUtility.HtmlAttributeEncode(E2Client.ClientName) + "\">"
 							+ HttpUtility.HtmlEncode(E2Client.ClientName)
 							+ "</a>.<br />" + versionMessage;
-					} else if (minor > E2Client.MinorVersion) {
+					} else if (major == E2Client.MajorVersion && minor > E2Client.MinorVersion) {
 						result = "There is a featured release update available for the <a class=\"HardLink\" href=\""
 							+ E2Client.BlankDocumentHtmlPath + "?op=load&amp;title=" + HttpUtility.HtmlAttributeEncode(E2Client.ClientName)
 							+ "\" title=\"" + HttpUtility.HtmlAttributeEncode(E2Client.ClientName) + "\">"
 							+ HttpUtility.HtmlEncode(E2Client.ClientName)
 							+ "</a>.<br />" + versionMessage;
-					} else if (rev > E2Client.Revision) {
+					} else if (major == E2Client.MajorVersion && minor == E2Client.MinorVersion && rev > E2Client.Revision) {
 						result = "There is a minor update available for the <a class=\"HardLink\" href=\""
 							+ E2Client.BlankDocumentHtmlPath + "?op=load&amp;title=" + HttpUtility.HtmlAttributeEncode(E2Client.ClientName)
 							+ "\" title=\"" + HttpUtility.HtmlAttributeEncode(E2Client.ClientName) + "\">"
