@@ -54,6 +54,8 @@ namespace E2Explorer.Tests
       Op("bookmark&node_id=3010");
       Assert.Contains("<e2link node_id=\"3010\">", site.GetAs("alice", "secret", "?node=alice&type=user"));
 
+      // The first logon's own favorite goes in the same folder from the post-login thread.
+      TestEnvironment.WaitFor(() => FindFavorite(E2Client.ClientName).Length > 0);
       Op("favorite&node_id=3010");
       ToolStripMenuItem folder = (ToolStripMenuItem)((MenuStrip)TestEnvironment.Find(form, "menuMain")).Items[2];
       ToolStripMenuItem favorite = (ToolStripMenuItem)((ToolStripMenuItem)folder.DropDownItems["Uncategorized"]).DropDownItems["Lighthouse"];
