@@ -463,6 +463,8 @@ namespace E2Explorer
             else
             {
                 gridOtherUsers.Rows.Clear();
+                // The cell right-clicked before is gone with its row.
+                clickedCell = null;
             }
         }
 
@@ -673,8 +675,9 @@ namespace E2Explorer
 
         private void gridOtherUsers_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
         {
-            // Only right-clicks on real cells count. Header clicks have index -1.
-            if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0)
+            // Only right-clicks on real cells count. Header clicks have index -1, and the grid's
+            // blank last row holds no user.
+            if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0 && !gridOtherUsers.Rows[e.RowIndex].IsNewRow)
             {
                 // The menu handlers below read the row from clickedCell, so it has to be set
                 // before the menu is used.
@@ -691,14 +694,25 @@ namespace E2Explorer
             }
         }
 
+        private void gridOtherUsers_MouseDown(object sender, MouseEventArgs e)
+        {
+            // Raised before CellMouseDown: a right-click outside the cells leaves no cell to act on.
+            if (e.Button == MouseButtons.Right)
+                clickedCell = null;
+        }
+
         private void menuItem_HomeNode_Click(object sender, EventArgs e)
         {
+            if (clickedCell == null)
+                return;
             // Column 4 holds the user's node id.
             client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&amp;node_id=" + gridOtherUsers.Rows[clickedCell.RowIndex].Cells[4].Value.ToString());
         }
 
         private void menuItem_Friend_Click(object sender, EventArgs e)
         {
+            if (clickedCell == null)
+                return;
             FormAddFriend f = new FormAddFriend(client, gridOtherUsers.Rows[clickedCell.RowIndex].Cells[0].Value.ToString(), true);
             f.ShowDialog(this);
             f.Dispose();
@@ -706,6 +720,8 @@ namespace E2Explorer
 
         private void menuItem_Foe_Click(object sender, EventArgs e)
         {
+            if (clickedCell == null)
+                return;
             FormAddFriend f = new FormAddFriend(client, gridOtherUsers.Rows[clickedCell.RowIndex].Cells[0].Value.ToString(), false);
             f.ShowDialog(this);
             f.Dispose();
@@ -713,6 +729,8 @@ namespace E2Explorer
 
         private void joinInEnterRoomToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (clickedCell == null)
+                return;
             string roomToEnter = gridOtherUsers.Rows[clickedCell.RowIndex].Cells[2].Value.ToString();
 
             int counter = 0;
@@ -869,6 +887,7 @@ namespace E2Explorer
             this.gridOtherUsers.TabIndex = 0;
             this.toolTip.SetToolTip(this.gridOtherUsers, "Right-click on a name for more options.");
             this.gridOtherUsers.CellMouseDown += new DataGridViewCellMouseEventHandler(this.gridOtherUsers_CellMouseDown);
+            this.gridOtherUsers.MouseDown += new MouseEventHandler(this.gridOtherUsers_MouseDown);
             //
             // menuOtherUsers
             //

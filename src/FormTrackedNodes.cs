@@ -389,6 +389,8 @@ namespace E2Explorer
 			else
 			{
 				gridNodes.Rows.Clear();
+				// The cell right-clicked before is gone with its row.
+				clickedCell = null;
 			}
 		}
 
@@ -534,6 +536,13 @@ namespace E2Explorer
 			}
 		}
 
+		private void gridNodes_MouseDown(object sender, MouseEventArgs e)
+		{
+			// Raised before CellMouseDown: a right-click outside the cells leaves no cell to act on.
+			if (e.Button == MouseButtons.Right)
+				clickedCell = null;
+		}
+
 		private void toolStripMenuItemDelete_Click(object sender, EventArgs e)
 		{
 			if (clickedCell == null)
@@ -601,6 +610,7 @@ namespace E2Explorer
 			this.gridNodes.Size = new System.Drawing.Size(477, 422);
 			this.gridNodes.TabIndex = 3;
 			this.gridNodes.CellMouseDown += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.gridNodes_CellMouseDown);
+			this.gridNodes.MouseDown += new System.Windows.Forms.MouseEventHandler(this.gridNodes_MouseDown);
 			// 
 			// contextMenu
 			// 

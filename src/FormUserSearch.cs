@@ -595,6 +595,8 @@ namespace E2Explorer {
 				this.Invoke(d);
 			} else {
 				this.gridUserSearch.Rows.Clear();
+				// The cell right-clicked before is gone with its row.
+				this.clickedCell = null;
 			}
 		}
 
@@ -837,6 +839,7 @@ namespace E2Explorer {
 		}
 
 		private void toolStripMenuItemVisitNode_Click(object sender, EventArgs e) {
+			if( this.clickedCell == null ) return;
 			int rowIndex = this.clickedCell.RowIndex;
 			
 			int nodeId = DataFormatter.ConvertToInt32(this.Get_GridUserSearch_Cell(rowIndex, 6));
@@ -846,6 +849,7 @@ namespace E2Explorer {
 		}
 
 		private void toolStripMenuItemVisitWriteup_Click(object sender, EventArgs e) {
+			if( this.clickedCell == null ) return;
 			int rowIndex = this.clickedCell.RowIndex;
 				
 			int writeupId = DataFormatter.ConvertToInt32(this.Get_GridUserSearch_Cell(rowIndex, 7));
@@ -855,6 +859,7 @@ namespace E2Explorer {
 		}
 
 		private void downloadWriteupToolStripMenuItem_Click(object sender, EventArgs e) {
+			if( this.clickedCell == null ) return;
 			int rowIndex = this.clickedCell.RowIndex;
 			
 			int writeupId = DataFormatter.ConvertToInt32(this.Get_GridUserSearch_Cell(rowIndex, 7));
@@ -879,10 +884,17 @@ namespace E2Explorer {
 		}
 
 		private void gridUserSearch_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e) {
-			if (e.Button == MouseButtons.Right) {
+			if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0) {
 				// The right-clicked cell is stored so the context menu handlers know which row to
-				// act on.
+				// act on. Header clicks have index -1.
 				this.clickedCell = this.gridUserSearch.Rows[e.RowIndex].Cells[e.ColumnIndex];
+			}
+		}
+		
+		private void gridUserSearch_MouseDown(object sender, MouseEventArgs e) {
+			// Raised before CellMouseDown: a right-click outside the cells leaves no cell to act on.
+			if (e.Button == MouseButtons.Right) {
+				this.clickedCell = null;
 			}
 		}
 		
@@ -981,6 +993,7 @@ namespace E2Explorer {
 			this.gridUserSearch.Size = new System.Drawing.Size(448, 389);
 			this.gridUserSearch.TabIndex = 3;
 			this.gridUserSearch.CellMouseDown += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.gridUserSearch_CellMouseDown);
+			this.gridUserSearch.MouseDown += new System.Windows.Forms.MouseEventHandler(this.gridUserSearch_MouseDown);
 			// 
 			// contextMenuStripLinks
 			// 

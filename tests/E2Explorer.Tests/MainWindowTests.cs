@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -126,6 +128,84 @@ namespace E2Explorer.Tests
       ToolStripMenuItem folder = (ToolStripMenuItem)folders.DropDownItems["Uncategorized"];
       folder.DropDownItems[folder.DropDownItems.Count - 1].PerformClick();
       Assert.Null(folders.DropDownItems["Uncategorized"]);
+    }
+
+    [Fact]
+    public void GridMenusActOnlyOnACellRightClickedSinceTheGridWasFilled()
+    {
+      FormMain form = LoggedOnWindow(site, "alice", "secret");
+      form.Client.UserInterface.Navigate(new Uri(E2Client.BlankDocumentHtmlPath + "?op=load&title=Lighthouse"));
+      form.Client.UserInterface.Navigate(new Uri(E2Client.BlankDocumentHtmlPath + "?op=track&node_id=3010"));
+      form.Client.UserInterface.Navigate(new Uri(E2Client.BlankDocumentHtmlPath + "?op=load&node_id=3030"));
+      form.Client.UserInterface.Navigate(new Uri(E2Client.BlankDocumentHtmlPath + "?op=track&node_id=3030"));
+      ToolStripMenuItem tools = (ToolStripMenuItem)((MenuStrip)TestEnvironment.Find(form, "menuMain")).Items["menuTools"];
+
+      OtherUsersTicker others = (OtherUsersTicker)form.Client.Tickers[Ticker.TickerType.OtherUsers];
+      TestEnvironment.WaitFor(() => others.RequestFromServer() == System.Net.HttpStatusCode.OK);
+      tools.DropDownItems["menuChatterbox"].PerformClick();
+      Form chatterbox = OpenForm(typeof(FormChatterbox));
+      DataGridView users = (DataGridView)TestEnvironment.Find(chatterbox, "gridOtherUsers");
+      TestEnvironment.WaitFor(() => !users.Rows[0].IsNewRow);
+      users.ContextMenuStrip.Items["menuItem_HomeNode"].PerformClick();
+      RightClick(users, users.GetCellDisplayRectangle(0, users.Rows.Count - 1, false).Location);
+      RightClick(users, users.GetCellDisplayRectangle(0, 0, false).Location);
+      RightClick(users, new Point(5, users.Height - 5));
+      users.ContextMenuStrip.Items["menuItem_Msg"].PerformClick();
+      users.ContextMenuStrip.Close();
+      Assert.Equal("", TestEnvironment.Find(chatterbox, "txtMessage").Text);
+
+      TestEnvironment.Answer(box =>
+      {
+        TestEnvironment.Find(box, "txtText").Text = "bob";
+        TestEnvironment.Click("OK")(box);
+      });
+      tools.DropDownItems["menuUserSearch"].PerformClick();
+      DataGridView writeups = (DataGridView)TestEnvironment.Find(OpenForm(typeof(FormUserSearch)), "gridUserSearch");
+      writeups.ContextMenuStrip.Items["toolStripMenuItemVisitNode"].PerformClick();
+
+      tools.DropDownItems["menuTrackedNodes"].PerformClick();
+      Form tracked = OpenForm(typeof(FormTrackedNodes));
+      TestEnvironment.WaitFor(() => TestEnvironment.Find(tracked, "lblStatus").Text == "Complete");
+      DataGridView nodes = (DataGridView)TestEnvironment.Find(tracked, "gridNodes");
+      ToolStripItem delete = nodes.ContextMenuStrip.Items["toolStripMenuItemDelete"];
+      RightClick(nodes, nodes.GetCellDisplayRectangle(1, 0, false).Location);
+      RightClick(nodes, new Point(nodes.GetCellDisplayRectangle(1, 0, false).X + 5, 5));
+      using (TestEnvironment.Answer(TestEnvironment.Click("Yes"))) delete.PerformClick();
+      Assert.Equal(2, Tracked(form, 3010, 3030));
+      RightClick(nodes, nodes.GetCellDisplayRectangle(1, 0, false).Location);
+      using (TestEnvironment.Answer(TestEnvironment.Click("Yes"))) delete.PerformClick();
+      Assert.Equal(1, Tracked(form, 3010, 3030));
+      using (TestEnvironment.Answer(TestEnvironment.Click("Yes"))) delete.PerformClick();
+      Assert.Equal(1, Tracked(form, 3010, 3030));
+    }
+
+    private static int Tracked(FormMain form, params int[] nodeIds)
+    {
+      int count = 0;
+      foreach (CachedNode node in form.Client.Database.GetTrackedNodes(DateTime.Now))
+        if (Array.IndexOf(nodeIds, node.NodeId) >= 0) count++;
+      return count;
+    }
+
+    /// <summary>
+    /// A right-click at that point of the control, raised as the mouse raises it.
+    /// </summary>
+    private static void RightClick(Control control, Point point)
+    {
+      foreach (string raise in new string[] { "OnMouseDown", "OnMouseUp" })
+        typeof(Control).GetMethod(raise, BindingFlags.NonPublic | BindingFlags.Instance)
+          .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Right, 1, point.X + 2, point.Y + 2, 0) });
+    }
+
+    /// <summary>
+    /// The newest open window of that type (earlier tests leave theirs hidden).
+    /// </summary>
+    public static Form OpenForm(Type type)
+    {
+      Form newest = null;
+      foreach (Form open in Application.OpenForms)
+        if (open.GetType() == type) newest = open;
+      return newest;
     }
 
     private static ArrayList OpenFormTypes()

@@ -92,11 +92,11 @@ namespace E2Explorer.Tests
 
     /// <summary>
     /// Answers the modal windows that open next, one answer each in turn, while the caller's own
-    /// call shows them.
+    /// call shows them. Disposing the timer returned withdraws a first answer no window took.
     /// </summary>
-    public static void Answer(params Action<Form>[] answers)
+    public static System.Windows.Forms.Timer Answer(params Action<Form>[] answers)
     {
-      if (answers.Length == 0) return;
+      if (answers.Length == 0) return null;
       ArrayList before = new ArrayList(Application.OpenForms);
       System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
       timer.Interval = 100;
@@ -116,6 +116,7 @@ namespace E2Explorer.Tests
         }
       };
       timer.Start();
+      return timer;
     }
 
     public static Action<Form> Click(string nameOrText)
