@@ -13,6 +13,8 @@ namespace E2Explorer
 	{
 		E2Client				client;
 		DataGridViewCell		clickedCell;
+		bool					isLoading;
+		bool					isClosing;
 
 		#region WinForm Components
 
@@ -46,6 +48,7 @@ namespace E2Explorer
 		private delegate void Set_ProgressBar_Maximum_Callback(int value);
 		private delegate void Set_ProgressBar_Value_Callback(int value);
 		private delegate void Set_TxtWaitMessage_Visible_Callback(bool value);
+		private delegate void End_Load_Callback();
 
 		#endregion
 
@@ -82,6 +85,7 @@ namespace E2Explorer
 
 			// Loading runs off the UI thread so the form can paint while it works. As a background
 			// thread, it will not keep the process alive once the application closes.
+			isLoading = true;
 			Thread thread = new Thread(new ThreadStart(LoadTrackedNodes));
 			thread.Priority = ThreadPriority.AboveNormal;
 			thread.IsBackground = true;
@@ -341,6 +345,7 @@ namespace E2Explorer
 			Set_ProgressBar_Value(0);
 			Set_TxtWaitMessage_Visible(false);
 			Set_CmdDisplay_Enabled(true);
+			End_Load();
 		}
 
 		/// <summary>
@@ -505,6 +510,24 @@ namespace E2Explorer
 			}
 		}
 
+		/// <summary>
+		/// The loader's last call: a close asked for while it ran is carried out now.
+		/// </summary>
+		private void End_Load()
+		{
+			if (this.InvokeRequired)
+			{
+				End_Load_Callback d = new End_Load_Callback(End_Load);
+				this.Invoke(d);
+			}
+			else
+			{
+				isLoading = false;
+				if (isClosing)
+					this.Close();
+			}
+		}
+
 		#endregion
 
 		#region Event Handlers
@@ -541,6 +564,18 @@ namespace E2Explorer
 			// Raised before CellMouseDown: a right-click outside the cells leaves no cell to act on.
 			if (e.Button == MouseButtons.Right)
 				clickedCell = null;
+		}
+
+		private void formTrackedNodes_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			if (isLoading && e.CloseReason == CloseReason.UserClosing)
+			{
+				// The loader still calls into the form, so the form is hidden and the loader closes
+				// it when it has finished.
+				isClosing = true;
+				this.Hide();
+				e.Cancel = true;
+			}
 		}
 
 		private void toolStripMenuItemDelete_Click(object sender, EventArgs e)
@@ -747,6 +782,7 @@ namespace E2Explorer
 			this.Name = "formTrackedNodes";
 			this.Text = "Tracked Nodes";
 			this.Load += new System.EventHandler(this.formTrackedNodes_Load);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.formTrackedNodes_FormClosing);
 			((System.ComponentModel.ISupportInitialize)(this.gridNodes)).EndInit();
 			this.contextMenu.ResumeLayout(false);
 			this.ResumeLayout(false);

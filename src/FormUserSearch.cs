@@ -34,6 +34,8 @@ namespace E2Explorer {
 		private DataGridViewCell clickedCell;
 		private ToolStripMenuItem downloadWriteupToolStripMenuItem;
 		private Thread downloadThread;
+		private bool isLoading;
+		private bool isClosing;
 		private TabControl tabControl1;
 		private TabPage tabPage1;
 		private TabPage tabPage2;
@@ -303,6 +305,7 @@ namespace E2Explorer {
 			this.Grid_UserSearch_AutoResizeColumns();
 			
 			this.Set_Cursor(Cursors.Default);
+			this.End_Load();
 		}
 
 		private void SetEstimatedReputations() {
@@ -578,6 +581,7 @@ namespace E2Explorer {
 		private void formUserSearch_Load(object sender, EventArgs e) {
 			// Loading runs on a background thread so the form stays responsive; every control
 			// change goes through the Invoke wrappers below.
+			this.isLoading = true;
 			Thread loadTicker = new Thread(new ThreadStart(this.LoadTicker));
 			loadTicker.Priority = ThreadPriority.AboveNormal;
 			loadTicker.IsBackground = true;
@@ -597,6 +601,20 @@ namespace E2Explorer {
 				this.gridUserSearch.Rows.Clear();
 				// The cell right-clicked before is gone with its row.
 				this.clickedCell = null;
+			}
+		}
+
+		private delegate void End_Load_Callback();
+		/// <summary>
+		/// The loader's last call: a close asked for while it ran is carried out now.
+		/// </summary>
+		private void End_Load() {
+			if( this.InvokeRequired ) {
+				End_Load_Callback d = new End_Load_Callback(End_Load);
+				this.Invoke(d);
+			} else {
+				this.isLoading = false;
+				if( this.isClosing ) this.Close();
 			}
 		}
 
@@ -773,6 +791,7 @@ namespace E2Explorer {
 		}
 
 		private void cmdGetUserSearch_Click(object sender, EventArgs e) {
+			this.isLoading = true;
 			Thread loadTicker = new Thread(new ThreadStart(this.LoadTicker));
 			loadTicker.Priority = ThreadPriority.AboveNormal;
 			loadTicker.IsBackground = true;
@@ -899,6 +918,14 @@ namespace E2Explorer {
 		}
 		
 		private void FormUserSearch_FormClosing(object sender, FormClosingEventArgs e) {
+			if( this.isLoading && e.CloseReason == CloseReason.UserClosing ) {
+				// The loader still calls into the form, so the form is hidden and the loader closes
+				// it when it has finished.
+				this.isClosing = true;
+				this.Hide();
+				e.Cancel = true;
+				return;
+			}
 			try {
 				// downloadThread is null until a download has started; the empty catch covers that
 				// case as well as a thread that has already ended.

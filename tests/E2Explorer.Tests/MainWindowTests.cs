@@ -179,6 +179,33 @@ namespace E2Explorer.Tests
       Assert.Equal(1, Tracked(form, 3010, 3030));
     }
 
+    [Fact]
+    public void ClosingTheUserSearchOrTrackedNodesWhileTheyLoadLetsTheLoaderFinish()
+    {
+      FormMain form = LoggedOnWindow(site, "alice", "secret");
+      ToolStripMenuItem tools = (ToolStripMenuItem)((MenuStrip)TestEnvironment.Find(form, "menuMain")).Items["menuTools"];
+      TestEnvironment.Answer(box =>
+      {
+        TestEnvironment.Find(box, "txtText").Text = "bob";
+        TestEnvironment.Click("OK")(box);
+      });
+      tools.DropDownItems["menuUserSearch"].PerformClick();
+      Form search = OpenForm(typeof(FormUserSearch));
+      Control hint = TestEnvironment.Find(search, "txtDownloadWriteups");
+      search.Close();
+      Assert.False(search.Visible);
+      TestEnvironment.WaitFor(() => search.IsDisposed);
+      Assert.Contains("This may take 1 or more minutes", hint.Text);
+
+      tools.DropDownItems["menuTrackedNodes"].PerformClick();
+      Form tracked = OpenForm(typeof(FormTrackedNodes));
+      Control status = TestEnvironment.Find(tracked, "lblStatus");
+      tracked.Close();
+      Assert.False(tracked.Visible);
+      TestEnvironment.WaitFor(() => tracked.IsDisposed);
+      Assert.Equal("Complete", status.Text);
+    }
+
     private static int Tracked(FormMain form, params int[] nodeIds)
     {
       int count = 0;
