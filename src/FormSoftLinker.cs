@@ -37,6 +37,7 @@ namespace E2Explorer {
 		private int parentId;
 		private int nodeId;
 		private bool isAborted;
+		private bool isRunning;
 		#endregion
 
 		#region Windows Form Designer generated code
@@ -153,6 +154,7 @@ namespace E2Explorer {
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Soft Linker";
 			this.Load += new System.EventHandler( this.formSoftLinker_Load );
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler( this.formSoftLinker_FormClosing );
 			this.ResumeLayout( false );
 			this.PerformLayout();
 
@@ -189,12 +191,11 @@ namespace E2Explorer {
 				if ( !isAllowed ) {
 					MessageBox.Show( this, "This node cannot currently be soft linked.", "Cannot Soft Link", MessageBoxButtons.OK, MessageBoxIcon.Error );
 					this.Close();
+					return;
 				}
 			}
 
 
-			// Close() above does not return from this handler, so the list is still filled after a
-			// refusal.
 			lblTitle.Text = node.Title;
 
 			ArrayList links = new ArrayList();
@@ -240,7 +241,17 @@ namespace E2Explorer {
 
 		private void cmdCancel_Click( object sender, EventArgs e ) {
 			isAborted = true;
-			CloseForm();
+			// A running worker skips the links left and then closes the form itself.
+			if ( !isRunning ) CloseForm();
+		}
+
+		private void formSoftLinker_FormClosing( object sender, FormClosingEventArgs e ) {
+			// Closing the window while the worker runs cancels the run as Cancel does; the worker
+			// closes the form when it has finished.
+			if ( isRunning && e.CloseReason == CloseReason.UserClosing ) {
+				isAborted = true;
+				e.Cancel = true;
+			}
 		}
 
 
@@ -279,7 +290,8 @@ namespace E2Explorer {
 				this.Invoke( new CloseFormCallback( CloseForm ) );
 			else {
 				// Dispose follows Close so the form is released even when it was shown
-				// non-modally.
+				// non-modally. The worker's run is over once it gets here.
+				isRunning = false;
 				this.Close();
 				this.Dispose();
 			}
@@ -327,6 +339,9 @@ namespace E2Explorer {
 		}
 
 		private void cmdSoftLink_Click( object sender, EventArgs e ) {
+			// One run at a time: a second click or Enter would post every link again.
+			if ( isRunning ) return;
+			isRunning = true;
 			// Background thread, so an unfinished run does not keep the process alive after the
 			// main window closes.
 			Thread t = new Thread( SoftLink );

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Windows.Forms;
 using Xunit;
@@ -89,6 +90,31 @@ namespace E2Explorer.Tests
       Assert.Equal(1, client.Database.GetCachedVoteCount());
       CachedVote vote = (CachedVote)client.Database.GetCachedVotes(10)[0];
       Assert.Equal(new int[] { 3002, -1 }, new int[] { vote.NodeId, vote.Cast });
+    }
+
+    /// <summary>
+    /// The soft linker posts each link once however often Soft Link is pressed, and Cancel or
+    /// closing the window skips the links left, after which the linker closes itself.
+    /// </summary>
+    [Fact]
+    public void SoftLinkPostsEachLinkOnceAndStopsAtCancelOrClose()
+    {
+      Op("load&title=Lighthouse");
+      foreach (bool cancel in new bool[] { true, false })
+      {
+        Op("softlink&node_id=3010");
+        Form linker = MainWindowTests.OpenForm(typeof(FormSoftLinker));
+        ListBox links = (ListBox)TestEnvironment.Find(linker, "lstLinks");
+        Button softLink = (Button)TestEnvironment.Find(linker, "cmdSoftLink");
+        softLink.PerformClick();
+        softLink.PerformClick();
+        TestEnvironment.WaitFor(() => links.Items[0].ToString().Contains("Soft Linking... "));
+        if (cancel) ((Button)TestEnvironment.Find(linker, "cmdCancel")).PerformClick();
+        else linker.Close();
+        TestEnvironment.WaitFor(() => linker.IsDisposed);
+        Assert.Equal(new string[] { "[Fog]\tSoft Linking... OK", "[Harbor]\tSkipped!", "Finished Soft Linking!" },
+          new ArrayList(links.Items).ToArray(typeof(string)));
+      }
     }
 
     [Fact]
