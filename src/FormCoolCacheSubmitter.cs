@@ -57,6 +57,7 @@ namespace E2Explorer {
             this.Name = "FormCoolCacheSubmitter";
             this.Text = "Saved Cool Submitter";
             this.Load += new global::System.EventHandler(this.formCoolCacheSubmitter_Load);
+            this.FormClosing += new global::System.Windows.Forms.FormClosingEventHandler(this.formCoolCacheSubmitter_FormClosing);
             this.ResumeLayout(false);
             this.PerformLayout();
         }
@@ -66,6 +67,7 @@ namespace E2Explorer {
         private global::System.Windows.Forms.CheckedListBox lstCools;
         private E2Client client;
         private bool isAborted;
+        private bool isSubmitting;
         private global::System.Collections.ArrayList cachedCools;
         private global::System.ComponentModel.IContainer components = null;
         public FormCoolCacheSubmitter(E2Client client) {
@@ -107,6 +109,9 @@ namespace E2Explorer {
             }
         }
         private void cmdSubmit_Click(object sender, global::System.EventArgs e) {
+            // The loop lets other messages through, so a second click must not start it again.
+            if (this.isSubmitting) return;
+            this.isSubmitting = true;
             this.Cursor = global::System.Windows.Forms.Cursors.WaitCursor;
             this.isAborted = false;
             CachedCool cachedCool;
@@ -125,8 +130,8 @@ namespace E2Explorer {
                     if (this.lstCools.GetItemChecked(i)) {
                         node = NodeBase.CreateInstance(this.client);
                         uri = new global::System.Uri(this.client.User.Server + "?op=cool&amp;node_id=" + cachedCool.NodeId + "&cool_id=" + cachedCool.NodeId);
-                        // Each request runs on the UI thread, one after another, so the form does
-                        // not respond until the loop ends.
+                        // Each request runs on the UI thread, one after another; pending messages
+                        // are handled after each item, so Cancel and the main window still answer.
                         node.RequestFromServer(uri);
                         this.lstCools.Items[i] = this.lstCools.Items[i].ToString() + "... Done";
                         // The local count is decremented after each send rather than read again
@@ -138,15 +143,25 @@ namespace E2Explorer {
                 } else {
                     this.lstCools.Items[i] = this.lstCools.Items[i].ToString() + "... No Cools Left";
                 }
+                global::System.Windows.Forms.Application.DoEvents();
             }
+            this.isSubmitting = false;
             if (!this.isAborted) global::System.Windows.Forms.MessageBox.Show(this, "Finished submitting saved cools.", "Finished", global::System.Windows.Forms.MessageBoxButtons.OK, global::System.Windows.Forms.MessageBoxIcon.Asterisk); else global::System.Windows.Forms.MessageBox.Show(this, "Cool submission aborted.", "Aborted", global::System.Windows.Forms.MessageBoxButtons.OK, global::System.Windows.Forms.MessageBoxIcon.Warning);
             this.cmdCancel.Text = "Close";
             this.Cursor = global::System.Windows.Forms.Cursors.Default;
         }
+        private void formCoolCacheSubmitter_FormClosing(object sender, global::System.Windows.Forms.FormClosingEventArgs e) {
+            // Closing while cools are being sent stops the loop as Cancel does.
+            if (this.isSubmitting) {
+                this.isAborted = true;
+                e.Cancel = true;
+            }
+        }
         private void cmdCancel_Click(object sender, global::System.EventArgs e) {
-            // Setting isAborted before closing lets a running submit loop see the cancel on its
-            // next check.
+            // Setting isAborted lets a running submit loop see the cancel on its next check; the
+            // loop then reports the abort and the form stays open.
             this.isAborted = true;
+            if (this.isSubmitting) return;
             this.Close();
             this.Dispose();
         }

@@ -23,6 +23,7 @@ namespace E2Explorer{
 
         private E2Client client = null;
         private bool isAborted = false;
+        private bool isSubmitting = false;
         private ArrayList cachedVotes = null;
 
 		public FormVoteCacheSubmitter(E2Client client) {
@@ -35,8 +36,11 @@ namespace E2Explorer{
         private void cmdCancel_Click(object sender, System.EventArgs e) 
         {
             // Setting the flag stops the submit loop at its next check, since the loop reads it
-            // before each item.
+            // before each item. While it runs, the loop ends and reports the abort, and the
+            // form stays open.
             this.isAborted = true;
+            if(this.isSubmitting)
+                return;
             this.Close();
             this.Dispose();
         }
@@ -104,6 +108,11 @@ namespace E2Explorer{
 
         private void cmdSubmitVotes_Click(object sender, System.EventArgs e) 
         {
+            // The loop lets other messages through, so a second click or Enter must not start
+            // it again.
+            if(this.isSubmitting)
+                return;
+            this.isSubmitting = true;
             this.Cursor = Cursors.WaitCursor;
             this.isAborted = false;
 
@@ -157,7 +166,11 @@ namespace E2Explorer{
                     // no votes left, stop processing
                     this.lstCachedVotes.Items[i] = this.lstCachedVotes.Items[i].ToString() + "... No votes left";
                 }
+                // Pending messages are handled between votes, so Cancel and the main window
+                // answer while the votes are sent.
+                Application.DoEvents();
             }
+            this.isSubmitting = false;
 
             if(!this.isAborted)
                 MessageBox.Show(this, "Finished submitting saved votes.", "Finished", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -169,6 +182,16 @@ namespace E2Explorer{
             // anything.
             this.cmdCancel.Text = "Close";
             this.Cursor = Cursors.Default;
+        }
+
+        private void formVoteCacheSubmitter_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            // Closing while votes are being sent stops the loop as Cancel does.
+            if(this.isSubmitting)
+            {
+                this.isAborted = true;
+                e.Cancel = true;
+            }
         }
 
 		/// <summary>
@@ -257,6 +280,7 @@ namespace E2Explorer{
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Saved Votes Submitter";
             this.Load += new System.EventHandler(this.formVoteCacheSubmitter_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.formVoteCacheSubmitter_FormClosing);
             this.ResumeLayout(false);
             this.PerformLayout();
 		}

@@ -93,6 +93,47 @@ namespace E2Explorer.Tests
     }
 
     /// <summary>
+    /// Submit stops at Cancel, pressed while the first saved vote or C! is sent.
+    /// </summary>
+    [Fact]
+    public void SavedVotesAndCoolsStopAtCancelPressedWhileTheyAreSent()
+    {
+      client.Configurations.CacheVotesByDefault = true;
+      Op("load&node_id=3001");
+      Op("vote&vote=1&node_id=3002&author=sampleauthor");
+      Op("load&node_id=3030");
+      Op("vote&vote=1&node_id=3031&author=bob");
+      Op("usevotes");
+      SubmitAndCancelAtTheFirst(MainWindowTests.OpenForm(typeof(FormVoteCacheSubmitter)), "lstCachedVotes", "cmdSubmitVotes");
+      Assert.Contains("cast=\"1\"", site.GetAs("alice", "secret", "?node_id=3002"));
+      Assert.Contains("cast=\"0\"", site.GetAs("alice", "secret", "?node_id=3031"));
+
+      foreach (int nodeId in new int[] { 3001, 3030 })
+      {
+        Node node = NodeBase.CreateInstance(client);
+        node.RequestFromServer(nodeId, 0);
+        ((E2Node)Node.CreateInstance(client, node)).WriteUps[0].CacheCool();
+      }
+      Op("usecools");
+      SubmitAndCancelAtTheFirst(MainWindowTests.OpenForm(typeof(FormCoolCacheSubmitter)), "lstCools", "cmdSubmit");
+      Assert.Contains("<e2link node_id=\"2001\">alice</e2link>", site.Get("?node_id=3002"));
+      Assert.DoesNotContain("<e2link node_id=\"2001\">alice</e2link>", site.Get("?node_id=3031"));
+    }
+
+    private static void SubmitAndCancelAtTheFirst(Form submitter, string list, string submit)
+    {
+      ListBox items = (ListBox)TestEnvironment.Find(submitter, list);
+      items.SelectedIndexChanged += delegate
+      {
+        if (items.SelectedIndex == 0)
+          submitter.BeginInvoke((MethodInvoker)delegate { ((Button)TestEnvironment.Find(submitter, "cmdCancel")).PerformClick(); });
+      };
+      using (TestEnvironment.Answer(TestEnvironment.Click("OK")))
+        ((Button)TestEnvironment.Find(submitter, submit)).PerformClick();
+      Assert.False(submitter.IsDisposed);
+    }
+
+    /// <summary>
     /// The soft linker posts each link once however often Soft Link is pressed, and Cancel or
     /// closing the window skips the links left, after which the linker closes itself.
     /// </summary>
