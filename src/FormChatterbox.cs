@@ -48,6 +48,7 @@ namespace E2Explorer
         private delegate void LstRooms_Items_Add_Callback(string listItem);
         private delegate void LstRooms_Items_Clear_Callback();
         private delegate void LstRooms_SelectedIndex_Callback(int selectedIndex);
+        private delegate void WebMessages_Navigate_Callback(string url);
 
         public FormChatterbox(E2Client client)
         {
@@ -134,9 +135,9 @@ namespace E2Explorer
                         txtMessage.Text = "/msg " + HttpUtility.UrlDecode(sd["user"]).Replace(" ", "_") + " ";
                         try
                         {
-                            // This puts the caret before the trailing space. An out-of-range
-                            // position is ignored rather than raised.
-                            txtMessage.Select(txtMessage.Text.Length - 1, 0);
+                            // This puts the caret after the trailing space, where the message
+                            // goes. An out-of-range position is ignored rather than raised.
+                            txtMessage.Select(txtMessage.Text.Length, 0);
                         }
                         catch (ArgumentOutOfRangeException)
                         { }
@@ -388,7 +389,7 @@ namespace E2Explorer
             if (previousMessageIdentifier != currentMessageIdentifier)
             {
                 src = "file:///" + src.Replace("\\", "/");
-                webMessages.Navigate(src);
+                WebMessages_Navigate(src);
             }
             // The marker is saved even when no navigation happened.
             previousMessageIdentifier = currentMessageIdentifier;
@@ -521,6 +522,19 @@ namespace E2Explorer
             }
         }
 
+        private void WebMessages_Navigate(string url)
+        {
+            if (this.webMessages.InvokeRequired)
+            {
+                WebMessages_Navigate_Callback d = new WebMessages_Navigate_Callback(WebMessages_Navigate);
+                this.Invoke(d, new object[] { url });
+            }
+            else
+            {
+                webMessages.Navigate(url);
+            }
+        }
+
         /// <summary>
         /// On any failure the error is logged and "" is returned, so callers see no room text.
         /// </summary>
@@ -585,7 +599,10 @@ namespace E2Explorer
                         // Answering No returns before the text is cleared, so the message stays in
                         // the box for editing.
                         if (dr == DialogResult.No)
+                        {
+                            this.Cursor = Cursors.Default;
                             return;
+                        }
                     }
                     this.Cursor = Cursors.WaitCursor;
                     UniversalMessageTicker.SendMsg(client, txtMessage.Text.Trim());
@@ -706,7 +723,7 @@ namespace E2Explorer
             if (clickedCell == null)
                 return;
             // Column 4 holds the user's node id.
-            client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&amp;node_id=" + gridOtherUsers.Rows[clickedCell.RowIndex].Cells[4].Value.ToString());
+            client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&node_id=" + gridOtherUsers.Rows[clickedCell.RowIndex].Cells[4].Value.ToString());
         }
 
         private void menuItem_Friend_Click(object sender, EventArgs e)

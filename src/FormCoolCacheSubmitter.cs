@@ -129,7 +129,7 @@ namespace E2Explorer {
                     // leave the remaining count unchanged.
                     if (this.lstCools.GetItemChecked(i)) {
                         node = NodeBase.CreateInstance(this.client);
-                        uri = new global::System.Uri(this.client.User.Server + "?op=cool&amp;node_id=" + cachedCool.NodeId + "&cool_id=" + cachedCool.NodeId);
+                        uri = new global::System.Uri(this.client.User.Server + "?op=cool&node_id=" + cachedCool.NodeId + "&cool_id=" + cachedCool.NodeId);
                         // Each request runs on the UI thread, one after another; pending messages
                         // are handled after each item, so Cancel and the main window still answer.
                         node.RequestFromServer(uri);

@@ -547,7 +547,7 @@ namespace E2Explorer
 			// The node id comes from column 18 of the row that was right-clicked.
 			int nodeId = DataFormatter.ConvertToInt32(Get_GridNodes_Cell(row, 18));
 
-			client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&amp;node_id=" + nodeId);
+			client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&node_id=" + nodeId);
 		}
 
 		private void gridNodes_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)

@@ -253,7 +253,7 @@ namespace E2Explorer {
 			this.client.Configurations.RequestTimeout = oldRequestTimeout;
 
 			this.Set_GridUserSearch_Enabled(false);
-			this.gridUserSearch.Enabled = false;
+			this.Set_GridUserSearch_Enabled(false);
 			
 			object[] newRow;
 			int minReputation = Int32.MaxValue;
@@ -864,7 +864,7 @@ namespace E2Explorer {
 			int nodeId = DataFormatter.ConvertToInt32(this.Get_GridUserSearch_Cell(rowIndex, 6));
 
 			// The click opens the parent node of the writeup, from column 6.
-			this.client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&amp;node_id=" + nodeId);
+			this.client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&node_id=" + nodeId);
 		}
 
 		private void toolStripMenuItemVisitWriteup_Click(object sender, EventArgs e) {
@@ -874,7 +874,7 @@ namespace E2Explorer {
 			int writeupId = DataFormatter.ConvertToInt32(this.Get_GridUserSearch_Cell(rowIndex, 7));
 
 			// The click opens the writeup itself, from column 7.
-			this.client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&amp;node_id=" + writeupId);
+			this.client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&node_id=" + writeupId);
 		}
 
 		private void downloadWriteupToolStripMenuItem_Click(object sender, EventArgs e) {
