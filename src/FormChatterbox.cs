@@ -48,6 +48,7 @@ namespace E2Explorer
         private delegate void LstRooms_Items_Add_Callback(string listItem);
         private delegate void LstRooms_Items_Clear_Callback();
         private delegate void LstRooms_SelectedIndex_Callback(int selectedIndex);
+        private delegate void WebMessages_Navigate_Callback(string url);
 
         public FormChatterbox(E2Client client)
         {
@@ -134,9 +135,9 @@ namespace E2Explorer
                         txtMessage.Text = "/msg " + HttpUtility.UrlDecode(sd["user"]).Replace(" ", "_") + " ";
                         try
                         {
-                            // This puts the caret before the trailing space. An out-of-range
-                            // position is ignored rather than raised.
-                            txtMessage.Select(txtMessage.Text.Length - 1, 0);
+                            // This puts the caret after the trailing space, where the message
+                            // goes. An out-of-range position is ignored rather than raised.
+                            txtMessage.Select(txtMessage.Text.Length, 0);
                         }
                         catch (ArgumentOutOfRangeException)
                         { }
@@ -388,7 +389,7 @@ namespace E2Explorer
             if (previousMessageIdentifier != currentMessageIdentifier)
             {
                 src = "file:///" + src.Replace("\\", "/");
-                webMessages.Navigate(src);
+                WebMessages_Navigate(src);
             }
             // The marker is saved even when no navigation happened.
             previousMessageIdentifier = currentMessageIdentifier;
@@ -463,6 +464,8 @@ namespace E2Explorer
             else
             {
                 gridOtherUsers.Rows.Clear();
+                // The cell right-clicked before is gone with its row.
+                clickedCell = null;
             }
         }
 
@@ -516,6 +519,19 @@ namespace E2Explorer
             else
             {
                 lstRooms.SelectedIndex = selectedIndex;
+            }
+        }
+
+        private void WebMessages_Navigate(string url)
+        {
+            if (this.webMessages.InvokeRequired)
+            {
+                WebMessages_Navigate_Callback d = new WebMessages_Navigate_Callback(WebMessages_Navigate);
+                this.Invoke(d, new object[] { url });
+            }
+            else
+            {
+                webMessages.Navigate(url);
             }
         }
 
@@ -583,7 +599,10 @@ namespace E2Explorer
                         // Answering No returns before the text is cleared, so the message stays in
                         // the box for editing.
                         if (dr == DialogResult.No)
+                        {
+                            this.Cursor = Cursors.Default;
                             return;
+                        }
                     }
                     this.Cursor = Cursors.WaitCursor;
                     UniversalMessageTicker.SendMsg(client, txtMessage.Text.Trim());
@@ -673,8 +692,9 @@ namespace E2Explorer
 
         private void gridOtherUsers_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
         {
-            // Only right-clicks on real cells count. Header clicks have index -1.
-            if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0)
+            // Only right-clicks on real cells count. Header clicks have index -1, and the grid's
+            // blank last row holds no user.
+            if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0 && !gridOtherUsers.Rows[e.RowIndex].IsNewRow)
             {
                 // The menu handlers below read the row from clickedCell, so it has to be set
                 // before the menu is used.
@@ -691,14 +711,25 @@ namespace E2Explorer
             }
         }
 
+        private void gridOtherUsers_MouseDown(object sender, MouseEventArgs e)
+        {
+            // Raised before CellMouseDown: a right-click outside the cells leaves no cell to act on.
+            if (e.Button == MouseButtons.Right)
+                clickedCell = null;
+        }
+
         private void menuItem_HomeNode_Click(object sender, EventArgs e)
         {
+            if (clickedCell == null)
+                return;
             // Column 4 holds the user's node id.
-            client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&amp;node_id=" + gridOtherUsers.Rows[clickedCell.RowIndex].Cells[4].Value.ToString());
+            client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&node_id=" + gridOtherUsers.Rows[clickedCell.RowIndex].Cells[4].Value.ToString());
         }
 
         private void menuItem_Friend_Click(object sender, EventArgs e)
         {
+            if (clickedCell == null)
+                return;
             FormAddFriend f = new FormAddFriend(client, gridOtherUsers.Rows[clickedCell.RowIndex].Cells[0].Value.ToString(), true);
             f.ShowDialog(this);
             f.Dispose();
@@ -706,6 +737,8 @@ namespace E2Explorer
 
         private void menuItem_Foe_Click(object sender, EventArgs e)
         {
+            if (clickedCell == null)
+                return;
             FormAddFriend f = new FormAddFriend(client, gridOtherUsers.Rows[clickedCell.RowIndex].Cells[0].Value.ToString(), false);
             f.ShowDialog(this);
             f.Dispose();
@@ -713,6 +746,8 @@ namespace E2Explorer
 
         private void joinInEnterRoomToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            if (clickedCell == null)
+                return;
             string roomToEnter = gridOtherUsers.Rows[clickedCell.RowIndex].Cells[2].Value.ToString();
 
             int counter = 0;
@@ -869,6 +904,7 @@ namespace E2Explorer
             this.gridOtherUsers.TabIndex = 0;
             this.toolTip.SetToolTip(this.gridOtherUsers, "Right-click on a name for more options.");
             this.gridOtherUsers.CellMouseDown += new DataGridViewCellMouseEventHandler(this.gridOtherUsers_CellMouseDown);
+            this.gridOtherUsers.MouseDown += new MouseEventHandler(this.gridOtherUsers_MouseDown);
             //
             // menuOtherUsers
             //

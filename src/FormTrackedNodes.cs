@@ -13,6 +13,8 @@ namespace E2Explorer
 	{
 		E2Client				client;
 		DataGridViewCell		clickedCell;
+		bool					isLoading;
+		bool					isClosing;
 
 		#region WinForm Components
 
@@ -46,6 +48,7 @@ namespace E2Explorer
 		private delegate void Set_ProgressBar_Maximum_Callback(int value);
 		private delegate void Set_ProgressBar_Value_Callback(int value);
 		private delegate void Set_TxtWaitMessage_Visible_Callback(bool value);
+		private delegate void End_Load_Callback();
 
 		#endregion
 
@@ -82,6 +85,7 @@ namespace E2Explorer
 
 			// Loading runs off the UI thread so the form can paint while it works. As a background
 			// thread, it will not keep the process alive once the application closes.
+			isLoading = true;
 			Thread thread = new Thread(new ThreadStart(LoadTrackedNodes));
 			thread.Priority = ThreadPriority.AboveNormal;
 			thread.IsBackground = true;
@@ -341,6 +345,7 @@ namespace E2Explorer
 			Set_ProgressBar_Value(0);
 			Set_TxtWaitMessage_Visible(false);
 			Set_CmdDisplay_Enabled(true);
+			End_Load();
 		}
 
 		/// <summary>
@@ -389,6 +394,8 @@ namespace E2Explorer
 			else
 			{
 				gridNodes.Rows.Clear();
+				// The cell right-clicked before is gone with its row.
+				clickedCell = null;
 			}
 		}
 
@@ -503,6 +510,24 @@ namespace E2Explorer
 			}
 		}
 
+		/// <summary>
+		/// The loader's last call: a close asked for while it ran is carried out now.
+		/// </summary>
+		private void End_Load()
+		{
+			if (this.InvokeRequired)
+			{
+				End_Load_Callback d = new End_Load_Callback(End_Load);
+				this.Invoke(d);
+			}
+			else
+			{
+				isLoading = false;
+				if (isClosing)
+					this.Close();
+			}
+		}
+
 		#endregion
 
 		#region Event Handlers
@@ -522,7 +547,7 @@ namespace E2Explorer
 			// The node id comes from column 18 of the row that was right-clicked.
 			int nodeId = DataFormatter.ConvertToInt32(Get_GridNodes_Cell(row, 18));
 
-			client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&amp;node_id=" + nodeId);
+			client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&node_id=" + nodeId);
 		}
 
 		private void gridNodes_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
@@ -531,6 +556,25 @@ namespace E2Explorer
 			if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0)
 			{
 				clickedCell = gridNodes.Rows[e.RowIndex].Cells[e.ColumnIndex];
+			}
+		}
+
+		private void gridNodes_MouseDown(object sender, MouseEventArgs e)
+		{
+			// Raised before CellMouseDown: a right-click outside the cells leaves no cell to act on.
+			if (e.Button == MouseButtons.Right)
+				clickedCell = null;
+		}
+
+		private void formTrackedNodes_FormClosing(object sender, FormClosingEventArgs e)
+		{
+			if (isLoading && e.CloseReason == CloseReason.UserClosing)
+			{
+				// The loader still calls into the form, so the form is hidden and the loader closes
+				// it when it has finished.
+				isClosing = true;
+				this.Hide();
+				e.Cancel = true;
 			}
 		}
 
@@ -601,6 +645,7 @@ namespace E2Explorer
 			this.gridNodes.Size = new System.Drawing.Size(477, 422);
 			this.gridNodes.TabIndex = 3;
 			this.gridNodes.CellMouseDown += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.gridNodes_CellMouseDown);
+			this.gridNodes.MouseDown += new System.Windows.Forms.MouseEventHandler(this.gridNodes_MouseDown);
 			// 
 			// contextMenu
 			// 
@@ -737,6 +782,7 @@ namespace E2Explorer
 			this.Name = "formTrackedNodes";
 			this.Text = "Tracked Nodes";
 			this.Load += new System.EventHandler(this.formTrackedNodes_Load);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.formTrackedNodes_FormClosing);
 			((System.ComponentModel.ISupportInitialize)(this.gridNodes)).EndInit();
 			this.contextMenu.ResumeLayout(false);
 			this.ResumeLayout(false);

@@ -34,6 +34,8 @@ namespace E2Explorer {
 		private DataGridViewCell clickedCell;
 		private ToolStripMenuItem downloadWriteupToolStripMenuItem;
 		private Thread downloadThread;
+		private bool isLoading;
+		private bool isClosing;
 		private TabControl tabControl1;
 		private TabPage tabPage1;
 		private TabPage tabPage2;
@@ -251,7 +253,7 @@ namespace E2Explorer {
 			this.client.Configurations.RequestTimeout = oldRequestTimeout;
 
 			this.Set_GridUserSearch_Enabled(false);
-			this.gridUserSearch.Enabled = false;
+			this.Set_GridUserSearch_Enabled(false);
 			
 			object[] newRow;
 			int minReputation = Int32.MaxValue;
@@ -303,6 +305,7 @@ namespace E2Explorer {
 			this.Grid_UserSearch_AutoResizeColumns();
 			
 			this.Set_Cursor(Cursors.Default);
+			this.End_Load();
 		}
 
 		private void SetEstimatedReputations() {
@@ -578,6 +581,7 @@ namespace E2Explorer {
 		private void formUserSearch_Load(object sender, EventArgs e) {
 			// Loading runs on a background thread so the form stays responsive; every control
 			// change goes through the Invoke wrappers below.
+			this.isLoading = true;
 			Thread loadTicker = new Thread(new ThreadStart(this.LoadTicker));
 			loadTicker.Priority = ThreadPriority.AboveNormal;
 			loadTicker.IsBackground = true;
@@ -595,6 +599,22 @@ namespace E2Explorer {
 				this.Invoke(d);
 			} else {
 				this.gridUserSearch.Rows.Clear();
+				// The cell right-clicked before is gone with its row.
+				this.clickedCell = null;
+			}
+		}
+
+		private delegate void End_Load_Callback();
+		/// <summary>
+		/// The loader's last call: a close asked for while it ran is carried out now.
+		/// </summary>
+		private void End_Load() {
+			if( this.InvokeRequired ) {
+				End_Load_Callback d = new End_Load_Callback(End_Load);
+				this.Invoke(d);
+			} else {
+				this.isLoading = false;
+				if( this.isClosing ) this.Close();
 			}
 		}
 
@@ -771,6 +791,7 @@ namespace E2Explorer {
 		}
 
 		private void cmdGetUserSearch_Click(object sender, EventArgs e) {
+			this.isLoading = true;
 			Thread loadTicker = new Thread(new ThreadStart(this.LoadTicker));
 			loadTicker.Priority = ThreadPriority.AboveNormal;
 			loadTicker.IsBackground = true;
@@ -837,24 +858,27 @@ namespace E2Explorer {
 		}
 
 		private void toolStripMenuItemVisitNode_Click(object sender, EventArgs e) {
+			if( this.clickedCell == null ) return;
 			int rowIndex = this.clickedCell.RowIndex;
 			
 			int nodeId = DataFormatter.ConvertToInt32(this.Get_GridUserSearch_Cell(rowIndex, 6));
 
 			// The click opens the parent node of the writeup, from column 6.
-			this.client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&amp;node_id=" + nodeId);
+			this.client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&node_id=" + nodeId);
 		}
 
 		private void toolStripMenuItemVisitWriteup_Click(object sender, EventArgs e) {
+			if( this.clickedCell == null ) return;
 			int rowIndex = this.clickedCell.RowIndex;
 				
 			int writeupId = DataFormatter.ConvertToInt32(this.Get_GridUserSearch_Cell(rowIndex, 7));
 
 			// The click opens the writeup itself, from column 7.
-			this.client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&amp;node_id=" + writeupId);
+			this.client.UserInterface.WebBrowser.Navigate("myapp://blank.htm?op=load&node_id=" + writeupId);
 		}
 
 		private void downloadWriteupToolStripMenuItem_Click(object sender, EventArgs e) {
+			if( this.clickedCell == null ) return;
 			int rowIndex = this.clickedCell.RowIndex;
 			
 			int writeupId = DataFormatter.ConvertToInt32(this.Get_GridUserSearch_Cell(rowIndex, 7));
@@ -879,14 +903,29 @@ namespace E2Explorer {
 		}
 
 		private void gridUserSearch_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e) {
-			if (e.Button == MouseButtons.Right) {
+			if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0) {
 				// The right-clicked cell is stored so the context menu handlers know which row to
-				// act on.
+				// act on. Header clicks have index -1.
 				this.clickedCell = this.gridUserSearch.Rows[e.RowIndex].Cells[e.ColumnIndex];
 			}
 		}
 		
+		private void gridUserSearch_MouseDown(object sender, MouseEventArgs e) {
+			// Raised before CellMouseDown: a right-click outside the cells leaves no cell to act on.
+			if (e.Button == MouseButtons.Right) {
+				this.clickedCell = null;
+			}
+		}
+		
 		private void FormUserSearch_FormClosing(object sender, FormClosingEventArgs e) {
+			if( this.isLoading && e.CloseReason == CloseReason.UserClosing ) {
+				// The loader still calls into the form, so the form is hidden and the loader closes
+				// it when it has finished.
+				this.isClosing = true;
+				this.Hide();
+				e.Cancel = true;
+				return;
+			}
 			try {
 				// downloadThread is null until a download has started; the empty catch covers that
 				// case as well as a thread that has already ended.
@@ -981,6 +1020,7 @@ namespace E2Explorer {
 			this.gridUserSearch.Size = new System.Drawing.Size(448, 389);
 			this.gridUserSearch.TabIndex = 3;
 			this.gridUserSearch.CellMouseDown += new System.Windows.Forms.DataGridViewCellMouseEventHandler(this.gridUserSearch_CellMouseDown);
+			this.gridUserSearch.MouseDown += new System.Windows.Forms.MouseEventHandler(this.gridUserSearch_MouseDown);
 			// 
 			// contextMenuStripLinks
 			// 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -108,6 +109,72 @@ namespace E2Explorer.Tests
       Assert.Equal(1, client.Database.GetCachedVoteCount());
       CachedVote vote = (CachedVote)client.Database.GetCachedVotes(10)[0];
       Assert.Equal(new int[] { 3002, -1 }, new int[] { vote.NodeId, vote.Cast });
+    }
+
+    /// <summary>
+    /// Submit stops at Cancel, pressed while the first saved vote or C! is sent.
+    /// </summary>
+    [Fact]
+    public void SavedVotesAndCoolsStopAtCancelPressedWhileTheyAreSent()
+    {
+      client.Configurations.CacheVotesByDefault = true;
+      Op("load&node_id=3001");
+      Op("vote&vote=1&node_id=3002&author=sampleauthor");
+      Op("load&node_id=3030");
+      Op("vote&vote=1&node_id=3031&author=bob");
+      Op("usevotes");
+      SubmitAndCancelAtTheFirst(MainWindowTests.OpenForm(typeof(FormVoteCacheSubmitter)), "lstCachedVotes", "cmdSubmitVotes");
+      Assert.Contains("cast=\"1\"", site.GetAs("alice", "secret", "?node_id=3002"));
+      Assert.Contains("cast=\"0\"", site.GetAs("alice", "secret", "?node_id=3031"));
+
+      foreach (int nodeId in new int[] { 3001, 3030 })
+      {
+        Node node = NodeBase.CreateInstance(client);
+        node.RequestFromServer(nodeId, 0);
+        ((E2Node)Node.CreateInstance(client, node)).WriteUps[0].CacheCool();
+      }
+      Op("usecools");
+      SubmitAndCancelAtTheFirst(MainWindowTests.OpenForm(typeof(FormCoolCacheSubmitter)), "lstCools", "cmdSubmit");
+      Assert.Contains("<e2link node_id=\"2001\">alice</e2link>", site.Get("?node_id=3002"));
+      Assert.DoesNotContain("<e2link node_id=\"2001\">alice</e2link>", site.Get("?node_id=3031"));
+    }
+
+    private static void SubmitAndCancelAtTheFirst(Form submitter, string list, string submit)
+    {
+      ListBox items = (ListBox)TestEnvironment.Find(submitter, list);
+      items.SelectedIndexChanged += delegate
+      {
+        if (items.SelectedIndex == 0)
+          submitter.BeginInvoke((MethodInvoker)delegate { ((Button)TestEnvironment.Find(submitter, "cmdCancel")).PerformClick(); });
+      };
+      using (TestEnvironment.Answer(TestEnvironment.Click("OK")))
+        ((Button)TestEnvironment.Find(submitter, submit)).PerformClick();
+      Assert.False(submitter.IsDisposed);
+    }
+
+    /// <summary>
+    /// The soft linker posts each link once however often Soft Link is pressed, and Cancel or
+    /// closing the window skips the links left, after which the linker closes itself.
+    /// </summary>
+    [Fact]
+    public void SoftLinkPostsEachLinkOnceAndStopsAtCancelOrClose()
+    {
+      Op("load&title=Lighthouse");
+      foreach (bool cancel in new bool[] { true, false })
+      {
+        Op("softlink&node_id=3010");
+        Form linker = MainWindowTests.OpenForm(typeof(FormSoftLinker));
+        ListBox links = (ListBox)TestEnvironment.Find(linker, "lstLinks");
+        Button softLink = (Button)TestEnvironment.Find(linker, "cmdSoftLink");
+        softLink.PerformClick();
+        softLink.PerformClick();
+        TestEnvironment.WaitFor(() => links.Items[0].ToString().Contains("Soft Linking... "));
+        if (cancel) ((Button)TestEnvironment.Find(linker, "cmdCancel")).PerformClick();
+        else linker.Close();
+        TestEnvironment.WaitFor(() => linker.IsDisposed);
+        Assert.Equal(new string[] { "[Fog]\tSoft Linking... OK", "[Harbor]\tSkipped!", "Finished Soft Linking!" },
+          new ArrayList(links.Items).ToArray(typeof(string)));
+      }
     }
 
     [Fact]
