@@ -7,9 +7,14 @@
  *   SQLDriverConnect: Dbq=<path> becomes Database=<path>, backslashes made slashes.
  *   SQLExecDirect, SQLPrepare: Access's "SELECT TOP n ..." becomes "SELECT ... LIMIT n", and
  *   #date# literals become quoted strings.
+ *   SQLAllocHandle, SQLFreeHandle, SQLDisconnect: run one at a time. The SQLite driver keeps the
+ *   connections of its one environment in a list that it changes without a lock, while the
+ *   program opens and closes connections on several threads at once.
  */
+#define _GNU_SOURCE
 #include <ctype.h>
 #include <dlfcn.h>
+#include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -98,5 +103,34 @@ SQLRETURN SQL_API SQLPrepare(SQLHSTMT stmt, SQLCHAR *text, SQLINTEGER length)
 	char *sql = translate(text, length);
 	SQLRETURN rc = prepare(stmt, (SQLCHAR *)sql, SQL_NTS);
 	free(sql);
+	return rc;
+}
+
+static pthread_mutex_t handles = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP;
+
+SQLRETURN SQL_API SQLAllocHandle(SQLSMALLINT type, SQLHANDLE input, SQLHANDLE *output)
+{
+	SQLRETURN (SQL_API *allocate)(SQLSMALLINT, SQLHANDLE, SQLHANDLE *) = real_function("SQLAllocHandle");
+	pthread_mutex_lock(&handles);
+	SQLRETURN rc = allocate(type, input, output);
+	pthread_mutex_unlock(&handles);
+	return rc;
+}
+
+SQLRETURN SQL_API SQLFreeHandle(SQLSMALLINT type, SQLHANDLE handle)
+{
+	SQLRETURN (SQL_API *release)(SQLSMALLINT, SQLHANDLE) = real_function("SQLFreeHandle");
+	pthread_mutex_lock(&handles);
+	SQLRETURN rc = release(type, handle);
+	pthread_mutex_unlock(&handles);
+	return rc;
+}
+
+SQLRETURN SQL_API SQLDisconnect(SQLHDBC hdbc)
+{
+	SQLRETURN (SQL_API *disconnect)(SQLHDBC) = real_function("SQLDisconnect");
+	pthread_mutex_lock(&handles);
+	SQLRETURN rc = disconnect(hdbc);
+	pthread_mutex_unlock(&handles);
 	return rc;
 }
