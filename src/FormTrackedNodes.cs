@@ -375,7 +375,7 @@ namespace E2Explorer
 		{
 			if (this.gridNodes.InvokeRequired)
 			{
-				GridNodes_Rows_Clear_Callback d = new GridNodes_Rows_Clear_Callback(GridNodes_AutoResizeColumns);
+				GridNodes_AutoResizeColumns_Callback d = new GridNodes_AutoResizeColumns_Callback(GridNodes_AutoResizeColumns);
 				this.Invoke(d);
 			}
 			else
