@@ -283,13 +283,13 @@ namespace E2Explorer
 
                 // The sum of room node ids serves as a cheap change marker. For example, rooms 5
                 // and 7 give 12, and the list is rebuilt only when the sum differs from last time.
-                ulong currentHashtableKeySum = 0;
+                ulong currentRoomsIdentifier = 0;
                 foreach (E2Link l in rooms.Rooms)
                 {
-                    currentHashtableKeySum += (ulong)l.NodeId;
+                    currentRoomsIdentifier += (ulong)l.NodeId;
                 }
 
-                if (currentHashtableKeySum != previousRoomsIdentifier)
+                if (currentRoomsIdentifier != previousRoomsIdentifier)
                 {
                     LstRooms_Items_Clear();
                     int i = 0;
@@ -307,7 +307,7 @@ namespace E2Explorer
 
                 // The marker is stored even when unchanged, so the next pass compares against the
                 // latest list.
-                previousRoomsIdentifier = currentHashtableKeySum;
+                previousRoomsIdentifier = currentRoomsIdentifier;
             }
         }
 
@@ -320,17 +320,17 @@ namespace E2Explorer
             // get the current connected users
             if (otherUsers != null)
             {
-                ulong currentHashtableKeySum = 0;
+                ulong currentOtherUsersIdentifier = 0;
                 foreach (OtherUser ou in otherUsers.OtherUsers)
                 {
                     // Adding each user's room id as well means a user changing rooms also changes
                     // the sum. For example, user 10 moving from room 3 to room 4 raises the sum by
                     // 1.
-                    currentHashtableKeySum += (ulong)ou.User.NodeId + (ulong)ou.Room.NodeId;
+                    currentOtherUsersIdentifier += (ulong)ou.User.NodeId + (ulong)ou.Room.NodeId;
                 }
 
                 // if the identifier has changed, then the other users list has been updated so its worth processing to update the grid
-                if (currentHashtableKeySum != prevOtherUsersIdentifier)
+                if (currentOtherUsersIdentifier != prevOtherUsersIdentifier)
                 {
                     GridOtherUsers_Rows_Clear();
                     StringBuilder levelOut = new StringBuilder();
@@ -349,7 +349,7 @@ namespace E2Explorer
                     }
                     GridOtherUsers_AutoResize();
                 }
-                prevOtherUsersIdentifier = currentHashtableKeySum;
+                prevOtherUsersIdentifier = currentOtherUsersIdentifier;
             }
         }
 
