@@ -116,19 +116,17 @@ namespace E2Explorer
                 return;
             }
 
-            bool firstLogOn = false;
-
             // A name with no saved profile counts as a first log on; the user is asked before a
             // profile gets created.
-            firstLogOn = client.Database.IsNewUser(lstUserName.Text);
+            bool firstLogOn = client.Database.IsNewUser(lstUserName.Text);
             if (firstLogOn)
             {
                 string maybeItIsGuestUser = string.Empty;
                 if (DataFormatter.IsEqual(lstUserName.Text, "guest user"))
                     maybeItIsGuestUser = " (this includes creating a profile for \"Guest User\")";
 
-                DialogResult tmp = MessageBox.Show("Your user information was not found in the client database.  Would you like to create a new profile for use with the E2 Explorer?\n\n(If this is not your first time logging in, click \"No\" and make sure you enter the same server address that you logged in with last time.)\n\nYou must be connected to the internet to create a new profile" + maybeItIsGuestUser + ".\n\nClick \"Yes\" to create a new profile.", "Create New Profile?", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-                if (tmp == DialogResult.No)
+                DialogResult answer = MessageBox.Show("Your user information was not found in the client database.  Would you like to create a new profile for use with the E2 Explorer?\n\n(If this is not your first time logging in, click \"No\" and make sure you enter the same server address that you logged in with last time.)\n\nYou must be connected to the internet to create a new profile" + maybeItIsGuestUser + ".\n\nClick \"Yes\" to create a new profile.", "Create New Profile?", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                if (answer == DialogResult.No)
                 {
                     // Retry closes the dialog without logging on, so the caller can reopen it and
                     // the user can fix the server or name.
@@ -153,8 +151,8 @@ namespace E2Explorer
             }
             else if (status == E2Client.AuthenticationStatus.LoggedOnLocally || status == E2Client.AuthenticationStatus.GuestLoggedOnLocally)
             {
-                DialogResult tmp = MessageBox.Show("You have been logged in locally, but the client was not able to confirm your login information with " + lstServer.Text + ".  The client will be running with limited functionality.\n\nThis problem typically occurs because you are not connected to the internet, or you have recently changed your password on E2.  If you have recently changed your password, please log into the client with your new password for remote functionality.\n\nWould you like to continue with limited functionality?", "Unable to login", MessageBoxButtons.YesNo, MessageBoxIcon.Error);
-                if (tmp == DialogResult.No)
+                DialogResult answer = MessageBox.Show("You have been logged in locally, but the client was not able to confirm your login information with " + lstServer.Text + ".  The client will be running with limited functionality.\n\nThis problem typically occurs because you are not connected to the internet, or you have recently changed your password on E2.  If you have recently changed your password, please log into the client with your new password for remote functionality.\n\nWould you like to continue with limited functionality?", "Unable to login", MessageBoxButtons.YesNo, MessageBoxIcon.Error);
+                if (answer == DialogResult.No)
                     DialogResult = DialogResult.Retry;
                 else
                 {
@@ -171,8 +169,8 @@ namespace E2Explorer
                 if (firstLogOn)
                 {
                     string extraInfo = "[" + lstUserName.Text + "] has logged into the [E2 Explorer] (v" + E2Client.Version + ") for the first time.";
-                    DialogResult tmp = MessageBox.Show("Congratulations!  Your new client account has been created and your credentials have been confirmed with " + lstServer.Text + ".\n\nWould you like to notify the creator of this application (" + E2Client.CreatorUserName + ") that you have decided to try it out?  Notifying the author simply sends the following private message\n\n\t/msg " + E2Client.CreatorUserName + " " + extraInfo + "\"\n\nNo private information is collected - it is simply a way to let the author know that the client is being used by the E2 community.\n\nClick \"Yes\" to /msg the author.", "Welcome!", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-                    if (tmp == DialogResult.Yes)
+                    DialogResult answer = MessageBox.Show("Congratulations!  Your new client account has been created and your credentials have been confirmed with " + lstServer.Text + ".\n\nWould you like to notify the creator of this application (" + E2Client.CreatorUserName + ") that you have decided to try it out?  Notifying the author simply sends the following private message\n\n\t/msg " + E2Client.CreatorUserName + " " + extraInfo + "\"\n\nNo private information is collected - it is simply a way to let the author know that the client is being used by the E2 community.\n\nClick \"Yes\" to /msg the author.", "Welcome!", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                    if (answer == DialogResult.Yes)
                     {
                         UniversalMessageTicker.SendPrivateMsg(client, E2Client.CreatorUserName, extraInfo);
                     }
