@@ -327,11 +327,11 @@ namespace E2Explorer {
 				// Only cached writeups with at least one upvote or downvote count toward the known
 				// range; nodes with zero votes carry no real reputation.
 				if( (cachedNode.Reputation < minReputation) && ((cachedNode.UpVotes > 0) || (cachedNode.DownVotes > 0)) ) {
-					minReputation = (int) cachedNode.Reputation;
+					minReputation = cachedNode.Reputation;
 				}
 				
 				if( (cachedNode.Reputation > maxReputation) && ((cachedNode.UpVotes > 0) || (cachedNode.DownVotes > 0)) ) {
-					maxReputation = (int) cachedNode.Reputation;
+					maxReputation = cachedNode.Reputation;
 				}
 
 				if( (cachedNode.UpVotes > 0) || (cachedNode.DownVotes > 0) ) {
@@ -520,14 +520,14 @@ namespace E2Explorer {
 			}
 			
 			if(allReputations.Count > 0) {
-				int result = 0;
-				foreach(int x in allReputations) {
-					result += x;
+				int reputationSum = 0;
+				foreach(int reputation in allReputations) {
+					reputationSum += reputation;
 				}
 				
 				// The trimmed mean of reputations; stays 0 when no writeup has votes, which zeroes
 				// the Devotion and Addiction rows below.
-				meanReputation = Math.Round( ((decimal) result) / ((decimal) allReputations.Count), 2);
+				meanReputation = Math.Round( ((decimal) reputationSum) / ((decimal) allReputations.Count), 2);
 				this.Set_GridStatistics_Cell(5, 1, Math.Round(meanReputation, 2));
 				this.Set_GridStatistics_Cell(5, 2, Math.Round(writeupsPercent, 2));
 			}
@@ -825,15 +825,15 @@ namespace E2Explorer {
 						n.NodeId = nodeId;
 						n.RequestFromServer();
 						
-						E2Node n2 = Node.CreateInstance(this.client, n) as E2Node;
+						E2Node e2Node = Node.CreateInstance(this.client, n) as E2Node;
 						
-						if(n2 != null) {
+						if(e2Node != null) {
 							// Only a writeup that shows votes yields a real reputation; otherwise
 							// the row keeps its estimate and stays pink.
-							if( (n2.WriteUps[0].UpVotes > 0) || (n2.WriteUps[0].DownVotes > 0) ) {
-								this.Set_GridUserSearch_Cell(i, 2, DataFormatter.ConvertToDecimal(n2.WriteUps[0].Reputation));
-								this.Set_GridUserSearch_Cell(i, 3, n2.WriteUps[0].UpVotes);
-								this.Set_GridUserSearch_Cell(i, 4, n2.WriteUps[0].DownVotes);
+							if( (e2Node.WriteUps[0].UpVotes > 0) || (e2Node.WriteUps[0].DownVotes > 0) ) {
+								this.Set_GridUserSearch_Cell(i, 2, DataFormatter.ConvertToDecimal(e2Node.WriteUps[0].Reputation));
+								this.Set_GridUserSearch_Cell(i, 3, e2Node.WriteUps[0].UpVotes);
+								this.Set_GridUserSearch_Cell(i, 4, e2Node.WriteUps[0].DownVotes);
 								this.Set_GridUserSearch_Cell_BackColor(i, 2, Color.White);
 							}
 						}
@@ -888,14 +888,14 @@ namespace E2Explorer {
 			n.NodeId = writeupId;
 			n.RequestFromServer();
 			
-			E2Node n2 = Node.CreateInstance(this.client, n) as E2Node;
+			E2Node e2Node = Node.CreateInstance(this.client, n) as E2Node;
 						
-			if(n2 != null) {
+			if(e2Node != null) {
 				// Estimates are refreshed only when the download gave real votes.
-				if( (n2.WriteUps[0].UpVotes > 0) || (n2.WriteUps[0].DownVotes > 0) ) {
-					this.Set_GridUserSearch_Cell(rowIndex, 2, DataFormatter.ConvertToDecimal(n2.WriteUps[0].Reputation));
-					this.Set_GridUserSearch_Cell(rowIndex, 3, n2.WriteUps[0].UpVotes);
-					this.Set_GridUserSearch_Cell(rowIndex, 4, n2.WriteUps[0].DownVotes);
+				if( (e2Node.WriteUps[0].UpVotes > 0) || (e2Node.WriteUps[0].DownVotes > 0) ) {
+					this.Set_GridUserSearch_Cell(rowIndex, 2, DataFormatter.ConvertToDecimal(e2Node.WriteUps[0].Reputation));
+					this.Set_GridUserSearch_Cell(rowIndex, 3, e2Node.WriteUps[0].UpVotes);
+					this.Set_GridUserSearch_Cell(rowIndex, 4, e2Node.WriteUps[0].DownVotes);
 					this.Set_GridUserSearch_Cell_BackColor(rowIndex, 2, Color.White);
 					this.SetEstimatedReputations();
 				}
