@@ -409,7 +409,6 @@ namespace E2Explorer
 
 		public virtual bool LoadFromXml(string xmlContent)
 		{
-			bool flag;
 			if (string.IsNullOrEmpty(xmlContent))
 			{
 				return false;
@@ -421,7 +420,7 @@ namespace E2Explorer
 				// XmlResolver is null, so external entities and DTDs are not fetched while parsing
 				// server text.
 				xmlDocument.LoadXml(xmlContent);
-				flag = this.LoadFromXml(xmlDocument);
+				return this.LoadFromXml(xmlDocument);
 			}
 			catch (XmlException xmlException)
 			{
@@ -433,7 +432,6 @@ namespace E2Explorer
 				this.Client.LogError(string.Concat("Coule not load XML content\r\n", xmlContent), this.NodeId, this.Title, exception);
 				return false;
 			}
-			return flag;
 		}
 
 		public abstract bool LoadFromXml(XmlDocument xmlDocument);
@@ -488,20 +486,20 @@ namespace E2Explorer
 				// For "?node=foo&x=1" this takes everything after "node=" up to the first '&',
 				// here "foo". The match is a plain substring, so "lastnode_id=" does not satisfy
 				// it but any other "node=" in the query does.
-				string[] strArrays = uri.ToString().Substring(uri.ToString().IndexOf("node=") + 5).Split(new char[] { '&' });
-				this.requestedTitle = strArrays[0];
+				string[] queryParts = uri.ToString().Substring(uri.ToString().IndexOf("node=") + 5).Split(new char[] { '&' });
+				this.requestedTitle = queryParts[0];
 			}
-			HttpWebRequest cookies = (HttpWebRequest)WebRequest.Create(uri);
-			cookies.CookieContainer = new CookieContainer();
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
+			request.CookieContainer = new CookieContainer();
 			if (this.Client.User != null)
 			{
-				cookies.CookieContainer.Add(this.Client.User.Cookies);
+				request.CookieContainer.Add(this.Client.User.Cookies);
 			}
 			if (this.Client.Configurations != null)
 			{
-				cookies.Proxy = this.Client.Configurations.Proxy;
+				request.Proxy = this.Client.Configurations.Proxy;
 			}
-			cookies.Referer = "http://www.e2client.example/E2/EverythingExplorer/";
+			request.Referer = "http://www.e2client.example/E2/EverythingExplorer/";
 			int requestTimeout = 60;
 			if (this.Client.Configurations != null)
 			{
@@ -509,16 +507,15 @@ namespace E2Explorer
 			}
 			// The configured timeout is in seconds and is scaled by 1500 rather than 1000, so the
 			// default of 60 gives 90000 ms.
-			cookies.Timeout = requestTimeout * 1500;
-			cookies.UserAgent = string.Concat("Mozilla/4.0 (IE compatible; E2 Explorer ", E2Client.Version, ")");
+			request.Timeout = requestTimeout * 1500;
+			request.UserAgent = string.Concat("Mozilla/4.0 (IE compatible; E2 Explorer ", E2Client.Version, ")");
 			HttpWebResponse response = null;
 			try
 			{
-				response = (HttpWebResponse)cookies.GetResponse();
+				response = (HttpWebResponse)request.GetResponse();
 			}
-			catch (Exception exception1)
+			catch (Exception exception)
 			{
-				Exception exception = exception1;
 				// Closed-connection failures are not logged, but every failure still returns
 				// ServiceUnavailable.
 				if (exception.Message.IndexOf("connection was closed") < 0)
@@ -527,7 +524,7 @@ namespace E2Explorer
 				}
 				return HttpStatusCode.ServiceUnavailable;
 			}
-			cookies = null;
+			request = null;
 			long contentLength = response.ContentLength;
 			HttpStatusCode statusCode = response.StatusCode;
 			StringBuilder stringBuilder = new StringBuilder();
@@ -535,9 +532,9 @@ namespace E2Explorer
 			// The body is decoded as ISO-8859-1, so each byte 0x80..0x9F becomes the char
 			// U+0080..U+009F, which the replacements further down depend on.
 			StreamReader streamReader = new StreamReader(responseStream, Encoding.GetEncoding("iso-8859-1"), true);
-			int num = 1;
-			int num1 = 0;
-			char[] chrArray = new char[8192];
+			int charsRead = 1;
+			int totalCharsRead = 0;
+			char[] buffer = new char[8192];
 			if (uri.ToString().IndexOf("node_id=1868850") > 0)
 			{
 				this.NodeId = 1868850;
@@ -546,26 +543,25 @@ namespace E2Explorer
 			{
 				// Bodies up to 384 KB are read in one call; larger or unknown (-1 lengths fall
 				// into the first branch) bodies are read in 8192-char chunks.
-				if (contentLength <= (long)393216)
+				if (contentLength <= 393216)
 				{
 					stringBuilder.Append(streamReader.ReadToEnd());
 				}
 				else
 				{
-					while (num > 0)
+					while (charsRead > 0)
 					{
-						num = streamReader.Read(chrArray, 0, (int)chrArray.Length);
-						num1 += num;
-						stringBuilder.Append(chrArray, 0, num);
+						charsRead = streamReader.Read(buffer, 0, buffer.Length);
+						totalCharsRead += charsRead;
+						stringBuilder.Append(buffer, 0, charsRead);
 					}
 				}
 			}
-			catch (Exception exception2)
+			catch (Exception exception)
 			{
-				Exception exception3 = exception2;
 				// On a read error whatever text was already read is still cleaned and parsed
 				// below.
-				this.Client.LogError(string.Concat("Could not read response buffer (Length=", contentLength, ",", uri.ToString(), ")"), this.NodeId, this.Title, exception3);
+				this.Client.LogError(string.Concat("Could not read response buffer (Length=", contentLength, ",", uri.ToString(), ")"), this.NodeId, this.Title, exception);
 			}
 			streamReader.Close();
 			responseStream.Close();
@@ -630,18 +626,18 @@ namespace E2Explorer
 			// <cools><a ...>12</a></cools> is collapsed to <cools>12</cools>, keeping only the
 			// count.
 			this.content = Regex.Replace(stringBuilder.ToString(), "<cools>[\\s]*?<A[\\s\\S]+?>[\\s]*?([0-9]+)[\\s]*?</a>[\\s]*?</cools>", new MatchEvaluator(this.ReplaceCoolsSpent), RegexOptions.Compiled | RegexOptions.IgnoreCase);
-			bool flag = false;
+			bool isParsed = false;
 			if (this.content.Length <= 0)
 			{
 				this.content = "Unable to download/parse node";
 			}
 			else
 			{
-				flag = this.GeneratePropertiesFromContent(this.content);
+				isParsed = this.GeneratePropertiesFromContent(this.content);
 			}
 			// Any parse failure is reported as UnsupportedMediaType even when the HTTP status was
 			// OK.
-			if (!flag)
+			if (!isParsed)
 			{
 				statusCode = HttpStatusCode.UnsupportedMediaType;
 			}
@@ -666,29 +662,24 @@ namespace E2Explorer
 			}
 			this.Title = title;
 			// Client.User must be set; it is dereferenced here with no null check.
-			Hashtable hashtables = new Hashtable()
+			Hashtable parameters = new Hashtable()
 			{
 				{ "node", title.Trim() },
 				{ "op", "new" },
 				{ "type", this.nodeType },
 				{ "e2node_createdby_user", this.Client.User.NodeId.ToString(E2Client.CultureInfo) }
 			};
-			return this.Client.TellServer(this.Client.User.Server, hashtables);
+			return this.Client.TellServer(this.Client.User.Server, parameters);
 		}
 
 		public virtual bool AddToFavorites(string folderName)
 		{
-			bool flag = false;
 			// NodeId 0 passes this check; only negative ids or an empty title are refused.
 			if (this.NodeId < 0 || string.IsNullOrEmpty(this.title))
 			{
 				return false;
 			}
-			if (this.Client.Database.InsertFavorite(folderName, this.NodeId, this.Title, this.nodeType) > 0)
-			{
-				flag = true;
-			}
-			return flag;
+			return this.Client.Database.InsertFavorite(folderName, this.NodeId, this.Title, this.nodeType) > 0;
 		}
 
 		public virtual HttpStatusCode Bookmark()
@@ -703,12 +694,12 @@ namespace E2Explorer
 				this.Client.DisplayErrorMessage("No NodeId was specified to bookmark.  A Bookmark cannot be created without a valid NodeId.", "Missing NodeId");
 				return HttpStatusCode.PreconditionFailed;
 			}
-			Hashtable hashtables = new Hashtable()
+			Hashtable parameters = new Hashtable()
 			{
 				{ "op", "bookmark" },
 				{ "node_id", nodeId }
 			};
-			return this.Client.TellServer(this.Client.User.Server, hashtables);
+			return this.Client.TellServer(this.Client.User.Server, parameters);
 		}
 
 		public virtual void Clear()
@@ -807,13 +798,12 @@ namespace E2Explorer
 		{
 			// The last four slots are filled below with the date, a space, the time and the
 			// closing markup; indices 13..16 must stay in step with this array.
-			object[] title = new object[] { "    <div class=\"NodeHeading\">\r\n      <h1 class=\"NodeTitle\">", HttpUtility.HtmlEncode(this.title), " <span class=\"NodeType\">(", HttpUtility.HtmlEncode(this.nodeType), ")</span></h1>\r\n      <div class=\"NodeDetails\">\r\n        <ul>\r\n          <li id=\"NodeId\">Node ID: ", this.NodeId, "</li>\r\n          <li id=\"NodeAuthor\">Creator: <a class=\"HardLink\" href=\"", E2Client.BlankDocumentHtmlPath, "?op=load&amp;node_id=", this.Author.NodeId, "\">", HttpUtility.HtmlEncode(this.Author.Title), "</a></li>\r\n          <li id=\"NodeCreateTime\">Created: ", null, null, null, null };
-			title[13] = this.createTime.ToLongDateString();
-			title[14] = " ";
-			title[15] = this.createTime.ToLongTimeString();
-			title[16] = "</li>\r\n        </ul>\r\n      </div>\r\n    </div>\r\n";
-			string str = string.Concat(title);
-			return str;
+			object[] parts = new object[] { "    <div class=\"NodeHeading\">\r\n      <h1 class=\"NodeTitle\">", HttpUtility.HtmlEncode(this.title), " <span class=\"NodeType\">(", HttpUtility.HtmlEncode(this.nodeType), ")</span></h1>\r\n      <div class=\"NodeDetails\">\r\n        <ul>\r\n          <li id=\"NodeId\">Node ID: ", this.NodeId, "</li>\r\n          <li id=\"NodeAuthor\">Creator: <a class=\"HardLink\" href=\"", E2Client.BlankDocumentHtmlPath, "?op=load&amp;node_id=", this.Author.NodeId, "\">", HttpUtility.HtmlEncode(this.Author.Title), "</a></li>\r\n          <li id=\"NodeCreateTime\">Created: ", null, null, null, null };
+			parts[13] = this.createTime.ToLongDateString();
+			parts[14] = " ";
+			parts[15] = this.createTime.ToLongTimeString();
+			parts[16] = "</li>\r\n        </ul>\r\n      </div>\r\n    </div>\r\n";
+			return string.Concat(parts);
 		}
 
 		public virtual void Track()
@@ -886,7 +876,7 @@ namespace E2Explorer
 					this.RequestFromServer();
 					if (this.requestIdentifier != this.previousRequestIdentifier)
 					{
-						this.currentRefreshInterval = (int)((double)this.currentRefreshInterval / 2.5);
+						this.currentRefreshInterval = (int)(this.currentRefreshInterval / 2.5);
 					}
 					else
 					{
