@@ -581,18 +581,18 @@ namespace E2Explorer
 				   client.LogError("Invalid xml attribute found in writeup tag: " + xmlAttribute.Name, this.NodeId, this.Title, new XmlException());
 			}
 
-			foreach (XmlNode writeupType in xml.ChildNodes)
+			foreach (XmlNode childNode in xml.ChildNodes)
 			{
-				if (DataFormatter.IsEqual(writeupType.Name, "parent"))
+				if (DataFormatter.IsEqual(childNode.Name, "parent"))
 				{
-               foreach (XmlNode parent in writeupType.ChildNodes)
-                  this.parent.LoadFromXml(parent);
+               foreach (XmlNode linkNode in childNode.ChildNodes)
+                  this.parent.LoadFromXml(linkNode);
             }
-				else if (DataFormatter.IsEqual(writeupType.Name, "writeuptype"))
-					this.writeUpType = writeupType.InnerText;
-				else if (DataFormatter.IsEqual(writeupType.Name, "reputation"))
+				else if (DataFormatter.IsEqual(childNode.Name, "writeuptype"))
+					this.writeUpType = childNode.InnerText;
+				else if (DataFormatter.IsEqual(childNode.Name, "reputation"))
 				{
-					foreach (XmlAttribute xmlAttribute in writeupType.Attributes)
+					foreach (XmlAttribute xmlAttribute in childNode.Attributes)
 					{
 						if (DataFormatter.IsEqual(xmlAttribute.Name, "up"))
 							this.upVotes = DataFormatter.ConvertToInt32(xmlAttribute.Value);
@@ -604,15 +604,15 @@ namespace E2Explorer
 							client.LogError("Invalid xml attribute found in writeup reputation tag: " + xmlAttribute.Name, this.NodeId, this.Title, new XmlException());
 					}
 
-					this.reputation = DataFormatter.ConvertToInt32(writeupType.InnerText);
+					this.reputation = DataFormatter.ConvertToInt32(childNode.InnerText);
 				}
-				else if (DataFormatter.IsEqual(writeupType.Name, "cools"))
-					this.cooledByNoders.LoadFromXml(writeupType);
-				else if (DataFormatter.IsEqual(writeupType.Name, "title"))
-					this.title = writeupType.InnerText;
-				else if (DataFormatter.IsEqual(writeupType.Name, "author"))
+				else if (DataFormatter.IsEqual(childNode.Name, "cools"))
+					this.cooledByNoders.LoadFromXml(childNode);
+				else if (DataFormatter.IsEqual(childNode.Name, "title"))
+					this.title = childNode.InnerText;
+				else if (DataFormatter.IsEqual(childNode.Name, "author"))
 				{
-					foreach (XmlAttribute xmlAttribute in writeupType.Attributes)
+					foreach (XmlAttribute xmlAttribute in childNode.Attributes)
 					{
 						if (DataFormatter.IsEqual(xmlAttribute.Name, "user_id"))
 							this.Author.NodeId = DataFormatter.ConvertToInt32(xmlAttribute.Value);
@@ -620,12 +620,12 @@ namespace E2Explorer
 							client.LogError("Invalid xml attribute found in writeup author tag: " + xmlAttribute.Name, this.NodeId, this.Title, new XmlException());
 					}
 					
-					this.Author.Title = writeupType.InnerText;
+					this.Author.Title = childNode.InnerText;
 				}
-				else if (DataFormatter.IsEqual(writeupType.Name, "doctext"))
-					this.docText = writeupType.InnerText;
+				else if (DataFormatter.IsEqual(childNode.Name, "doctext"))
+					this.docText = childNode.InnerText;
 				else
-					client.LogError("Invalid xml child tag found in writeup writeup tag <" + writeupType.Name + ">", this.NodeId, this.Title, new XmlException());
+					client.LogError("Invalid xml child tag found in writeup writeup tag <" + childNode.Name + ">", this.NodeId, this.Title, new XmlException());
 			}
 				
 			// Acquire Vote/Cool information from my Writeup

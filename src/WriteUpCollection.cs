@@ -217,7 +217,7 @@ namespace E2Explorer
 		IEnumerator<WriteUp> IEnumerable<WriteUp>.GetEnumerator()
 		{
 			foreach (WriteUp subNode in collection)
-				yield return (WriteUp)subNode;
+				yield return subNode;
 		}
 
 		#endregion
