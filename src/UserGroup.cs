@@ -93,17 +93,17 @@ namespace E2Explorer
         // then appends both sums to the description, so adding, removing or swapping a member
         // changes the text. An empty collection contributes "0". Throws if Users or WebLog is
         // null, which happens when Clear has not run and no source group supplied them.
-        int count = 0;
+        int userIdSum = 0;
         foreach (E2Link link in Users)
         {
-          count += link.NodeId;
+          userIdSum += link.NodeId;
         }
-        int wlCount = 0;
+        int webLogIdSum = 0;
         foreach (E2Link link in WebLog)
         {
-          wlCount += link.NodeId;
+          webLogIdSum += link.NodeId;
         }
-        return description + count.ToString(E2Client.CultureInfo) + wlCount.ToString(E2Client.CultureInfo);
+        return description + userIdSum.ToString(E2Client.CultureInfo) + webLogIdSum.ToString(E2Client.CultureInfo);
       }
     }
 
