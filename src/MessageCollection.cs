@@ -87,15 +87,15 @@ namespace E2Explorer
       if (xml == null)
         return false;
 
-      Message regionMessage;
+      Message message;
 
       foreach (XmlNode xmlNode in xml.ChildNodes)
       {
         if (DataFormatter.IsEqual(xmlNode.Name, "msg"))
         {
-          regionMessage = new Message(this.client);
-          regionMessage.LoadFromXml(xmlNode);
-          this.messages.Add(regionMessage);
+          message = new Message(this.client);
+          message.LoadFromXml(xmlNode);
+          this.messages.Add(message);
         }
         else
           this.client.LogError("Invalid xml tag found in EverythingMessageCollection <" + xmlNode.Name + ">", 0, "", new XmlException());
