@@ -359,21 +359,21 @@ namespace E2Explorer {
 
             bool success = true;
 
-            foreach( XmlAttribute xatt in xml.Attributes )
+            foreach( XmlAttribute attribute in xml.Attributes )
             {
                 try
                 {
-                    if( DataFormatter.IsEqual( xatt.Name, "msg_id" ) )
-                        this.MessageId = DataFormatter.ConvertToInt32(xatt.Value);
-                    else if (DataFormatter.IsEqual(xatt.Name, "msg_time"))
+                    if( DataFormatter.IsEqual( attribute.Name, "msg_id" ) )
+                        this.MessageId = DataFormatter.ConvertToInt32(attribute.Value);
+                    else if (DataFormatter.IsEqual(attribute.Name, "msg_time"))
                     {
-                        this.MessageTime = DataFormatter.ConvertToDateTime(xatt.Value);
+                        this.MessageTime = DataFormatter.ConvertToDateTime(attribute.Value);
                     }
-                    else if( DataFormatter.IsEqual( xatt.Name, "archive" ) )
-                            this.IsArchived = DataFormatter.ConvertToBoolean( DataFormatter.ConvertToInt32( xatt.Value ) );
+                    else if( DataFormatter.IsEqual( attribute.Name, "archive" ) )
+                            this.IsArchived = DataFormatter.ConvertToBoolean( DataFormatter.ConvertToInt32( attribute.Value ) );
                     else
                         this.client.LogError( "Invalid xml attribute in EverythingMessage: " +
-                                              xatt.Name + "=" + xatt.Value, 0, "", new XmlException() );
+                                              attribute.Name + "=" + attribute.Value, 0, "", new XmlException() );
                 }
                 catch( Exception ex )
                 {
@@ -382,30 +382,30 @@ namespace E2Explorer {
                 }
             }
 
-            foreach( XmlNode x in xml.ChildNodes )
+            foreach( XmlNode childNode in xml.ChildNodes )
             {
                 try
                 {
-                    if( DataFormatter.IsEqual( x.Name, "from" ) )
+                    if( DataFormatter.IsEqual( childNode.Name, "from" ) )
                     {
                         // Every child of from is loaded into the same link, so later children
                         // overwrite earlier ones.
-                        foreach (XmlNode xx in x.ChildNodes)
+                        foreach (XmlNode linkNode in childNode.ChildNodes)
                         {
-                            this.From.LoadFromXml( xx );
+                            this.From.LoadFromXml( linkNode );
                         }
                     }
-                    else if( DataFormatter.IsEqual( x.Name, "grp" ) )
+                    else if( DataFormatter.IsEqual( childNode.Name, "grp" ) )
                     {
-                        foreach (XmlNode xx in x.ChildNodes)
+                        foreach (XmlNode linkNode in childNode.ChildNodes)
                         {
-                            this.Group.LoadFromXml( xx );
+                            this.Group.LoadFromXml( linkNode );
                         }
                     }
-                    else if( DataFormatter.IsEqual( x.Name, "txt" ) )
-                        this.Text = x.InnerText;
+                    else if( DataFormatter.IsEqual( childNode.Name, "txt" ) )
+                        this.Text = childNode.InnerText;
                     else
-                        this.client.LogError("Invalid xml tag found in Everything2Message <" + x.Name + ">", 
+                        this.client.LogError("Invalid xml tag found in Everything2Message <" + childNode.Name + ">", 
                                                 0,"",new XmlException() );
                 }
                 catch( Exception ex )
