@@ -33,15 +33,15 @@ namespace E2Explorer
 			//get rid of anything that Amazon will be confused by
 			string[] writeUpTypes = Enum.GetNames(typeof(WriteUp.WriteUpTypes));
 
-			foreach (string wut in writeUpTypes)
+			foreach (string writeUpTypeName in writeUpTypes)
 			{
 				// The "(type)" suffix must start after index 0, so a title that is only "(type)"
 				// is kept whole.
-				if (keywords.LastIndexOf("(" + wut + ")", StringComparison.OrdinalIgnoreCase) > 0)
+				if (keywords.LastIndexOf("(" + writeUpTypeName + ")", StringComparison.OrdinalIgnoreCase) > 0)
 				{
 					// Cuts at the "(" of the suffix, so "Lighthouse (idea)" gives "lighthouse"; the
 					// result is also lowercased, which changes the file name and search text.
-					keywords = keywords.ToLower(E2Client.CultureInfo).Substring(0, keywords.LastIndexOf("(" + wut + ")", StringComparison.OrdinalIgnoreCase)).Trim();
+					keywords = keywords.ToLower(E2Client.CultureInfo).Substring(0, keywords.LastIndexOf("(" + writeUpTypeName + ")", StringComparison.OrdinalIgnoreCase)).Trim();
 					break;
 				}
 			}
@@ -154,7 +154,7 @@ function ChangeHeight(iframeId) {
 			Uri imageUrl = new Uri("http://www.amazon.com");
 
 			int count;
-			int iHeight;
+			int imageHeight;
 
 			try
 			{
@@ -186,7 +186,7 @@ function ChangeHeight(iframeId) {
 								// Any parsed width beats int.MinValue, so the first valid image is
 								// taken.
 								imageWidth = int.MinValue; // will always be replaced because all images are bigger than zero
-								iHeight = 0;
+								imageHeight = 0;
 
 								// Do all this work instead of using SelectSingleNode for each item becase assume that the items will be in this order
 								foreach (XmlNode itemNode in xn.ChildNodes)
@@ -223,7 +223,7 @@ function ChangeHeight(iframeId) {
 													catch (System.UriFormatException) { }
 												}
 												else if (DataFormatter.IsEqual(node.Name, "height"))
-													iHeight = DataFormatter.ConvertToInt32(node.InnerText);
+													imageHeight = DataFormatter.ConvertToInt32(node.InnerText);
 												else if (DataFormatter.IsEqual(node.Name, "width"))
 													imageWidth = DataFormatter.ConvertToInt32(node.InnerText);
 
@@ -233,7 +233,7 @@ function ChangeHeight(iframeId) {
 												// block.
 												if (imageWidth > item.ImageWidth && imageWidth <= 160) // bigger than the best image width so far
 												{
-													item.ImageHeight = iHeight;
+													item.ImageHeight = imageHeight;
 
 													item.ImageUrl = imageUrl;
 													item.ImageWidth = imageWidth;
@@ -263,13 +263,13 @@ function ChangeHeight(iframeId) {
 													catch (System.UriFormatException) { }
 												}
 												else if (DataFormatter.IsEqual(node.Name, "height"))
-													iHeight = DataFormatter.ConvertToInt32(node.InnerText);
+													imageHeight = DataFormatter.ConvertToInt32(node.InnerText);
 												else if (DataFormatter.IsEqual(node.Name, "width"))
 													imageWidth = DataFormatter.ConvertToInt32(node.InnerText);
 
 												if (imageWidth > item.ImageWidth && imageWidth <= 160) // bigger than the best image width so far
 												{
-													item.ImageHeight = iHeight;
+													item.ImageHeight = imageHeight;
 
 													item.ImageUrl = imageUrl;
 													item.ImageWidth = imageWidth;
@@ -298,13 +298,13 @@ function ChangeHeight(iframeId) {
 													catch (System.UriFormatException) { }
 												}
 												else if (DataFormatter.IsEqual(node.Name, "height"))
-													iHeight = DataFormatter.ConvertToInt32(node.InnerText);
+													imageHeight = DataFormatter.ConvertToInt32(node.InnerText);
 												else if (DataFormatter.IsEqual(node.Name, "width"))
 													imageWidth = DataFormatter.ConvertToInt32(node.InnerText);
 
 												if (imageWidth > item.ImageWidth && imageWidth <= 160) // bigger than the best image width so far
 												{
-													item.ImageHeight = iHeight;
+													item.ImageHeight = imageHeight;
 
 													item.ImageUrl = imageUrl;
 													item.ImageWidth = imageWidth;
