@@ -88,8 +88,7 @@ namespace E2Explorer
             // The title is HTML-encoded for the element text; the node id is an int and needs no
             // escaping. Example: id 42 with title "a&b" gives <e2link
             // node_id="42">a&amp;b</e2link>.
-            string result = "\t\t<e2link node_id=\"" + nodeId + "\">" + System.Web.HttpUtility.HtmlEncode(title) + "</e2link>\r\n";
-            return result;
+            return "\t\t<e2link node_id=\"" + nodeId + "\">" + System.Web.HttpUtility.HtmlEncode(title) + "</e2link>\r\n";
         }
 
         /// <summary>
