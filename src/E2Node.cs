@@ -67,9 +67,9 @@ namespace E2Explorer
     /// </summary>
     public override string DocText {
       get {
-        StringBuilder temp = new StringBuilder("");
-        foreach (WriteUp writeUp in writeUps) temp.Append(writeUp.DocText);
-        return temp.ToString();
+        StringBuilder docText = new StringBuilder("");
+        foreach (WriteUp writeUp in writeUps) docText.Append(writeUp.DocText);
+        return docText.ToString();
       }
 
     }
@@ -165,40 +165,40 @@ namespace E2Explorer
 
       // Child order does not matter: each tag fills its own field, and entries are added in
       // document order.
-      foreach (XmlNode tempNode in rootNode.ChildNodes) {
+      foreach (XmlNode childNode in rootNode.ChildNodes) {
         try {
           //Set the respective Node Variables
-          if (DataFormatter.IsEqual(tempNode.Name, "type"))
-            NodeType = tempNode.InnerText;
+          if (DataFormatter.IsEqual(childNode.Name, "type"))
+            NodeType = childNode.InnerText;
 
-          else if (DataFormatter.IsEqual(tempNode.Name, "title"))
-            Title = tempNode.InnerText;
+          else if (DataFormatter.IsEqual(childNode.Name, "title"))
+            Title = childNode.InnerText;
 
-          else if (DataFormatter.IsEqual(tempNode.Name, "author")) {
-            Author.Title = tempNode.InnerText;
+          else if (DataFormatter.IsEqual(childNode.Name, "author")) {
+            Author.Title = childNode.InnerText;
             try {
-              Author.NodeId = DataFormatter.ConvertToInt32(tempNode.Attributes["user_id"].Value);
+              Author.NodeId = DataFormatter.ConvertToInt32(childNode.Attributes["user_id"].Value);
             }
             catch (Exception ex) {
               //If there is an error parsing the userId, weird stuff might happen later, but that's no reason to stop parsing
               Client.LogError("", NodeId, Title, ex);
             }
           }
-          else if (DataFormatter.IsEqual(tempNode.Name, "firmlinks"))
-            firmLinks.LoadFromXml(tempNode);
-          else if (DataFormatter.IsEqual(tempNode.Name, "writeup")) {
+          else if (DataFormatter.IsEqual(childNode.Name, "firmlinks"))
+            firmLinks.LoadFromXml(childNode);
+          else if (DataFormatter.IsEqual(childNode.Name, "writeup")) {
             WriteUp writeUp = new WriteUp(Client);
-            writeUp.LoadFromXml(tempNode);
+            writeUp.LoadFromXml(childNode);
             writeUps.Add(writeUp);
           }
-          else if (DataFormatter.IsEqual(tempNode.Name, "softlinks"))
-            softLinks.LoadFromXml(tempNode);
-          else if (DataFormatter.IsEqual(tempNode.Name, "nodelock"))
-            nodeLock = tempNode.InnerText;
-          else if (DataFormatter.IsEqual(tempNode.Name, "sametitles"))
-            sameTitles.LoadFromXml(tempNode);
+          else if (DataFormatter.IsEqual(childNode.Name, "softlinks"))
+            softLinks.LoadFromXml(childNode);
+          else if (DataFormatter.IsEqual(childNode.Name, "nodelock"))
+            nodeLock = childNode.InnerText;
+          else if (DataFormatter.IsEqual(childNode.Name, "sametitles"))
+            sameTitles.LoadFromXml(childNode);
           else
-            Client.LogError("Invalid xml tag found in E2Node <" + tempNode.Name + ">", NodeId, Title,
+            Client.LogError("Invalid xml tag found in E2Node <" + childNode.Name + ">", NodeId, Title,
               new XmlException());
         }
         catch (Exception ex) {
@@ -438,15 +438,15 @@ namespace E2Explorer
         else
           output.Append("      This node contains " + writeUps.Count + " writeups by:\r\n");
         output.Append("      <ul>\r\n");
-        foreach (WriteUp temp in writeUps) {
-          string authorTitle = HttpUtility.HtmlEncode(temp.Author.Title);
+        foreach (WriteUp writeUp in writeUps) {
+          string authorTitle = HttpUtility.HtmlEncode(writeUp.Author.Title);
           // Friends and foes get their own CSS classes; friend wins when an author appears in both
           // lists.
-          if (Client.Configurations.Friends.Contains(temp.Author.Title))
+          if (Client.Configurations.Friends.Contains(writeUp.Author.Title))
             output.Append("        <li><a class=\"Friend\" href=\"#author_" + authorTitle +
                           "\" title=\"Jump to the writeup by " + authorTitle + "\">" + authorTitle +
                           "</a></li>\r\n");
-          else if (Client.Configurations.Foes.Contains(temp.Author.Title))
+          else if (Client.Configurations.Foes.Contains(writeUp.Author.Title))
             output.Append("        <li><a class=\"Foe\" href=\"#author_" + authorTitle +
                           "\" title=\"Jump to the writeup by " + authorTitle + "\">" + authorTitle +
                           "</a></li>\r\n");
@@ -460,10 +460,10 @@ namespace E2Explorer
       output.Append(writeUps.GetHtml() + "\r\n" + GetSoftLinkHtml(Client.Configurations.SoftLinkStartColor, Client.Configurations.SoftLinkEndColor));
       // The lock text is turned into site links first, then rendered as HTML links.
       if (!String.IsNullOrEmpty(nodeLock)) {
-        string temp;
-        temp = DataFormatter.UnparseLinks(Client, nodeLock);
-        temp = DataFormatter.ParseLinks(temp);
-        output.Append("    <div class=\"NodeLock\">" + temp + "</div>\r\n");
+        string lockHtml;
+        lockHtml = DataFormatter.UnparseLinks(Client, nodeLock);
+        lockHtml = DataFormatter.ParseLinks(lockHtml);
+        output.Append("    <div class=\"NodeLock\">" + lockHtml + "</div>\r\n");
       }
       output.Append("  </div>\r\n");
       return output.ToString();
