@@ -251,25 +251,25 @@ namespace E2Explorer
 			
 			this.WriteUpType = xml.Attributes["wrtype"].Value;
 
-			foreach (XmlNode n in xml.ChildNodes)
+			foreach (XmlNode childNode in xml.ChildNodes)
 			{
-				if (DataFormatter.IsEqual(n.Name, "rep"))
+				if (DataFormatter.IsEqual(childNode.Name, "rep"))
 				{
-					this.UpVotes 	= DataFormatter.ConvertToInt32(n.Attributes["up"].Value);
-					this.DownVotes 	= DataFormatter.ConvertToInt32(n.Attributes["down"].Value);
-					this.Reputation 	= DataFormatter.ConvertToInt32(n.InnerText);
+					this.UpVotes 	= DataFormatter.ConvertToInt32(childNode.Attributes["up"].Value);
+					this.DownVotes 	= DataFormatter.ConvertToInt32(childNode.Attributes["down"].Value);
+					this.Reputation 	= DataFormatter.ConvertToInt32(childNode.InnerText);
 				}
-				else if (DataFormatter.IsEqual(n.Name, "e2link")) 
-					this.WriteUp.LoadFromXml(n);
-				else if (DataFormatter.IsEqual(n.Name, "parent")) 
+				else if (DataFormatter.IsEqual(childNode.Name, "e2link")) 
+					this.WriteUp.LoadFromXml(childNode);
+				else if (DataFormatter.IsEqual(childNode.Name, "parent")) 
 				{
 					// Each child of parent is loaded into the same Parent link, so the last child
 					// wins.
-					foreach (XmlNode p in n.ChildNodes) 
-						this.Parent.LoadFromXml(p);
+					foreach (XmlNode linkNode in childNode.ChildNodes) 
+						this.Parent.LoadFromXml(linkNode);
 				}
 				else 
-					this.client.LogError("Invalid xml tag found in UserSearchTicker.wu <" + n.Name + ">", 0, "", new XmlException());
+					this.client.LogError("Invalid xml tag found in UserSearchTicker.wu <" + childNode.Name + ">", 0, "", new XmlException());
 			}
 		}
 	}
