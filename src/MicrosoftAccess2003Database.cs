@@ -1795,7 +1795,7 @@ namespace E2Explorer
 		{
 			ArrayList ids = new ArrayList();
 
-			int authorId = 1323377;
+			int authorId = E2Client.CreatorNodeId;
 
 			if (authorId == -1) return ids;
 
