@@ -941,10 +941,10 @@ namespace E2Explorer
 				{
 					userId = Convert.ToInt32(ds.Tables[0].Rows[0]["UserId"]);
 
-					int i = 1;
-					if (!rememberPassword) i = 0;
+					int intRemember = 1;
+					if (!rememberPassword) intRemember = 0;
 
-					this.ExecuteNonQuery("UPDATE User SET RememberPassword=" + i + ", Password='" + cryptedPassword.Replace("'", "''") + "', LastLogin='" + DataFormatter.ConvertDateTimeToInt64(DateTime.Now).ToString(E2Client.CultureInfo) + "' WHERE UserId=" + userId);
+					this.ExecuteNonQuery("UPDATE User SET RememberPassword=" + intRemember + ", Password='" + cryptedPassword.Replace("'", "''") + "', LastLogin='" + DataFormatter.ConvertDateTimeToInt64(DateTime.Now).ToString(E2Client.CultureInfo) + "' WHERE UserId=" + userId);
 
 					ds = this.ExecuteQuery("SELECT TextValue FROM Configuration WHERE Name='ServerUrl' AND UserId=" + userId);
 					if (ds.Tables[0].Rows.Count > 0)
@@ -1682,33 +1682,32 @@ namespace E2Explorer
 
 		public ArrayList GetMyTrackedWriteUpsByDate(DateTime date, int authorId, int userId)
 		{
-			long ticks = DataFormatter.ConvertDateTimeToInt64(date);
+			long trackedDate = DataFormatter.ConvertDateTimeToInt64(date);
 
-			string sql = "SELECT NodeCache.NodeCacheId,NodeCache.NodeId,NodeCache.AuthorId,NodeCache.DateModified,TrackedNode.Cools,NodeCache.CreateTime,TrackedNode.DownVotes,TrackedNode.Experience,NodeCache.LastSeen,NodeCache.NodeType,NodeCache.ParentNodeId,TrackedNode.Reputation,NodeCache.Title,TrackedNode.Upvotes,TrackedNode.UserLevel,TrackedNode.WriteUpCount,NodeCache.IsDeleted FROM TrackedNode,NodeCache WHERE TrackedNode.NodeCacheId=NodeCache.NodeCacheId AND NodeCache.AuthorId=" + authorId + " AND TrackedNode.UserId=" + userId + " AND TrackedNode.TrackedDate<='" + ticks + "' AND NodeCache.NodeType='writeup' ORDER BY TrackedDate DESC,NodeCache.NodeId";
+			string sql = "SELECT NodeCache.NodeCacheId,NodeCache.NodeId,NodeCache.AuthorId,NodeCache.DateModified,TrackedNode.Cools,NodeCache.CreateTime,TrackedNode.DownVotes,TrackedNode.Experience,NodeCache.LastSeen,NodeCache.NodeType,NodeCache.ParentNodeId,TrackedNode.Reputation,NodeCache.Title,TrackedNode.Upvotes,TrackedNode.UserLevel,TrackedNode.WriteUpCount,NodeCache.IsDeleted FROM TrackedNode,NodeCache WHERE TrackedNode.NodeCacheId=NodeCache.NodeCacheId AND NodeCache.AuthorId=" + authorId + " AND TrackedNode.UserId=" + userId + " AND TrackedNode.TrackedDate<='" + trackedDate + "' AND NodeCache.NodeType='writeup' ORDER BY TrackedDate DESC,NodeCache.NodeId";
 			DataSet ds = this.ExecuteQuery(sql);
 			ArrayList original = this.GetCachedNodesFromDataSet(ds);
 			ArrayList singleNodes = new ArrayList();
 
-			bool doAdd;
+			bool isPresent;
 			CachedNode node;
 
-			// Keeps only the first, newest, row per NodeId from the descending query. doAdd
-			// actually means "already present" here.
+			// Keeps only the first, newest, row per NodeId from the descending query.
 			while (original.Count > 0)
 			{
 				node = (CachedNode)original[0];
 
-				doAdd = false;
+				isPresent = false;
 				foreach (CachedNode n in singleNodes)
 				{
 					if (n.NodeId == node.NodeId)
 					{
-						doAdd = true;
+						isPresent = true;
 						break;
 					}
 				}
 
-				if (!doAdd)
+				if (!isPresent)
 				{
 					singleNodes.Add(node);
 				}
