@@ -85,8 +85,7 @@ namespace E2Explorer
             // answering No leaves the file untouched and returns false.
             if (File.Exists(path) && confirmOverwrite)
             {
-                DialogResult tmp = client.UserInterface.DisplayYesNoDialog("The file\n" + path + "\nalready exists.\n\nDo you want to overwrite this file?", "Overwrite File?");
-                if (tmp == DialogResult.No)
+                if (client.UserInterface.DisplayYesNoDialog("The file\n" + path + "\nalready exists.\n\nDo you want to overwrite this file?", "Overwrite File?") == DialogResult.No)
                     return false;
             }
 
