@@ -194,21 +194,21 @@ namespace E2Explorer {
 			}
 			if (nodeId <= 0) return AuthenticationStatus.LogOnError;
 
-			bool myLogin = this.LoginToClient(userName, password, server);
+			bool clientLogin = this.LoginToClient(userName, password, server);
 			bool e2Login = this.LoginToServer(userName, password, server);
-			if (!myLogin && e2Login) {
+			if (!clientLogin && e2Login) {
 				this.database.InsertUser(userName, password, rememberPassword, server, nodeId);
-				myLogin = this.LoginToClient(userName, password, server);
+				clientLogin = this.LoginToClient(userName, password, server);
 			}
 
-			if (myLogin && e2Login && DataFormatter.IsEqual(userName, "guest user")) {
+			if (clientLogin && e2Login && DataFormatter.IsEqual(userName, "guest user")) {
 				logOnStatus = AuthenticationStatus.GuestLoggedOn;
 				this.user = new ClientUser(this, "Guest User");
 				this.User.Cookies = currentCookies;
 				this.User.Server = server;
 				this.configurations = new Configurations(this.User.UserId, this);
 				this.StartPostLoginThread();
-			} else if (myLogin && e2Login) {
+			} else if (clientLogin && e2Login) {
 				logOnStatus = AuthenticationStatus.LoggedOn;
 				this.database.InsertUser(userName, password, rememberPassword, server, nodeId);
 				this.user = new ClientUser(this, userName);
@@ -216,19 +216,19 @@ namespace E2Explorer {
 				this.User.Server = server;
 				this.configurations = new Configurations(this.User.UserId, this);
 				this.StartPostLoginThread();
-			} else if (myLogin && !e2Login && DataFormatter.IsEqual(userName, "guest user")) {
+			} else if (clientLogin && !e2Login && DataFormatter.IsEqual(userName, "guest user")) {
 				logOnStatus = AuthenticationStatus.GuestLoggedOnLocally;
 				this.user = new ClientUser(this, "Guest User");
 				this.User.Cookies = currentCookies;
 				this.User.Server = server;
 				this.configurations = new Configurations(this.User.UserId, this);
-			} else if (myLogin && !e2Login) {
+			} else if (clientLogin && !e2Login) {
 				logOnStatus = AuthenticationStatus.LoggedOnLocally;
 				this.user = new ClientUser(this, userName);
 				this.User.Cookies = currentCookies;
 				this.User.Server = server;
 				this.configurations = new Configurations(this.User.UserId, this);
-			} else if (!myLogin && e2Login) {
+			} else if (!clientLogin && e2Login) {
 				logOnStatus = AuthenticationStatus.LogOnError;
 			} else logOnStatus = AuthenticationStatus.NotLoggedOn;
 
@@ -471,7 +471,7 @@ namespace E2Explorer {
 			Thread.Sleep(0);
 			try {
 				FileInfo errorlog = new FileInfo(currentDirectory + @"\error.log");
-				if (errorlog.Length > (long)1024 * 1024 * 2) File.Delete(currentDirectory + @"\error.log");
+				if (errorlog.Length > 1024 * 1024 * 2) File.Delete(currentDirectory + @"\error.log");
 			} catch (Exception) { }
 
 			if (this.Configurations.NodeStatisticsParticipation == NodeStatisticsParticipation.Undecided) {
@@ -575,18 +575,18 @@ namespace E2Explorer {
 				xml.ToString(), false);
 
 			WebClient wc = new WebClient();
-			byte[] response = wc.UploadFile(E2Client.NodeStatisticsSubmitPage,
+			wc.UploadFile(E2Client.NodeStatisticsSubmitPage,
 				this.WorkingDirectory + "NodeStatisticsSubmission.xml");
 			Thread.Sleep(10000);
 		}
 		private void DownloadBlankNodes() {
 			// nodes written by the current user first
-			int consecutiveUnsuccessfulLoads = 1;
+			int loadCount = 1;
 			ArrayList blankNodes;
 			Node currentNode;
-			int minutes = 3000;
+			int delay = 3000;
 			blankNodes = this.Database.GetBlankNodes(5000, 0);
-			if (blankNodes.Count < 3000) minutes = blankNodes.Count;
+			if (blankNodes.Count < 3000) delay = blankNodes.Count;
 
 			foreach (CachedNode blankNode in blankNodes) {
 				if (blankNode.AuthorId != this.User.NodeId) continue;
@@ -596,16 +596,16 @@ namespace E2Explorer {
 				currentNode.RequestFromServer();
 				currentNode = Node.CreateInstance(this, currentNode);
 				this.Database.InsertCachedNode(new CachedNode(this, currentNode));
-				consecutiveUnsuccessfulLoads++;
-				Thread.Sleep(minutes);
+				loadCount++;
+				Thread.Sleep(delay);
 			}
 
-			minutes = 2000;
-			consecutiveUnsuccessfulLoads = 1;
+			delay = 2000;
+			loadCount = 1;
 			int startId = 0;
-			while (consecutiveUnsuccessfulLoads > 0) {
+			while (loadCount > 0) {
 				blankNodes = this.Database.GetBlankNodes(25, startId);
-				consecutiveUnsuccessfulLoads = blankNodes.Count;
+				loadCount = blankNodes.Count;
 				foreach (CachedNode blankNode in blankNodes) {
 					currentNode = NodeBase.CreateInstance(this);
 					currentNode.NodeId = blankNode.NodeId;
@@ -613,7 +613,7 @@ namespace E2Explorer {
 					currentNode.RequestFromServer();
 					currentNode = Node.CreateInstance(this, currentNode);
 					this.Database.InsertCachedNode(new CachedNode(this, currentNode));
-					Thread.Sleep(minutes);
+					Thread.Sleep(delay);
 				}
 			}
 		}
