@@ -463,25 +463,25 @@ namespace E2Explorer
 			cachedTrackedNodesTicker.TrackedNodes.Clear();
 
 			CachedNode cn;
-			foreach (CachedNode dtnsn in tnt.TrackedNodes)
+			foreach (CachedNode trackedNode in tnt.TrackedNodes)
 			{
 				cn = new CachedNode();
-				cn.AuthorId = dtnsn.AuthorId;
-				cn.Cools = dtnsn.Cools;
-				cn.CreateTime = dtnsn.CreateTime;
-				cn.DocText = dtnsn.DocText;
-				cn.DownVotes = dtnsn.DownVotes;
-				cn.Experience = dtnsn.Experience;
-				cn.LastSeen = dtnsn.LastSeen;
-				cn.NodeCacheId = dtnsn.NodeCacheId;
-				cn.NodeId = dtnsn.NodeId;
-				cn.NodeType = dtnsn.NodeType;
-				cn.ParentNodeId = dtnsn.ParentNodeId;
-				cn.Reputation = dtnsn.Reputation;
-				cn.Title = dtnsn.Title;
-				cn.UpVotes = dtnsn.UpVotes;
-				cn.UserLevel = dtnsn.UserLevel;
-				cn.WriteUpCount = dtnsn.WriteUpCount;
+				cn.AuthorId = trackedNode.AuthorId;
+				cn.Cools = trackedNode.Cools;
+				cn.CreateTime = trackedNode.CreateTime;
+				cn.DocText = trackedNode.DocText;
+				cn.DownVotes = trackedNode.DownVotes;
+				cn.Experience = trackedNode.Experience;
+				cn.LastSeen = trackedNode.LastSeen;
+				cn.NodeCacheId = trackedNode.NodeCacheId;
+				cn.NodeId = trackedNode.NodeId;
+				cn.NodeType = trackedNode.NodeType;
+				cn.ParentNodeId = trackedNode.ParentNodeId;
+				cn.Reputation = trackedNode.Reputation;
+				cn.Title = trackedNode.Title;
+				cn.UpVotes = trackedNode.UpVotes;
+				cn.UserLevel = trackedNode.UserLevel;
+				cn.WriteUpCount = trackedNode.WriteUpCount;
 				cachedTrackedNodesTicker.TrackedNodes.Add(cn);				
 			}
 		}
@@ -697,7 +697,7 @@ namespace E2Explorer
 					{
 						// Holds writeups whose cool count or deletion mark changed; their parent
 						// nodes are refreshed at the end.
-						ArrayList usw2requeue = new ArrayList();
+						ArrayList writeUpsToRequeue = new ArrayList();
 						Notification n;
 						// Holds the node ids of writeups with any saved change; entries are
 						// written to the database only after the cache has been resynced.
@@ -968,7 +968,7 @@ namespace E2Explorer
 											// The requeue list can receive the same writeup twice,
 											// once here for cools and once below for a destruction
 											// mark, and the parent is then refreshed twice.
-											usw2requeue.Add(usw);
+											writeUpsToRequeue.Add(usw);
 
 											diff = usw.Cools - usw2.Cools;
 
@@ -1068,7 +1068,7 @@ namespace E2Explorer
 										// raises nothing and does not save.
 										if (usw.IsMarkedForDestruction && !usw2.IsMarkedForDestruction)
 										{
-											usw2requeue.Add(usw);
+											writeUpsToRequeue.Add(usw);
 											sb.Append("<li>This is going to be deleted.</li>");
 											shouldSave = true;
 										}
@@ -1162,7 +1162,7 @@ namespace E2Explorer
 						}
 
 						// Requeue stuff where they need to be (with updated info)
-						foreach (UserSearchWriteUp usw4 in usw2requeue)
+						foreach (UserSearchWriteUp usw4 in writeUpsToRequeue)
 						{
 							// Mark the parent node as blank, so it appears in the beginning of the RequestQueue
 							client.Database.MarkNodeAsBlank(usw4.Parent.NodeId);
@@ -1273,8 +1273,8 @@ namespace E2Explorer
 		/// </summary>
 		private void SetMemberships()
 		{
-			OtherUsersTicker ouTix = (OtherUsersTicker)client.Tickers[Ticker.TickerType.OtherUsers];
-			foreach (OtherUser ou in ouTix.OtherUsers)
+			OtherUsersTicker otherUsersTicker = (OtherUsersTicker)client.Tickers[Ticker.TickerType.OtherUsers];
+			foreach (OtherUser ou in otherUsersTicker.OtherUsers)
 			{
 				if (ou.User.NodeId == this.NodeId)
 				{
