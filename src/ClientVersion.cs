@@ -113,8 +113,6 @@ namespace E2Explorer {
             // omits them.
             this.Clear();
 
-            bool success = true;
-
             foreach( XmlAttribute xatt in xml.Attributes )
             {
                 if( DataFormatter.IsEqual(xatt.Name, "client_id") )
@@ -151,7 +149,7 @@ namespace E2Explorer {
                     this.client.LogError("Invalid xml tag found int ClientVersions.client <" + x.Name + ">", 0, "", new XmlException());
             }
 
-            return success;
+            return true;
         }
 
         /// <summary>
