@@ -408,10 +408,10 @@ namespace E2Explorer {
 				}
 			}
 
-			UniversalMessageTicker messageIndexTicker =
+			UniversalMessageTicker messageInboxTicker =
 				new UniversalMessageTicker(this, interfacesTicker, true);
-			messageIndexTicker.ParameterForNode = "me";
-			this.Tickers.Add(Ticker.TickerType.MessageInbox, messageIndexTicker);
+			messageInboxTicker.ParameterForNode = "me";
+			this.Tickers.Add(Ticker.TickerType.MessageInbox, messageInboxTicker);
 
 			TrackedNodesTicker trackedTicker =
 				new TrackedNodesTicker(this, interfacesTicker, true);
@@ -436,7 +436,7 @@ namespace E2Explorer {
 
 			if (File.Exists(this.WorkingDirectory
 				+ "MessageInbox_" + DataFormatter.GetValidFileName(this.User.UserName) + ".xml")) {
-				messageIndexTicker.LoadFromXml(
+				messageInboxTicker.LoadFromXml(
 					new Uri("file:///" + this.WorkingDirectory + "MessageInbox_"
 					+ DataFormatter.GetValidFileName(this.User.UserName) + ".xml"));
 			}
@@ -455,7 +455,7 @@ namespace E2Explorer {
 			Thread.Sleep(0);
 			userSearchTicker.StartAutoRefresher(120, 60 * 15);
 			Thread.Sleep(0);
-			messageIndexTicker.StartAutoRefresher(60, 60 * 15);
+			messageInboxTicker.StartAutoRefresher(60, 60 * 15);
 			Thread.Sleep(0);
 			trackedTicker.StartAutoRefresher(60 * 10, 60 * 60);
 			Thread.Sleep(0);
