@@ -127,11 +127,7 @@ namespace E2Explorer
 					}
 					if (this.invalidLookupCount > 3 && this.Title != "Tracked Nodes Ticker")
 					{
-						E2Client client = base.Client;
-						string[] title = new string[] { "Unable to find the node_id for ", this.Title, " after ", null, null };
-						title[3] = this.invalidLookupCount.ToString();
-						title[4] = " attempts.";
-						client.LogError(string.Concat(title), this.nodeId, this.Title, new OperationCanceledException());
+						base.Client.LogError(string.Concat("Unable to find the node_id for ", this.Title, " after ", this.invalidLookupCount.ToString(), " attempts."), this.nodeId, this.Title, new OperationCanceledException());
 					}
 				}
 				return this.nodeId;
@@ -241,10 +237,8 @@ namespace E2Explorer
 		{
 			// The previous identifier is set one hour earlier, so the next refresh sees a change
 			// and shortens the interval.
-			DateTime now = DateTime.Now.AddHours(-1);
-			this.PreviousRequestIdentifier = now.ToString();
-			now = DateTime.Now;
-			this.RequestIdentifier = now.ToString();
+			this.PreviousRequestIdentifier = DateTime.Now.AddHours(-1).ToString();
+			this.RequestIdentifier = DateTime.Now.ToString();
 		}
 
 		public virtual string OutputHtml()
