@@ -73,7 +73,7 @@ namespace E2Explorer
       // These are fixed display values for the search page, not data read from the feed;
       // LoadFromXml calls Clear first, so each load starts from them.
       Author.Title    = "sample_noder";
-      Author.NodeId   = 1323377;
+      Author.NodeId   = E2Client.CreatorNodeId;
       CreateTime      = System.DateTime.Now;
       Title           = "Findings:";
 

@@ -60,7 +60,7 @@ namespace E2Explorer
 			{
 				// A new link is returned on every get, so changes to Author, such as the ones in
 				// Clear, are not kept.
-				return new E2Link(base.Client, 1323377, "lannolio");
+				return new E2Link(base.Client, E2Client.CreatorNodeId, "lannolio");
 			}
 			set
 			{
@@ -182,7 +182,7 @@ namespace E2Explorer
 			this.invalidLookupCount = 0;
 			this.NodeType = "ticker";
 			this.Author.Title = "lannolio";
-			this.Author.NodeId = 1323377;
+			this.Author.NodeId = E2Client.CreatorNodeId;
 			this.CreateTime = DateTime.Now;
 		}
 
