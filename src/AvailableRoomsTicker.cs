@@ -61,10 +61,10 @@ namespace E2Explorer
             Clear();
             bool result = Rooms.LoadFromXml(xmlDocument.DocumentElement);
 
-            int num = 0;
+            int checksum = 0;
             foreach (E2Link room in Rooms)
-                num += room.NodeId;
-            RequestIdentifier = num.ToString(E2Client.CultureInfo);
+                checksum += room.NodeId;
+            RequestIdentifier = checksum.ToString(E2Client.CultureInfo);
             LastUpdate = DateTime.Now;
 
             OutputHtml();

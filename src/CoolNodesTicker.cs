@@ -211,7 +211,7 @@ namespace E2Explorer
             if (xmlDocument == null) return false;
             // Captured before Clear wipes the filters; an empty value means this was an unfiltered
             // load.
-            String oldRequestId = parameterCooledBy + parameterWrittenBy;
+            String previousFilters = parameterCooledBy + parameterWrittenBy;
             Clear();
             bool result = true;
             try { result = CoolNodes.LoadFromXml(xmlDocument.DocumentElement); }
@@ -223,15 +223,15 @@ namespace E2Explorer
 
             // The identifier is the sum of writeup node ids; for example 10 + 32 gives "42".
             // Different lists with the same sum cannot be told apart.
-            int num = 0;
+            int checksum = 0;
             foreach (CoolNode n in CoolNodes)
-                num += n.WriteUp.NodeId;
+                checksum += n.WriteUp.NodeId;
 
             LastUpdate = DateTime.Now;
-            RequestIdentifier = num.ToString(E2Client.CultureInfo);
+            RequestIdentifier = checksum.ToString(E2Client.CultureInfo);
 
             // Only unfiltered loads regenerate the HTML, and with it the disk cache.
-            if (oldRequestId.Length == 0)
+            if (previousFilters.Length == 0)
                 OutputHtml();
             return result;
         }

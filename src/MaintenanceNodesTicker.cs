@@ -93,12 +93,12 @@ namespace E2Explorer
         } else
           Client.LogError("Invalid xml tag found in MaintenanceNodesTicker.maintenance <" + node.Name + ">", NodeId, Title, new System.Xml.XmlException());
       }
-      int id = 0;
+      int checksum = 0;
       foreach (E2Link link in MaintenanceNodes)
-        id += link.NodeId;
+        checksum += link.NodeId;
       // RequestIdentifier is the sum of all link node ids, e.g. ids 120 and 35 give "155"; an
       // empty list gives "0", and different sets with the same sum give the same identifier.
-      RequestIdentifier = id.ToString(E2Client.CultureInfo);
+      RequestIdentifier = checksum.ToString(E2Client.CultureInfo);
       LastUpdate = DateTime.Now;
       return result;
     }

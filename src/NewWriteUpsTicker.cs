@@ -71,10 +71,10 @@ namespace E2Explorer
             bool result = NewWriteUps.LoadFromXml(xmlDocument.DocumentElement);
 
             // The identifier is the sum of the writeup ids, as in the other tickers.
-            int num = 0;
+            int checksum = 0;
             foreach (NewWriteUp wu in NewWriteUps)
-                num += wu.WriteUp.NodeId;
-            RequestIdentifier = num.ToString(E2Client.CultureInfo);
+                checksum += wu.WriteUp.NodeId;
+            RequestIdentifier = checksum.ToString(E2Client.CultureInfo);
             LastUpdate = DateTime.Now;
 
             OutputHtml();

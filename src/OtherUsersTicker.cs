@@ -175,12 +175,12 @@ namespace E2Explorer
             bool result = true;
             result = OtherUsers.LoadFromXml(xmlDocument.DocumentElement);
 
-            int num = 0;
+            int checksum = 0;
             // The identifier sums user and room ids, so the panel is recached when anyone moves
             // room. Lists with equal sums cannot be told apart.
             foreach (OtherUser user in OtherUsers)
-                num += user.User.NodeId + user.Room.NodeId;
-            RequestIdentifier = num.ToString(E2Client.CultureInfo);
+                checksum += user.User.NodeId + user.Room.NodeId;
+            RequestIdentifier = checksum.ToString(E2Client.CultureInfo);
 
             LastUpdate = DateTime.Now;
 

@@ -61,10 +61,10 @@ namespace E2Explorer
             Clear();
             bool result = RandomNodes.LoadFromXml(xmlDocument.DocumentElement);
 
-            int num = 0;
+            int checksum = 0;
             foreach (E2Link node in RandomNodes)
-                num += node.NodeId;
-            RequestIdentifier = num.ToString(E2Client.CultureInfo);
+                checksum += node.NodeId;
+            RequestIdentifier = checksum.ToString(E2Client.CultureInfo);
             LastUpdate = DateTime.Now;
 
             OutputHtml();

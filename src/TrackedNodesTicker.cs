@@ -40,10 +40,10 @@ namespace E2Explorer
         {
             trackedNodes = Client.Database.GetTrackedNodes(date);
 
-            int num = 0;
+            int checksum = 0;
             foreach (CachedNode node in trackedNodes)
-                num += node.NodeId + node.Reputation;
-            RequestIdentifier = num.ToString(E2Client.CultureInfo);
+                checksum += node.NodeId + node.Reputation;
+            RequestIdentifier = checksum.ToString(E2Client.CultureInfo);
             LastUpdate = DateTime.Now;
         }
 
