@@ -83,7 +83,6 @@ namespace E2Explorer
       // Clear runs before parsing so links from an earlier load are dropped; it also creates the
       // collection that Add fills below.
       Clear();
-      bool result = true;
       // Unknown child tags are logged and skipped without changing the returned result.
       foreach (System.Xml.XmlNode node in xmlDocument.DocumentElement.ChildNodes) {
         if (DataFormatter.IsEqual(node.Name, "e2link")) {
@@ -100,7 +99,7 @@ namespace E2Explorer
       // empty list gives "0", and different sets with the same sum give the same identifier.
       RequestIdentifier = checksum.ToString(E2Client.CultureInfo);
       LastUpdate = DateTime.Now;
-      return result;
+      return true;
     }
   }
 }

@@ -172,8 +172,7 @@ namespace E2Explorer
         {
             if (xmlDocument == null) return false;
             Clear();
-            bool result = true;
-            result = OtherUsers.LoadFromXml(xmlDocument.DocumentElement);
+            bool result = OtherUsers.LoadFromXml(xmlDocument.DocumentElement);
 
             int checksum = 0;
             // The identifier sums user and room ids, so the panel is recached when anyone moves

@@ -366,7 +366,6 @@ namespace E2Explorer
 			// This is reset on every load, so a reply with no experience change reports 0 instead
 			// of the previous delta.
 			xpChange = 0;
-			bool updated = true;
 
 			foreach(XmlNode documentNode in xmlDocument.DocumentElement.ChildNodes)
 			{
@@ -463,7 +462,7 @@ namespace E2Explorer
 			
 			Client.User.PersonalSessionTicker = this;
 
-			return updated;
+			return true;
 		}
 
 		public void SaveSession()

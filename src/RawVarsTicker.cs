@@ -48,7 +48,6 @@ namespace E2Explorer
       if ( xmlDocument == null )
         return false;
       Clear();
-      bool returnValue = true;
 
       foreach ( XmlNode documentNode in xmlDocument.DocumentElement.ChildNodes )
       {
@@ -63,7 +62,7 @@ namespace E2Explorer
 
       OutputHtml();
 
-      return returnValue;
+      return true;
     }
   }
 }
