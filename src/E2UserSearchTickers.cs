@@ -922,7 +922,6 @@ namespace E2Explorer
 
           wut.Locale = E2Client.CultureInfo;
           DataRow row;
-          Exception ex;
           wut.Columns.Add(new DataColumn("CreateTime", typeof(DateTime)));
           wut.Columns.Add(new DataColumn("Cools", typeof(int)));
           wut.Columns.Add(new DataColumn("WriteupType", typeof(string)));
@@ -955,8 +954,7 @@ namespace E2Explorer
             }
             catch (Exception e)
             {
-              ex = e;
-              Client.LogError("Could not add row to UserSearchTicker DataTable", NodeId, Title, ex);
+              Client.LogError("Could not add row to UserSearchTicker DataTable", NodeId, Title, e);
             }
           }
 
@@ -970,8 +968,7 @@ namespace E2Explorer
           }
           catch (Exception e)
           {
-            ex = e;
-            Client.LogError("Could not add TotalVotes column to UserSearchTicker DataTable", NodeId, Title, ex);
+            Client.LogError("Could not add TotalVotes column to UserSearchTicker DataTable", NodeId, Title, e);
           }
           try
           {
@@ -982,8 +979,7 @@ namespace E2Explorer
           }
           catch (Exception e)
           {
-            ex = e;
-            Client.LogError("Could not add DownvoteRatio column to UserSearchTicker DataTable", NodeId, Title, ex);
+            Client.LogError("Could not add DownvoteRatio column to UserSearchTicker DataTable", NodeId, Title, e);
           }
           try
           {
@@ -993,8 +989,7 @@ namespace E2Explorer
           }
           catch (Exception e)
           {
-            ex = e;
-            Client.LogError("Could not add UpvoteRatio column to UserSearchTicker DataTable", NodeId, Title, ex);
+            Client.LogError("Could not add UpvoteRatio column to UserSearchTicker DataTable", NodeId, Title, e);
           }
 
           return wut;

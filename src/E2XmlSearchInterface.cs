@@ -164,17 +164,13 @@ namespace E2Explorer
 
     string GetHtmlToolbar()
     {
-      string result;
-
-      result = "<div class=\"NodeToolbar\">\r\n" +
+      return "<div class=\"NodeToolbar\">\r\n" +
                "<a href=\""+E2Client.BlankDocumentHtmlPath+"?op=ITEM1\"><img src=\"ITEM1\" alt=\"ITEM1DESCRIPTION\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">ITEM1DESCRIPTION</span></a>" +
                "<a href=\""+E2Client.BlankDocumentHtmlPath+"?op=ITEM2\"><img src=\"ITEM2\" alt=\"ITEM2DESCRIPTION\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">ITEM2DESCRIPTION</span></a>" +
                "<a href=\""+E2Client.BlankDocumentHtmlPath+"?op=ITEM3\"><img src=\"ITEM3\" alt=\"ITEM3DESCRIPTION\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">ITEM3DESCRIPTION</span></a>" +
                "<a href=\""+E2Client.BlankDocumentHtmlPath+"?op=ITEM4\"><img src=\"ITEM4\" alt=\"ITEM4DESCRIPTION\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">ITEM4DESCRIPTION</span></a>" +
                "<a href=\""+E2Client.BlankDocumentHtmlPath+"?op=ITEM5\"><img src=\"ITEM5\" alt=\"ITEM5DESCRIPTION\" height=\"16\" width=\"16\"><span class=\"ToolbarButtonText\">ITEM5DESCRIPTION</span></a>\r\n" +
                "</div>\r\n";
-
-      return result;
     }
 
 

@@ -236,7 +236,7 @@ namespace E2Explorer
 			
 			if (this.PreviousRequestIdentifier != this.RequestIdentifier) SaveToDiskCache(@"MessageInboxNodelet.dat", message);
 			
-			return message.ToString();
+			return message;
 		}
 		
 		public override bool LoadFromXml(XmlDocument xmlDocument)
