@@ -859,14 +859,14 @@ namespace E2Explorer
       // The list is swapped in only after all paging ends, so readers never see a partly built
       // list. The cached statistics are still those that Clear reset during the last page load.
       writeUps = childNodeList;
-      int oldReputationAndVotes = 0;
+      int reputationAndVotes = 0;
       if (Client.User != null)
       {
         if (userName == Client.User.UserName)
         {
           //first check am I the author and is this actually my ticker?
 
-          foreach (UserSearchWriteUp w in WriteUps) oldReputationAndVotes += w.Reputation + w.UpVotes + w.DownVotes;
+          foreach (UserSearchWriteUp w in WriteUps) reputationAndVotes += w.Reputation + w.UpVotes + w.DownVotes;
           
           GenerateContentFromProperties();
           SaveToDisk(Client.WorkingDirectory + DataFormatter.GetValidFileName(Title) + ".xml", false);
@@ -883,7 +883,7 @@ namespace E2Explorer
           // This sum of reputation, up votes, down votes and count is used as a change marker, not
           // as a statistic. For example, two writeups with (rep 5, up 7, down 2) and (rep 1, up 3,
           // down 2) give 14 + 6 + 2 = 22.
-          int newRepAndVotes = oldReputationAndVotes + writeUps.Count;
+          int newRepAndVotes = reputationAndVotes + writeUps.Count;
 
           // Notify the user only when the marker differs from the one stored after the previous
           // request.
@@ -891,8 +891,8 @@ namespace E2Explorer
             Client.ClientNotifications.Add(new Notification("The Node Tracker has been updated. Your current writeup statistics are now available.<br /><a href=\"" + E2Client.BlankDocumentHtmlPath + "?op=nodetracker\">Open Node Tracker</a>", Notification.NotificationType.Good));
         }
       }
-      // For other users oldReputationAndVotes stays 0, so the marker is just the writeup count.
-      int totalRepAndVotes = oldReputationAndVotes + writeUps.Count;
+      // For other users reputationAndVotes stays 0, so the marker is just the writeup count.
+      int totalRepAndVotes = reputationAndVotes + writeUps.Count;
       RequestIdentifier = (totalRepAndVotes).ToString(E2Client.CultureInfo);
       LastUpdate = DateTime.Now;
       return statusCode;

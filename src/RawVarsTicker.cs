@@ -35,9 +35,9 @@ namespace E2Explorer
       StringBuilder xmlOutput = new StringBuilder();
       xmlOutput.Append( "<?xml version=\"1.0\"?>\r\n" +
       "<vars>\r\n" );
-      foreach ( string ti in rawVars.Keys )
-        xmlOutput.Append( "<key name=\"" + HttpUtility.HtmlAttributeEncode( ti ) + "\">" +
-        HttpUtility.HtmlEncode( rawVars[ ti ].ToString() ) + "</key>\r\n" );
+      foreach ( string key in rawVars.Keys )
+        xmlOutput.Append( "<key name=\"" + HttpUtility.HtmlAttributeEncode( key ) + "\">" +
+        HttpUtility.HtmlEncode( rawVars[ key ].ToString() ) + "</key>\r\n" );
       xmlOutput.Append( "</vars>\r\n" );
       Content = xmlOutput.ToString();
       return Content;

@@ -105,7 +105,7 @@ namespace E2Explorer
 			this.Clear();
 
 			E2Link	e2link;
-			int		defaultNodeId = 0;
+			int		exportNodeId = 0;
 			foreach ( XmlNode node in xmlDocument.DocumentElement.ChildNodes )
 			{
 				try
@@ -131,13 +131,13 @@ namespace E2Explorer
 							// The iface attribute is accepted and ignored.
 							if ( DataFormatter.IsEqual( attribute.Name, "iface" ) ) { }
 							else if ( DataFormatter.IsEqual( attribute.Name, "node_id" ) )
-								defaultNodeId = DataFormatter.ConvertToInt32( attribute.Value );
+								exportNodeId = DataFormatter.ConvertToInt32( attribute.Value );
 							else Client.LogError(
 								"Invalid xml attribute found in XmlInterfaces.xmlexport: " + attribute.Name,
 								NodeId, this.Title, new XmlException() );
 						}
 
-						e2link	= new E2Link( Client, defaultNodeId, node.InnerText );
+						e2link	= new E2Link( Client, exportNodeId, node.InnerText );
 						this.Tickers.Add( e2link );
 					}
 					else Client.LogError( "Invalid xml tag found in XmlInterfaces <" + node.Name + ">"
@@ -159,7 +159,7 @@ namespace E2Explorer
 
 			// The last export id and the entry count are concatenated as strings, so 42 and 7 give
 			// "427".
-			this.RequestIdentifier	= defaultNodeId.ToString( E2Client.CultureInfo ) + this.Tickers.Count.ToString( E2Client.CultureInfo );
+			this.RequestIdentifier	= exportNodeId.ToString( E2Client.CultureInfo ) + this.Tickers.Count.ToString( E2Client.CultureInfo );
 			this.LastUpdate			= DateTime.Now;
 
 			return true;
