@@ -35,9 +35,9 @@ namespace E2Explorer
       StringBuilder xmlOutput = new StringBuilder();
       xmlOutput.Append( "<?xml version=\"1.0\"?>\r\n" +
       "<vars>\r\n" );
-      foreach ( string ti in rawVars.Keys )
-        xmlOutput.Append( "<key name=\"" + HttpUtility.HtmlAttributeEncode( ti ) + "\">" +
-        HttpUtility.HtmlEncode( rawVars[ ti ].ToString() ) + "</key>\r\n" );
+      foreach ( string key in rawVars.Keys )
+        xmlOutput.Append( "<key name=\"" + HttpUtility.HtmlAttributeEncode( key ) + "\">" +
+        HttpUtility.HtmlEncode( rawVars[ key ].ToString() ) + "</key>\r\n" );
       xmlOutput.Append( "</vars>\r\n" );
       Content = xmlOutput.ToString();
       return Content;
@@ -48,7 +48,6 @@ namespace E2Explorer
       if ( xmlDocument == null )
         return false;
       Clear();
-      bool returnValue = true;
 
       foreach ( XmlNode documentNode in xmlDocument.DocumentElement.ChildNodes )
       {
@@ -63,7 +62,7 @@ namespace E2Explorer
 
       OutputHtml();
 
-      return returnValue;
+      return true;
     }
   }
 }

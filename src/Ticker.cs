@@ -60,7 +60,7 @@ namespace E2Explorer
 			{
 				// A new link is returned on every get, so changes to Author, such as the ones in
 				// Clear, are not kept.
-				return new E2Link(base.Client, 1323377, "lannolio");
+				return new E2Link(base.Client, E2Client.CreatorNodeId, "lannolio");
 			}
 			set
 			{
@@ -127,11 +127,7 @@ namespace E2Explorer
 					}
 					if (this.invalidLookupCount > 3 && this.Title != "Tracked Nodes Ticker")
 					{
-						E2Client client = base.Client;
-						string[] title = new string[] { "Unable to find the node_id for ", this.Title, " after ", null, null };
-						title[3] = this.invalidLookupCount.ToString();
-						title[4] = " attempts.";
-						client.LogError(string.Concat(title), this.nodeId, this.Title, new OperationCanceledException());
+						base.Client.LogError(string.Concat("Unable to find the node_id for ", this.Title, " after ", this.invalidLookupCount.ToString(), " attempts."), this.nodeId, this.Title, new OperationCanceledException());
 					}
 				}
 				return this.nodeId;
@@ -186,7 +182,7 @@ namespace E2Explorer
 			this.invalidLookupCount = 0;
 			this.NodeType = "ticker";
 			this.Author.Title = "lannolio";
-			this.Author.NodeId = 1323377;
+			this.Author.NodeId = E2Client.CreatorNodeId;
 			this.CreateTime = DateTime.Now;
 		}
 
@@ -241,10 +237,8 @@ namespace E2Explorer
 		{
 			// The previous identifier is set one hour earlier, so the next refresh sees a change
 			// and shortens the interval.
-			DateTime now = DateTime.Now.AddHours(-1);
-			this.PreviousRequestIdentifier = now.ToString();
-			now = DateTime.Now;
-			this.RequestIdentifier = now.ToString();
+			this.PreviousRequestIdentifier = DateTime.Now.AddHours(-1).ToString();
+			this.RequestIdentifier = DateTime.Now.ToString();
 		}
 
 		public virtual string OutputHtml()
