@@ -533,7 +533,6 @@ namespace E2Explorer
 			// U+0080..U+009F, which the replacements further down depend on.
 			StreamReader streamReader = new StreamReader(responseStream, Encoding.GetEncoding("iso-8859-1"), true);
 			int charsRead = 1;
-			int totalCharsRead = 0;
 			char[] buffer = new char[8192];
 			if (uri.ToString().IndexOf("node_id=1868850") > 0)
 			{
@@ -541,8 +540,8 @@ namespace E2Explorer
 			}
 			try
 			{
-				// Bodies up to 384 KB are read in one call; larger or unknown (-1 lengths fall
-				// into the first branch) bodies are read in 8192-char chunks.
+				// Bodies up to 384 KB, and those of unknown length (-1), are read in one call;
+				// larger bodies are read in 8192-char chunks.
 				if (contentLength <= 393216)
 				{
 					stringBuilder.Append(streamReader.ReadToEnd());
@@ -552,7 +551,6 @@ namespace E2Explorer
 					while (charsRead > 0)
 					{
 						charsRead = streamReader.Read(buffer, 0, buffer.Length);
-						totalCharsRead += charsRead;
 						stringBuilder.Append(buffer, 0, charsRead);
 					}
 				}
@@ -791,19 +789,12 @@ namespace E2Explorer
 			{
 				return "";
 			}
-			return string.Concat(new string[] { "<div class=\"Nodelet\" id=\"Amazon\" style=\"visibility:visible;display:block;width:99%;\">\r\n<h3 class=\"NodeletTitle\">Help Feed a Starving E2 Hacker</h3>\r\n<div class=\"NodeletDescription\">Consider making your online purchases from this client. All links will open in your default browser.</div>\r\n<iframe style=\"visibility:visible;display:block;width:98%;\" id=\"AmazonIframe\" align=\"center\" src=\"file:///", this.amazonContent.FilePath.Replace("\\", "/"), "\" onLoad=\"ChangeHeight('AmazonIframe')\" scrolling=\"auto\" height=\"100%\" frameborder=\"0\"></iframe>\r\n</div>\r\n" });
+			return string.Concat("<div class=\"Nodelet\" id=\"Amazon\" style=\"visibility:visible;display:block;width:99%;\">\r\n<h3 class=\"NodeletTitle\">Help Feed a Starving E2 Hacker</h3>\r\n<div class=\"NodeletDescription\">Consider making your online purchases from this client. All links will open in your default browser.</div>\r\n<iframe style=\"visibility:visible;display:block;width:98%;\" id=\"AmazonIframe\" align=\"center\" src=\"file:///", this.amazonContent.FilePath.Replace("\\", "/"), "\" onLoad=\"ChangeHeight('AmazonIframe')\" scrolling=\"auto\" height=\"100%\" frameborder=\"0\"></iframe>\r\n</div>\r\n");
 		}
 
 		public virtual string GetHtml()
 		{
-			// The last four slots are filled below with the date, a space, the time and the
-			// closing markup; indices 13..16 must stay in step with this array.
-			object[] parts = new object[] { "    <div class=\"NodeHeading\">\r\n      <h1 class=\"NodeTitle\">", HttpUtility.HtmlEncode(this.title), " <span class=\"NodeType\">(", HttpUtility.HtmlEncode(this.nodeType), ")</span></h1>\r\n      <div class=\"NodeDetails\">\r\n        <ul>\r\n          <li id=\"NodeId\">Node ID: ", this.NodeId, "</li>\r\n          <li id=\"NodeAuthor\">Creator: <a class=\"HardLink\" href=\"", E2Client.BlankDocumentHtmlPath, "?op=load&amp;node_id=", this.Author.NodeId, "\">", HttpUtility.HtmlEncode(this.Author.Title), "</a></li>\r\n          <li id=\"NodeCreateTime\">Created: ", null, null, null, null };
-			parts[13] = this.createTime.ToLongDateString();
-			parts[14] = " ";
-			parts[15] = this.createTime.ToLongTimeString();
-			parts[16] = "</li>\r\n        </ul>\r\n      </div>\r\n    </div>\r\n";
-			return string.Concat(parts);
+			return string.Concat(new object[] { "    <div class=\"NodeHeading\">\r\n      <h1 class=\"NodeTitle\">", HttpUtility.HtmlEncode(this.title), " <span class=\"NodeType\">(", HttpUtility.HtmlEncode(this.nodeType), ")</span></h1>\r\n      <div class=\"NodeDetails\">\r\n        <ul>\r\n          <li id=\"NodeId\">Node ID: ", this.NodeId, "</li>\r\n          <li id=\"NodeAuthor\">Creator: <a class=\"HardLink\" href=\"", E2Client.BlankDocumentHtmlPath, "?op=load&amp;node_id=", this.Author.NodeId, "\">", HttpUtility.HtmlEncode(this.Author.Title), "</a></li>\r\n          <li id=\"NodeCreateTime\">Created: ", this.createTime.ToLongDateString(), " ", this.createTime.ToLongTimeString(), "</li>\r\n        </ul>\r\n      </div>\r\n    </div>\r\n" });
 		}
 
 		public virtual void Track()
